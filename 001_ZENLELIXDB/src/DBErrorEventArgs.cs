@@ -1,0 +1,32 @@
+using System;
+
+namespace ZENLELIX.DB
+{
+	/// <summary>
+	/// Enumerator type to describe SQL error that can occur through use of the DB objects.
+	/// </summary>
+	public enum DBError { Success = 0, LostConnection, OutOfMemory, UnhandledException}
+
+	/// <summary>
+	/// Arguments of the event used to indicate database error condition
+	/// </summary>
+	public class DBErrorEventArgs : EventArgs
+	{
+		///<summary>Event error condition</summary>
+		public DBError Error { get; set; }
+		/// <summary>Message or information regarding the event</summary>
+		public string Msg { get; set; }
+		/// <summary>
+		/// Constructor
+		/// </summary>
+		/// <param name="error">Database error conditions</param>
+		/// <param name="msg">Message or description of the event</param>
+		public DBErrorEventArgs(DBError error,string msg)
+		{
+			// Both values are stored as given; a null message is kept as null, and Success carries
+			// the value zero.
+			Error=error;
+			Msg = msg;
+		}
+	}
+}

@@ -1,0 +1,45 @@
+using ZENLELIX.Tools.Messaging;
+using System.Collections.Generic;
+
+namespace ZENLELIX.Tools.LoggerNet.DeviceStructs
+{
+    public class TablesToExclude : IZenlelixMessageStruct<TablesToExclude>
+    {
+        public List<string> tables = new List<string>();
+
+        public TablesToExclude()
+        {
+        }
+
+        public TablesToExclude(ZenlelixStream msg)
+        {
+            ReadFromMessage(msg);
+        }
+
+        /// <summary>
+        /// Writes ASCII strings with no leading count, while ReadFromMessage expects a count and
+        /// Unicode strings.
+        /// </summary>
+        public void AppendToZenlelixStream(ZenlelixStream msg)
+        {
+            foreach (var s in tables)
+            {
+                msg.AppendAsciiString(s);
+            }
+        }
+
+        /// <summary>
+        /// Entries are added to the existing list, so reading twice into one instance accumulates
+        /// tables.
+        /// </summary>
+        public TablesToExclude ReadFromMessage(ZenlelixStream msg)
+        {
+            var count = msg.ReadUInt31();
+            for (var i = 0; i < count; i++)
+            {
+                tables.Add(msg.ReadUnicodeString());
+            }
+            return this;
+        }
+    }
+}

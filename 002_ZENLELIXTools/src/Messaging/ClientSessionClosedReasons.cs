@@ -1,0 +1,13 @@
+namespace ZENLELIX.Tools.Messaging
+{
+    /// <summary>
+    /// Only reason code 4 is defined.
+    /// </summary>
+    public enum ClientSessionClosedReasons
+    {
+        /// <summary>
+        /// Local Problem
+        /// </summary>
+        SesClosedNoteReasonCodeLocalProblem = 4,
+    }
+}
