@@ -7,17 +7,6 @@ using System.Xml.Linq;
 
 namespace ZENLELIX.Tools
 {
-	/// <summary>
-	/// Show always displays the trial message, NoShow never does, and ShowIfNewDayOrNoDays displays
-	/// it only when the day count changed today or the trial has run out.
-	/// </summary>
-	public enum DemoMessageType
-	{
-		Show,
-		NoShow,
-		ShowIfNewDayOrNoDays,
-	}
-
 	public static class Demo
 	{
 

@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
-using ZENLELIXTools;
+using ZENLELIX.Tools;
 
 namespace ZENLELIX.Tools
 {

@@ -371,8 +371,8 @@ namespace ZENLELIX.Tools
 							{
 								// The first 4 bytes hold whole seconds and the next 4 hold
 								// nanoseconds, both unsigned.
-								DateTime dt = ZENLELIXTools.Conversion.SecsSinceJan1990ToDateTime(BitConverter.ToUInt32(pb, tob1Field.position));
-								long ticks = ZENLELIXTools.Conversion.nsToTicks(BitConverter.ToUInt32(pb, tob1Field.position + 4)); // otherwise the fractions of the mS will be lost
+								DateTime dt = ZENLELIX.Tools.Conversion.SecsSinceJan1990ToDateTime(BitConverter.ToUInt32(pb, tob1Field.position));
+								long ticks = ZENLELIX.Tools.Conversion.nsToTicks(BitConverter.ToUInt32(pb, tob1Field.position + 4)); // otherwise the fractions of the mS will be lost
 								dt = dt.AddTicks(ticks);
 								if (i == 0) // use the timestamp as the record's timestamp
 									record.TimeStamp = dt;
