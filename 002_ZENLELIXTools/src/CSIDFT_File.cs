@@ -486,9 +486,8 @@ namespace ZENLELIX.Tools
                                 throw new NotImplementedException("data type not handled: " + Field.DataType);
                         }
                     }
-                    // The cast throws if the second value is not a boxed uint, or if there are
-                    // fewer than two fields.
-                    Record.RecNum = (uint)Record.Values[1]; //Always assume second field is "RECNBR"
+                    // RECORD follows TmStamp, or SECONDS and NANOSECONDS when they are kept apart.
+                    Record.RecNum = (uint)Record.Values[SingleDateTimeField ? 1 : 2];
                     return Record;
                 }
             }
@@ -651,7 +650,7 @@ namespace ZENLELIX.Tools
         /// <summary>
         /// Encodes values in Fields order using the machine's byte order for multi-byte types. Each
         /// value must be boxed as exactly the type its field expects, or the unboxing cast throws.
-        /// ASCII strings are written at their own length, without padding to DataLength. GetBuffer
+        /// ASCII strings are cut or zero-padded to DataLength. GetBuffer
         /// can hold unused bytes past ms.Length, so the length passed is what limits the data.
         /// </summary>
         public CSIDFT.dft_add_stream_data_results AddData(Record rec)
@@ -701,6 +700,7 @@ namespace ZENLELIX.Tools
                         break;
                     case TOB1DataType.ASCII:
                         ab = Encoding.ASCII.GetBytes((string)oRecValue);
+                        Array.Resize(ref ab, Fields[i].DataLength);
                         ms.Write(ab, 0, ab.Length);
                         break;
                     case TOB1DataType.USHORT:

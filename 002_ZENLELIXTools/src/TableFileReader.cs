@@ -217,8 +217,8 @@ namespace ZENLELIX.Tools
 
 		public void CloseFile()
 		{
-			Reset();
 			CSIDFT.dft_close_file(fileHandle);
+			Reset();
 		}
 
 		/// <summary>
