@@ -395,7 +395,7 @@ namespace ZENLELIX.Tools
         {
             // If the work folder is empty, this becomes a relative "sys\inifiles\" and is created
             // under the current directory.
-            iniDir = GetWorkDir() + @"sys\inifiles\";
+            iniDir = GetWorkDir() + Path.Combine("sys", "inifiles") + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(iniDir);
 
             return iniDir;
@@ -411,7 +411,7 @@ namespace ZENLELIX.Tools
         public string GetIniDir(string product, string versionShort)
         {
             // Unlike the private overload, this does not create the folder.
-            return GetWorkDir(product, versionShort) + @"sys\inifiles\";
+            return GetWorkDir(product, versionShort) + Path.Combine("sys", "inifiles") + Path.DirectorySeparatorChar;
         }
 
         /// <summary>
@@ -421,7 +421,7 @@ namespace ZENLELIX.Tools
         private string GetLogDir()
         {
             // If the work folder is empty, "logs\" is created relative to the current directory.
-            logDir = GetWorkDir() + @"logs\";
+            logDir = GetWorkDir() + "logs" + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(logDir);
 
             return logDir;
