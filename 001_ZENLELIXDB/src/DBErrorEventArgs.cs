@@ -3,11 +3,6 @@ using System;
 namespace ZENLELIX.DB
 {
 	/// <summary>
-	/// Enumerator type to describe SQL error that can occur through use of the DB objects.
-	/// </summary>
-	public enum DBError { Success = 0, LostConnection, OutOfMemory, UnhandledException}
-
-	/// <summary>
 	/// Arguments of the event used to indicate database error condition
 	/// </summary>
 	public class DBErrorEventArgs : EventArgs
@@ -23,8 +18,7 @@ namespace ZENLELIX.DB
 		/// <param name="msg">Message or description of the event</param>
 		public DBErrorEventArgs(DBError error,string msg)
 		{
-			// Both values are stored as given; a null message is kept as null, and Success carries
-			// the value zero.
+			// Both values are stored as given; a null message is kept as null.
 			Error=error;
 			Msg = msg;
 		}

@@ -1238,15 +1238,16 @@ namespace ZENLELIX.DB
 
         
         /// <summary>
-        /// Types with no case here default to String. UINT3 maps to Int32 while UINT4 and ULONG map
-        /// to Int64, so unsigned values above Int32 range go only to the 64-bit columns.
+        /// Types with no case here default to String. The groups are those of
+        /// ZenlelixTypeConverter.ToType: UInt4 maps to Int64 so its full range fits, and Int8 is
+        /// the timestamp column.
         /// </summary>
         public static DbType ZenlelixTypeToDbType(ZenlelixType type)
         {
             switch (type)
             {
-                case ZenlelixType.ASCII:
-                case ZenlelixType.String:
+                case ZenlelixType.Ascii:
+                case ZenlelixType.AsciiZ:
                     {
                         return DbType.String;
                     }
@@ -1257,48 +1258,48 @@ namespace ZENLELIX.DB
                     {
                         return DbType.Boolean;
                     }
-                case ZenlelixType.FP2:
-                case ZenlelixType.FSINT1:
-                case ZenlelixType.IEEE4:
-                case ZenlelixType.FP3:
-                case ZenlelixType.FSINT2:
-                case ZenlelixType.FSINT3:
-                case ZenlelixType.FSINT4:
+                case ZenlelixType.Fs2:
+                case ZenlelixType.Fp4:
+                case ZenlelixType.Ieee4:
+                case ZenlelixType.Fs3:
+                case ZenlelixType.Ieee4Lsf:
+                case ZenlelixType.Fs4:
+                case ZenlelixType.Fsf:
                     {
                         return DbType.Single;
                     }
-                case ZenlelixType.IEEE8:
-                case ZenlelixType.Double:
+                case ZenlelixType.Ieee8:
+                case ZenlelixType.Ieee8Lsf:
                     {
                         return DbType.Double;
                     }
-                case ZenlelixType.UINT0:
-                case ZenlelixType.UINT1:
-                case ZenlelixType.UINT2:
+                case ZenlelixType.UInt1:
+                case ZenlelixType.UInt2:
+                case ZenlelixType.UInt2Lsf:
                     {
                         return DbType.UInt16;
                     }
-                case ZenlelixType.INT1:
-                case ZenlelixType.INT2:
-                case ZenlelixType.INT4:
-                case ZenlelixType.UINT3:
-                case ZenlelixType.Long:
+                case ZenlelixType.Int1:
+                case ZenlelixType.Int2:
+                case ZenlelixType.Int4:
+                case ZenlelixType.Int2Lsf:
+                case ZenlelixType.Int4Lsf:
                     {
                         return DbType.Int32;
                     }
-                case ZenlelixType.UINT4:
-                case ZenlelixType.ULONG:
+                case ZenlelixType.UInt4:
+                case ZenlelixType.UInt4Lsf:
                     {
                         return DbType.Int64;
                     }
                 case ZenlelixType.Sec:
-                case ZenlelixType.NSEC:
-                case ZenlelixType.SecNano:
-                case ZenlelixType.Nsec2:
-                case ZenlelixType.NSECT:
-                case ZenlelixType.LgrSec:
-                case ZenlelixType.SecHr:
-                case ZenlelixType.SecMin:
+                case ZenlelixType.USec:
+                case ZenlelixType.NSec:
+                case ZenlelixType.NSecLsf:
+                case ZenlelixType.LgrDateLsf:
+                case ZenlelixType.LgrDate:
+                case ZenlelixType.Int8:
+                case ZenlelixType.Int8Lsf:
                     {
                         return DbType.DateTime;
                     }

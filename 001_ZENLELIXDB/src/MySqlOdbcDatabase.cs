@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Odbc;
 using System.Data.OleDb;
-using System.Data.SqlServerCe;
 using System.Globalization;
 using System.Linq;
 using ZENLELIX;
@@ -1021,7 +1020,18 @@ namespace ZENLELIX.DB {
         public override bool GetSchemaColumnList(string tableName, ref List<Column> dbColumns) {
             dbColumns.Clear();
             try {
-                using (DataTable columnTable = DBConnection.GetSchema("Columns", new String[] { null, null, tableName })) {
+                // The ODBC catalog's column list is read from information_schema, since Mono's
+                // OdbcConnection.GetSchema has no "Columns" collection; type_name is spelled as
+                // the catalog spells it.
+                OdbcCommand cmd = new OdbcCommand("SELECT column_name, CASE WHEN data_type = 'int' THEN 'integer'" +
+                    " WHEN column_type LIKE '% unsigned' THEN CONCAT(data_type, ' unsigned') ELSE data_type END AS type_name" +
+                    " FROM information_schema.columns WHERE table_schema = DATABASE() AND table_name = ? ORDER BY ordinal_position",
+                    DBConnection, currentTransaction);
+                cmd.Parameters.AddWithValue("table_name", tableName);
+                using (cmd)
+                using (OdbcDataAdapter da = new OdbcDataAdapter(cmd))
+                using (DataTable columnTable = new DataTable()) {
+                    da.Fill(columnTable);
                     int nameCol = columnTable.Columns.IndexOf("column_name");
                     int typeNameCol = columnTable.Columns.IndexOf("type_name");
                     foreach (DataRow row in columnTable.Rows) {

@@ -540,7 +540,7 @@ namespace ZENLELIX.DB {
 		}
 		private void DisconnectNoMessages() {
 			try {
-				if ( ConnState != DBConnectionState.DB_CLOSED ) {
+				if ( ConnState != ConnectionState.Closed ) {
 					DBConnection.Close();
 				}
 			}

@@ -168,10 +168,13 @@ namespace ZENLELIX.DB
 
 		void DoWrite(NpgsqlBinaryImporter importer, object value, NpgsqlDbType type)
 		{
-			// Bigint columns are converted to Int64 first so that values held as smaller or
-			// unsigned integer types are written with the width the binary COPY expects.
+			// Bigint and Integer columns are converted to Int64 and Int32 first so that values held
+			// as smaller or unsigned integer types (UInt16 goes to INT) are written with the width
+			// the binary COPY expects.
 			if (type == NpgsqlDbType.Bigint)
 				importer.Write(Convert.ChangeType(value, TypeCode.Int64), type);
+			else if (type == NpgsqlDbType.Integer)
+				importer.Write(Convert.ChangeType(value, TypeCode.Int32), type);
 			else
 				importer.Write(value, type);
 		}

@@ -571,6 +571,14 @@ namespace ZENLELIX.DB
                 query = "SELECT " + produceColumnList(columns) + " FROM " + quote(tableName) + " where TmStamp >= ANY(SELECT TmStamp FROM " + quote(tableName) + " Limit 1) Order by TmStamp Limit " + recordCount;
                 break;
 
+                case DatabaseKind.PostgreSQL:
+                query = "SELECT " + produceColumnList(columns) + " FROM " + quote(tableName) + " where " + quote(TIMESTAMP) + " >= ANY(SELECT " + quote(TIMESTAMP) + " FROM " + quote(tableName) + " Limit 1) Order by " + quote(TIMESTAMP) + " Limit " + recordCount;
+                break;
+
+                case DatabaseKind.Oracle:
+                query = "SELECT * FROM (SELECT " + produceColumnList(columns) + " FROM " + quote(tableName) + " where " + quote(TIMESTAMP) + " >= ANY(SELECT " + quote(TIMESTAMP) + " FROM " + quote(tableName) + " WHERE ROWNUM <= 1) Order by " + quote(TIMESTAMP) + ") WHERE ROWNUM <= " + recordCount;
+                break;
+
                 case DatabaseKind.SQLServer:
                 case DatabaseKind.SQLServerCompact:
                 query = "SELECT TOP (" + recordCount + ") " + produceColumnList(columns) + " FROM " + quote(tableName) + " where (TmStamp >= ANY(SELECT Top(1) TmStamp FROM " + quote(tableName) + ")) Order by TmStamp";
@@ -602,6 +610,11 @@ namespace ZENLELIX.DB
             {
                 case DatabaseKind.MySQL:
                 query = "SELECT " + produceColumnList(columns) + " FROM " + quote(tableName) + " where RecNum" + startOperand + recordNum + " Order by TmStamp, RecNum";
+                break;
+
+                case DatabaseKind.PostgreSQL:
+                case DatabaseKind.Oracle:
+                query = "SELECT " + produceColumnList(columns) + " FROM " + quote(tableName) + " where " + quote(RECNUM) + startOperand + recordNum + " Order by " + quote(TIMESTAMP) + ", " + quote(RECNUM);
                 break;
 
                 case DatabaseKind.SQLServer:
@@ -884,6 +897,13 @@ namespace ZENLELIX.DB
                 query = "SELECT lnStationName, lnTableName FROM LNDBTableMeta" +
                         " join LNDBStationMeta on LNDBTableMeta.LNDBStationMeta_stationID = LNDBStationMeta.stationID" +
                         " where dbTableName" + " = " + MyDatabase.quoteAndUnicode(dbTableName);
+                break;
+
+                case DatabaseKind.PostgreSQL:
+                case DatabaseKind.Oracle:
+                query = "SELECT " + quote("lnStationName") + ", " + quote("lnTableName") + " FROM " + quote("LNDBTableMeta") +
+                        " join " + quote("LNDBStationMeta") + " on " + quote("LNDBTableMeta") + "." + quote("LNDBStationMeta_stationID") + " = " + quote("LNDBStationMeta") + "." + quote("stationID") +
+                        " where " + quote(DBTABLE_NAME) + " = " + MyDatabase.quoteAndUnicode(dbTableName);
                 break;
             }
 

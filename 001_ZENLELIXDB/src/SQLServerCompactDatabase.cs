@@ -8,7 +8,6 @@ using System.Xml.Linq;
 using ZENLELIX.Tools;
 using System.IO;
 using System.Data.Common;
-using ZENLELIX.DB.DBSchema;
 
 namespace ZENLELIX.DB
 {
