@@ -238,7 +238,17 @@ namespace ZENLELIX.DB
 
             string serverName = "";
             string instanceName = "";
-            foreach (DataRow row in SqlDataSourceEnumerator.Instance.GetDataSources().Rows)
+            DataTable sources;
+            try
+            {
+                sources = SqlDataSourceEnumerator.Instance.GetDataSources();
+            }
+            catch (NotImplementedException)
+            {
+                // Mono has no SQL Server browser enumerator: no instances are listed.
+                return result;
+            }
+            foreach (DataRow row in sources.Rows)
             {
                 serverName = row["ServerName"].ToString();
                 instanceName = row["InstanceName"].ToString();

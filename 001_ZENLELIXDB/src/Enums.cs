@@ -58,6 +58,9 @@ namespace ZENLELIX.DB
     /// <summary>
     /// Progress of an asynchronous query; FinishedNoResults separates an empty result from one that
     /// has rows.
+    /// The upper-case and Query... names are alrera's names for the same values: a query that ran
+    /// is ready with rows to fetch (busy), a list query's last batch is finished, and an unknown or
+    /// failed query has no ID.
     /// </summary>
     public enum DBQueryStatus
     {
@@ -65,8 +68,18 @@ namespace ZENLELIX.DB
         dbQueryNoID,
         dbQueryBusy,
         dbQueryFinished,
-        dbQueryFinishedNoResults
+        dbQueryFinishedNoResults,
+        QueryError = dbQueryNoID,
+        QUERY_FAIL = dbQueryNoID,
+        QueryReady = dbQueryBusy,
+        QUERY_OK = dbQueryBusy,
+        QUERY_ONGOING = dbQueryFinished,
+        QUERY_COMPLETE = dbQueryFinishedNoResults
     }
+    /// <summary>
+    /// The upper-case and DB... names are alrera's names for the same values; the numbers are those
+    /// the native caller receives.
+    /// </summary>
     public enum DBStatus
     {
         dbSuccess,
@@ -75,7 +88,21 @@ namespace ZENLELIX.DB
         dbQueryFail,
         dbMissingHandle,
         dbUnknown,
+        DBSuccess = dbSuccess,
+        DB_REMOVED = dbSuccess,
+        DBConnected = dbConnected,
+        DB_CONNECTED = dbConnected,
+        DBNotConnected = dbNotConnected,
+        DB_NO_CONNECTION = dbNotConnected,
+        DBCouldNotDoIt = dbQueryFail,
+        DB_NOT_FOUND = dbMissingHandle,
+        DBFailed = dbUnknown,
+        DB_ERROR = dbUnknown,
     }
+    /// <summary>
+    /// The numbers are stored in XML (database_type) and sent as DBType; the other names are
+    /// alrera's names for the same kinds.
+    /// </summary>
     public enum DatabaseKind
     {
         Unsupported,
@@ -83,7 +110,15 @@ namespace ZENLELIX.DB
         SQLServer,
         SQLServerCompact,
         PostgreSQL,
-        Oracle
+        Oracle,
+        DB_MY_SQL_SERVER = MySQL,
+        SqlServerADO = SQLServer,
+        DB_MS_SQL_SERVER = SQLServer,
+        SqlServerCompact = SQLServerCompact,
+        EMBEDDED_DATABASE = SQLServerCompact,
+        PostgreSql = PostgreSQL,
+        POSTGRE_SQL = PostgreSQL,
+        ORACLE = Oracle
     }
     /// <summary>
     /// Table.HasError and Station.HasError treat None as the only state that is not an error.
@@ -137,7 +172,9 @@ namespace ZENLELIX.DB
     public enum SQLServerAuthenticationModel
     {
         WindowsAuthentication,
-        SQLServerAuthentication
+        SQLServerAuthentication,
+        WINDOWS = WindowsAuthentication,
+        SQLSERVER = SQLServerAuthentication
     }
 
 }

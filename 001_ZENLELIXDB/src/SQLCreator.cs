@@ -314,8 +314,10 @@ namespace ZENLELIX.DB
 
             // The inner query is aliased t because the timestamp constants refer to t.TmStamp. For
             // example, the MySQL result is "SELECT TmStamp, Extract(...) ... , t.`RecNum`,
-            // t.`AirTemp` FROM (inner) t".
-            return selectClause + otherColumns + " FROM (" + query + ") t";
+            // t.`AirTemp` FROM (inner) t ORDER BY ...": MySQL and MariaDB drop an ORDER BY inside a
+            // derived table, so there the outer query orders the rows again.
+            string orderBy = MyDatabase.DbKind == DatabaseKind.MySQL ? " ORDER BY t." + quote(TIMESTAMP) + ", t." + quote(RECNUM) : "";
+            return selectClause + otherColumns + " FROM (" + query + ") t" + orderBy;
         }
 
         /// <summary>

@@ -79,7 +79,7 @@ namespace alrera
                 status = DBQueryStatus.QUERY_ONGOING;
             }
 
-            var currentRecords = itemList.GetRange(numberOfRecordsRetrieved, count);
+            var currentRecords = itemList.GetRange(numberOfRecordsRetrieved, count - numberOfRecordsRetrieved);
             numberOfRecordsRetrieved += numberOfRecords;
             // reset my Tob1File
             myTob1File = null;

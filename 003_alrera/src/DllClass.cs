@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using ZENLELIX.DB;
-using ZENLELIX.DB.Logging;
 using ZENLELIX.Tools;
 using System.Xml.Linq;
 
@@ -599,10 +598,11 @@ namespace alrera
             if (stat != DBStatus.DBNotConnected)
             {
                 string tob1FileName = GetString(fileName);
-                // Output stays enabled even when DBFailed is returned because UseLogFile is false.
-                // The result reports the log-file setting, not whether the name was accepted.
+                // Output stays enabled even when DBFailed is returned because the file cannot be
+                // created (UseLogFile is false); the file name is also the connection's log file.
                 instance.OutputTob1Data = true;
                 instance.Tob1FileName = tob1FileName;
+                instance.LogFileName = tob1FileName;
                 if (instance.UseLogFile)
                 {
                     stat = DBStatus.DBSuccess;

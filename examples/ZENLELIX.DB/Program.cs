@@ -52,7 +52,7 @@ namespace ZENLELIX.DB.Example
             }
             db.InsertRecordList(table, records);
 
-            Console.WriteLine(table.DbName + " (" + kind + "), newest first:");
+            Console.WriteLine(table.DbName + " (" + db.GetSimpleName() + "), newest first:");
             foreach (DataRow row in db.GetOrderedDataSet(table.DbName, 5).Tables[0].Rows)
                 Console.WriteLine("  " + string.Join("  ", row.ItemArray));
             db.Disconnect();

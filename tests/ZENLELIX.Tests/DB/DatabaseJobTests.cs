@@ -242,7 +242,7 @@ namespace ZENLELIX.Tests.DB
                     MemoryStream stream;
                     Assert.Equal(DBQueryStatus.dbQueryBusy, query.GetTob1Data(3, out stream));
                     byte[] bytes = stream.ToArray();
-                    int headerLength = HeaderLength(bytes);
+                    int headerLength = Tob1HeaderLength(bytes);
                     Assert.Contains("\"SECONDS\",\"NANOSECONDS\",\"RECORD\",\"AirTemp\"", Encoding.UTF8.GetString(bytes, 0, headerLength));
                     Assert.Equal(3 * 16, bytes.Length - headerLength);
                     uint seconds = (uint)(Conversion.DateTimeToNanoSecondsSinceJan1990(T0.AddSeconds(1)) / 1000000000);
@@ -255,17 +255,6 @@ namespace ZENLELIX.Tests.DB
                 string fromRecord = instance.QueryCreator.GetDataFromRecNumber(table.DbName, new List<string>(), 4, true);
                 Assert.Equal(2, db.GetDataSetSQL(fromRecord).Tables[0].Rows.Count);
             }
-        }
-
-        /// <summary>
-        /// The TOB1 header is five text lines.
-        /// </summary>
-        static int HeaderLength(byte[] bytes)
-        {
-            int index = -1;
-            for (int line = 0; line < 5; line++)
-                index = Array.IndexOf(bytes, (byte)'\n', index + 1);
-            return index + 1;
         }
     }
 }

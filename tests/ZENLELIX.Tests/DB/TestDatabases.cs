@@ -98,6 +98,17 @@ namespace ZENLELIX.Tests.DB
         {
             return db.GetOrderedDataSet(table, 1000).Tables[0];
         }
+
+        /// <summary>
+        /// The TOB1 header is five text lines; the records follow.
+        /// </summary>
+        public static int Tob1HeaderLength(byte[] bytes)
+        {
+            int index = -1;
+            for (int line = 0; line < 5; line++)
+                index = Array.IndexOf(bytes, (byte)'\n', index + 1);
+            return index + 1;
+        }
     }
 
     [CollectionDefinition(TestDatabases.Collection, DisableParallelization = true)]
