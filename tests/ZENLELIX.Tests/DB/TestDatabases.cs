@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using Xunit;
 using ZENLELIX.DB;
 using ZENLELIX.Tools;
@@ -16,6 +17,19 @@ namespace ZENLELIX.Tests.DB
     public static class TestDatabases
     {
         public const string Collection = "Databases";
+
+        static TestDatabases()
+        {
+            // Without ODBCINI the DSN file is the one .ci/run writes, found above the test assembly.
+            if (Environment.GetEnvironmentVariable("ODBCINI") != null)
+                return;
+            for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
+                if (File.Exists(Path.Combine(dir.FullName, ".ci", "odbc.ini")))
+                {
+                    Environment.SetEnvironmentVariable("ODBCINI", Path.Combine(dir.FullName, ".ci", "odbc.ini"));
+                    return;
+                }
+        }
 
         static string Setting(string name, string fallback)
         {
