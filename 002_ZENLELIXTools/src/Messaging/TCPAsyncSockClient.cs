@@ -69,9 +69,9 @@ namespace ZENLELIX.Tools.Messaging
                 // Blocks the constructor until ConnectCallback signals; this happens whether or
                 // not the connect succeeded.
                 connectDone.WaitOne();
-                // Set to true even when EndConnect failed in the callback, because the callback
-                // swallows that error; Send also checks mySocket.Connected.
-                isSocketConnected = true;
+                // The callback swallows a failed EndConnect, so the socket tells whether it
+                // connected.
+                isSocketConnected = mySocket.Connected;
 
             }
             catch (Exception e)

@@ -1,5 +1,3 @@
-using ZENLELIX.Tools.IPC;
-using ZENLELIX.Tools.Utilities;
 using ZENLELIX.Tools.LoggerNet;
 
 namespace ZENLELIX.Tools.Messaging

@@ -5,6 +5,7 @@ using ZENLELIX.Tools.LoggerNet.ServerInterface;
 using ZENLELIX.Tools.Messaging;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 
 namespace ZENLELIX.Tools.Clients.Device
 {

@@ -218,6 +218,21 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
             OnDataAdviseNotification?.Invoke(this, args);
         }
 
+        protected virtual void tableDefinitionGetAck(MsgTransRespEventArgs args) { }
+        protected virtual void dataQueryAck(MsgTransRespEventArgs args) { }
+        protected virtual void dataQueryReturnRecords(MsgTransRespEventArgs args) { }
+        protected virtual void getTableDataIndexAck(MsgTransRespEventArgs args) { }
+        protected virtual void tableResizeAck(TransRespEventArgs args) { }
+        protected virtual void metaDataEnumerateNotification(MsgTransRespEventArgs args) { }
+        protected virtual void metaDataSetAck(TransRespEventArgs args) { }
+        protected virtual void metaDataGetAck(MsgTransRespEventArgs args) { }
+        protected virtual void metaDataDeleteAck(TransRespEventArgs args) { }
+        protected virtual void statisticsResetAck(TransRespEventArgs args) { }
+        protected virtual void extendedTableDefinitionGetAck(MsgTransRespEventArgs args) { }
+        protected virtual void formattedDataAdviseStartAck(MsgTransRespEventArgs args) { }
+        protected virtual void formattedDataAdviseNotification(MsgTransEventArgs args) { }
+        protected virtual void formattedDataAdviseStoppedNotification(TransRespEventArgs args) { }
+
         /// <summary>
         /// This turns a broker exception reason code into readable text and reports it through the
         /// shared error path. Unknown codes are still reported, with a generic text, and the raw
@@ -451,7 +466,7 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
         /// </summary>
         protected void TableDefinitionsStopCmd(uint transNum)
         {
-            ZenlelixMsg msg = new ZenlelixMsg((uint)LoggerNetDataBrokerMessages.TableDefinitionsStopCmd);
+            ZenlelixMsg msg = new ZenlelixMsg((uint)LoggerNetDataBrokerMessages.TableDefinitionsEnumerateStopCmd);
             msg.AppendUInt31(transNum);
             SendMsg(msg);
         }

@@ -1399,9 +1399,8 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
         #region classiclogger StatisticsCmd
         public void DumpClassicLoggerStatisticsCmd(uint transNum, char starMode)
         {
-            // This method sends the DumpOpalLoggerStatisticsCmd message type, and its
-            // acknowledgement comes back as DumpClassicLoggerStatisticsAck.
-            ZenlelixMsg msg = new ZenlelixMsg((uint)LoggerNetDeviceMessages.DumpOpalLoggerStatisticsCmd);
+            // The acknowledgement comes back as DumpClassicLoggerStatisticsAck.
+            ZenlelixMsg msg = new ZenlelixMsg((uint)LoggerNetDeviceMessages.DumpClassicLoggerStatisticsCmd);
             msg.AppendUInt31(transNum);
             // starMode is sent as a single ASCII character.
             msg.AppendAscii(starMode);
@@ -1410,9 +1409,8 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
 
         public void ChangeClassicLoggerStatCmd(uint transNum, char starMode, uint window, string value)
         {
-            // This method sends the ChangeOpalLoggerStatCmd message type, and its acknowledgement
-            // comes back as ChangeClassicLoggerStatAck.
-            ZenlelixMsg msg = new ZenlelixMsg((uint)LoggerNetDeviceMessages.ChangeOpalLoggerStatCmd);
+            // The acknowledgement comes back as ChangeClassicLoggerStatAck.
+            ZenlelixMsg msg = new ZenlelixMsg((uint)LoggerNetDeviceMessages.ChangeClassicLoggerStatCmd);
             msg.AppendUInt31(transNum);
             msg.AppendAscii(starMode);
             msg.AppendUInt31(window);
@@ -1422,18 +1420,16 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
 
         public void ResetLineTimeRemainingCmd(uint transNum)
         {
-            // This method sends ResetLineTimeRemainingCmd, and the reply is handled as
-            // ResetLinkTimeRemainingAck.
-            ZenlelixMsg msg = new ZenlelixMsg((uint)LoggerNetDeviceMessages.ResetLineTimeRemainingCmd);
+            // The reply is handled as ResetLinkTimeRemainingAck.
+            ZenlelixMsg msg = new ZenlelixMsg((uint)LoggerNetDeviceMessages.ResetLinkTimeRemainingCmd);
             msg.AppendUInt31(transNum);
             SendMsg(msg);
         }
 
         public void ClassicSendACmd(uint transNum, bool doReset)
         {
-            // This method sends the OpalSendACmd message type, and its acknowledgement comes back
-            // as ClassicSendAAck.
-            ZenlelixMsg msg = new ZenlelixMsg((uint)LoggerNetDeviceMessages.OpalSendACmd);
+            // The acknowledgement comes back as ClassicSendAAck.
+            ZenlelixMsg msg = new ZenlelixMsg((uint)LoggerNetDeviceMessages.ClassicSendACmd);
             msg.AppendUInt31(transNum);
             msg.AppendBool(doReset);
             SendMsg(msg);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ZENLELIX.Tools.LoggerNet.Enums;
-using ZENLELIX.Tools.LoggerNet.Messaging;
 using ZENLELIX.Tools.LoggerNet.Client;
 using ZENLELIX.Tools.Messaging;
 
@@ -41,7 +40,7 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
         /// <param name="args">A <see cref="TransStatusServerArgs"/> instance containing the event data.</param>
         protected virtual void logOnAck(TransStatusServerArgs args)
         {
-            base.logOnAck(this, args);
+            logOnAck(this, args);
         }
 
         /// <summary>

@@ -1,0 +1,70 @@
+using ZENLELIX.Tools.Messaging;
+
+namespace ZENLELIX.Tools.LoggerNet.Enums
+{
+    /// <summary>
+    /// Commands a client sends on its server session; each has the number of the matching ...Cmd
+    /// member of LoggerNetServerMessages.
+    /// </summary>
+    public enum LoggerNetClientMessages
+    {
+        AddDevice = (int)LoggerNetServerMessages.AddDeviceCmd,
+        AddLogMessage = (int)LoggerNetServerMessages.AddLogMessageCmd,
+        AddSubnetView = (int)LoggerNetServerMessages.AddSubnetViewCmd,
+        BatchModeStart = (int)LoggerNetServerMessages.BatchModeStartCmd,
+        BatchModeStop = (int)LoggerNetServerMessages.BatchModeStopCmd,
+        ChangeSubnetView = (int)LoggerNetServerMessages.ChangeSubnetViewCmd,
+        ClearLogFiles = (int)LoggerNetServerMessages.ClearLogFilesCmd,
+        CloneSession = (int)LoggerNetServerMessages.CloneSessionCmd,
+        CreateBackupFile = (int)LoggerNetServerMessages.CreateBackupFileCmd,
+        CreateDirectory = (int)LoggerNetServerMessages.CreateDirectoryCmd,
+        DataBrokersEnumerateStop = (int)LoggerNetServerMessages.DataBrokersEnumerateStopCmd,
+        DeleteBranch = (int)LoggerNetServerMessages.DeleteBranchCmd,
+        DescribeDeviceRelations = (int)LoggerNetServerMessages.DescribeDeviceRelationsCmd,
+        DescribeDeviceRelationsEx = (int)LoggerNetServerMessages.DescribeDeviceRelationsExCmd,
+        EnumerateCountries = (int)LoggerNetServerMessages.EnumerateCountriesCmd,
+        EnumerateNetworkMap = (int)LoggerNetServerMessages.EnumerateNetworkMapCmd,
+        EnumeratePakBusRoutersStart = (int)LoggerNetServerMessages.EnumeratePakBusRoutersStartCmd,
+        EnumeratePakBusRoutersStop = (int)LoggerNetServerMessages.EnumeratePakBusRoutersStopCmd,
+        EnumeratePakbusRouterNamesStart = (int)LoggerNetServerMessages.EnumeratePakbusRouterNamesStartCommand,
+        EnumerateSubnetViewMapStart = (int)LoggerNetServerMessages.EnumerateSubnetViewMapStartCmd,
+        EnumerateSubnetViewMapStop = (int)LoggerNetServerMessages.EnumerateSubnetViewMapStopCmd,
+        EnumerateSubnetViewsStart = (int)LoggerNetServerMessages.EnumerateSubnetViewsStartCmd,
+        EnumerateSubnetViewsStop = (int)LoggerNetServerMessages.EnumerateSubnetViewsStopCmd,
+        EnumerateTAPILinesStart = (int)LoggerNetServerMessages.EnumerateTAPILinesStartCmd,
+        EnumerateTAPILinesStop = (int)LoggerNetServerMessages.EnumerateTAPILinesStopCmd,
+        GetCurrentLocale = (int)LoggerNetServerMessages.GetCurrentLocaleCmd,
+        GetServerClock = (int)LoggerNetServerMessages.GetServerClockCmd,
+        GetSettings = (int)LoggerNetServerMessages.GetSettingsCmd,
+        ListComports = (int)LoggerNetServerMessages.ListComPortsCmd,
+        ListDirectoryFiles = (int)LoggerNetServerMessages.ListDirectoryFilesCmd,
+        ListDiscs = (int)LoggerNetServerMessages.ListDiscsCmd,
+        LockNetworkStart = (int)LoggerNetServerMessages.LockNetworkStartCmd,
+        LockNetworkStop = (int)LoggerNetServerMessages.LockNetworkStopCmd,
+        LogAdviseContinue = (int)LoggerNetServerMessages.LogAdviseContinueCmd,
+        LogAdviseStart = (int)LoggerNetServerMessages.LogAdviseStartCmd,
+        LogAdviseStop = (int)LoggerNetServerMessages.LogAdviseStopCmd,
+        LogOn = (int)LoggerNetServerMessages.LogOnCmd,
+        LogOnExStart = (int)LoggerNetServerMessages.LogonExStartCmd,
+        LogonExResponse = (int)LoggerNetServerMessages.LogonExResponse,
+        ModemChange = (int)LoggerNetServerMessages.ModemChangeCmd,
+        ModemDelete = (int)LoggerNetServerMessages.ModemDeleteCmd,
+        ModemEnumerate = (int)LoggerNetServerMessages.ModemEnumerateCmd,
+        ModemGetInformation = (int)LoggerNetServerMessages.ModemGetInformationCmd,
+        MonitorSubnetViewStart = (int)LoggerNetServerMessages.MonitorSubnetViewStartCmd,
+        MonitorSubnetViewStop = (int)LoggerNetServerMessages.MonitorSubnetViewStopCmd,
+        MoveBranch = (int)LoggerNetServerMessages.MoveBranchCmd,
+        OpenActiveDataBrokerSession = (int)LoggerNetServerMessages.OpenActiveDataBrokerSessionCmd,
+        OpenDeviceSession = (int)LoggerNetServerMessages.OpenDeviceSessionCmd,
+        OpenDeviceSessionByID = (int)LoggerNetServerMessages.OpenDeviceSessionByIdCmd,
+        OpenNamedPakbusRouterSession = (int)LoggerNetServerMessages.OpenNamedPakbusRouterSessionCommand,
+        OpenPakBusRouterSession = (int)LoggerNetServerMessages.OpenPakBusRouterSessionCmd,
+        OpenSecuritySession = (int)LoggerNetServerMessages.OpenSecuritySessionCmd,
+        RemoveSubnetView = (int)LoggerNetServerMessages.RemoveSubnetViewCmd,
+        RenameDevice = (int)LoggerNetServerMessages.RenameDeviceCmd,
+        RestoreSnapshot = (int)LoggerNetServerMessages.RestoreSnapshotCmd,
+        SetSettings = (int)LoggerNetServerMessages.SetSettingsCmd,
+        TranslateDialingString = (int)LoggerNetServerMessages.TranslateDialingStringCmd,
+        ZipLogFiles = (int)LoggerNetServerMessages.ZipLogFilesCmd
+    }
+}

@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+using ZENLELIX.Tools.Connections;
+using ZENLELIX.Tools.Messaging;
+
+namespace ZENLELIX.Tests.Messaging
+{
+    public class MessageFormatTests
+    {
+        [Fact]
+        public void EachAppendIsReadBackByItsRead_MostSignificantByteFirst()
+        {
+            var stream = new ZenlelixStream();
+            stream.AppendUInt31(0x01020304);
+            stream.AppendUInt4(uint.MaxValue);
+            stream.AppendInt4(-5);
+            stream.AppendInt8(-1234567890123L);
+            stream.AppendUInt2(0xBEEF);
+            stream.AppendBool(true);
+            stream.AppendByte(200);
+            stream.AppendAscii('Z');
+            stream.AppendAsciiString("station");
+            stream.AppendUnicodeString("Stätion");
+            stream.AppendIeee4(-2.5f);
+            stream.AppendByteArray(new byte[] { 9, 8, 7, 6 }, 3);
+            stream.AppendInt8(ZENLELIX.Tools.Conversion.DateTimeToNanoSecondsSinceJan1990(new DateTime(2020, 5, 6, 7, 8, 9, 10)));
+            stream.AppendUInt2(0xFFFE);
+
+            byte[] bytes = stream.ToArray();
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, bytes.Take(4));
+
+            var read = new ZenlelixStream(bytes);
+            Assert.Equal(0x01020304u, read.ReadUInt31());
+            Assert.Equal(uint.MaxValue, read.ReadUInt4());
+            Assert.Equal(-5, read.ReadInt4());
+            Assert.Equal(-1234567890123L, read.ReadInt8());
+            Assert.Equal((ushort)0xBEEF, read.ReadUInt2());
+            Assert.True(read.ReadBool());
+            Assert.Equal((byte)200, read.ReadByte());
+            Assert.Equal('Z', read.ReadAscii());
+            Assert.Equal("station", read.ReadAsciiString());
+            Assert.Equal("Stätion", read.ReadUnicodeString());
+            Assert.Equal(-2.5f, read.ReadIeee4());
+            Assert.Equal(new byte[] { 9, 8, 7 }, read.ReadByteArray(3));
+            Assert.Equal(new DateTime(2020, 5, 6, 7, 8, 9, 10), read.ReadZenlelixTime());
+            Assert.Equal((short)-2, read.ReadInt2());
+            Assert.Throws<System.IO.EndOfStreamException>(() => read.ReadByte());
+        }
+
+        class Recorder : IMessageHandler
+        {
+            public readonly List<string> Messages = new List<string>();
+            public readonly SemaphoreSlim Received = new SemaphoreSlim(0);
+
+            public bool HandleMessage(ZenlelixMsg msg)
+            {
+                Messages.Add(msg.MessageType + ":" + msg.ReadAsciiString());
+                Received.Release();
+                return true;
+            }
+
+            public void MessageWasNotHandled(object sender, ZenlelixMsg msg)
+            {
+            }
+
+            public void ClosedSessionNotification(object sender, ReasonEventArgs args)
+            {
+            }
+        }
+
+        [Fact]
+        public void MessagesSplitAcrossReads_AreReassembledWhole()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var connection = new TCPServerConnection("127.0.0.1", (uint)((IPEndPoint)listener.LocalEndpoint).Port);
+            var router = new Router(connection);
+            var recorder = new Recorder();
+            uint session = router.OpenSession(recorder);
+            Assert.True(connection.Open());
+
+            using (TcpClient peer = listener.AcceptTcpClient())
+            {
+                var bytes = new List<byte>();
+                foreach (string text in new[] { "first message", "second" })
+                {
+                    var msg = new ZenlelixMsg(77);
+                    msg.SessionID = session;
+                    msg.AppendAsciiString(text);
+                    bytes.AddRange(msg.GetSendableMessage());
+                }
+                NetworkStream stream = peer.GetStream();
+                foreach (int[] piece in new[] { new[] { 0, 2 }, new[] { 2, 19 }, new[] { 21, bytes.Count - 21 } })
+                {
+                    stream.Write(bytes.ToArray(), piece[0], piece[1]);
+                    stream.Flush();
+                    Thread.Sleep(100);
+                }
+
+                Assert.True(recorder.Received.Wait(TimeSpan.FromSeconds(5)));
+                Assert.True(recorder.Received.Wait(TimeSpan.FromSeconds(5)));
+                Assert.Equal(new[] { "77:first message", "77:second" }, recorder.Messages);
+            }
+            connection.Close();
+            listener.Stop();
+        }
+    }
+}
