@@ -84,6 +84,7 @@ namespace ZENLELIX.Tools
         ALERT2ConcentrationStation = 70,
         Granite9 = 71,
         Granite6 = 72,
-        Granite10 = 73
+        Granite10 = 73,
+        LN_LINEGET_32_CHANNEL_NODE = 74
     }
 }

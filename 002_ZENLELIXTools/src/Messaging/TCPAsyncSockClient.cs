@@ -208,10 +208,10 @@ namespace ZENLELIX.Tools.Messaging
         {
             if (mySocket.Connected && isSocketConnected)
             {
+                sendDone.Reset();
                 mySocket.BeginSend(theBytesToSend, 0, theBytesToSend.Length, 0, SendCallback, mySocket);
                 // Send is synchronous from the caller's view: it blocks until SendCallback
-                // signals. sendDone is never reset here, so after the first send it stays
-                // signalled and later waits return at once.
+                // signals.
                 sendDone.WaitOne();
             }
         }

@@ -174,10 +174,9 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
                     {
                         return null;
                     }
-                    // Each ancestor passed on the way up is copied with CopyBranch at its index in
-                    // the full device list.
-                    _deviceList.CopyBranch(_deviceList.IndexOf(parent));
                 }
+                // The branch of the rootType ancestor (or of the device itself) is copied.
+                frankenstein = _deviceList.CopyBranch(_deviceList.IndexOf(parent));
             }
             else
             {

@@ -97,7 +97,6 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
         public new void Insert(int index, NetMapDevice netMapDevice)
         {
             base.Insert(index, netMapDevice);
-            base.Add(netMapDevice);
             try
             {
                 _serverIDList.Add(netMapDevice.ID, netMapDevice);
@@ -271,14 +270,14 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
                         NetMapDevice parent = GetDevice(anchorDevice.ParentName);
                         if (parent != null)
                         {
-                            if (!roomForDevice(anchorDevice.ID, anchorDevice.DeviceType))
+                            if (!roomForDevice(parent.ID, deviceType))
                             {
                                 rsp = LoggerNetResponse.UnableToAttach;
                             }
                         }
                         break;
                     case LoggerNetAnchorCode.AsLastChild:
-                        if (!roomForDevice(anchorDevice.ID, anchorDevice.DeviceType))
+                        if (!roomForDevice(anchorDevice.ID, deviceType))
                         {
                             rsp = LoggerNetResponse.UnableToAttach;
                         }
@@ -485,7 +484,7 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
 
         public NetMapDevice GetDeviceParent(NetMapDevice device)
         {
-            return GetDeviceParent(device.ParentID);
+            return GetDevice(device.ParentID);
         }
 
         /// <summary>
@@ -600,7 +599,7 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
                     char charNum = stationName[3];
                     var validInt = new Regex("[^1-9]");
 
-                    if (validInt.IsMatch(charNum.ToString()))
+                    if (!validInt.IsMatch(charNum.ToString()))
                     {
                         return false;
                     }
@@ -802,7 +801,7 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
             {
                 var device = branch[i];
 
-                Insert(deviceIndex + i, device);
+                Insert(deviceIndex + 1 + i, device);
             }
         }
 
@@ -841,14 +840,15 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
             {
                 int numAttachedMatches = 0;
 
-                // The allowed child slots are looked up for the device type that is passed in.
-                SupportedDevice supportedChildren = _owner.MyDeviceRelationMap.GetChildDeviceList(deviceType);
-                roomForDevice = true;
+                // The allowed child slots are looked up for the anchor's device type; the device
+                // type that is passed in needs a slot that holds it.
+                SupportedDevice supportedChildren = _owner.MyDeviceRelationMap.GetChildDeviceList(anchorDevice.DeviceType);
                 foreach (List<ChildDevice> slot in supportedChildren.Slot)
                 { 
-                    ChildDevice childFound = slot.Find(dev => this.Equals(this));
+                    ChildDevice childFound = slot.Find(dev => dev.DevType == deviceType);
                     if (childFound != null)
                     {
+                        roomForDevice = true;
                         if (childFound.NumAllowed < Int32.MaxValue)
                         {
                             foreach (NetMapDevice subTreeDevice in GetSubTree(anchorDevice.ID, anchorDevice.DeviceType))
@@ -863,10 +863,6 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
                                 roomForDevice = false;
                             }
                         }
-                    }
-                    else
-                    {
-                        roomForDevice = false;
                     }
                 }
             }

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
 using ZENLELIX.Tools.LoggerNet;
-using ZENLELIX.Tools.LoggerNet.DataConnect;
 
 using ZENLELIX.Tools.Messaging;
-using ZENLELIX.Tools.Utilities;
 using ZENLELIX.Tools.TableData;
 using ZENLELIX.Tools.Clients.NetworkMap;
 using ZENLELIX.Tools.Clients.DataCollection;

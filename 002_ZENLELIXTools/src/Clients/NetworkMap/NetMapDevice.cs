@@ -1,0 +1,32 @@
+using ZENLELIX.Tools.LoggerNet.ServerInterface;
+
+namespace ZENLELIX.Tools.Clients.NetworkMap
+{
+    /// <summary>
+    /// A device of the network map with its place in the tree: its parent and its children.
+    /// </summary>
+    public class NetMapDevice : DeviceBase
+    {
+        public NetMapDevice(LoggerNetBase serverBase, uint devObjID, LgrNetDeviceType devType)
+            : base(serverBase, devObjID, devType)
+        {
+            ParentName = "";
+            ChildList = new NetMapDeviceList(null);
+        }
+
+        public uint ParentID { get; set; }
+
+        public string ParentName { get; set; }
+
+        public NetMapDeviceList ChildList { get; private set; }
+
+        /// <summary>
+        /// True once the server has reported the device in its network map.
+        /// </summary>
+        public bool InServer { get; set; }
+
+        public bool Expanded { get; set; }
+
+        public bool UpToDate { get; set; }
+    }
+}
