@@ -13,12 +13,12 @@ namespace ZENLELIX.Tools.Messaging
     public class TCPAsyncSockClient
     {
         /// <summary>
-        /// These wait handles are static, so every instance shares them; two clients connecting,
-        /// sending or receiving at the same time can release each other's waits.
+        /// Each instance has its own wait handles, so clients connecting, sending or receiving at
+        /// the same time do not release each other's waits.
         /// </summary>
-        static ManualResetEvent connectDone = new ManualResetEvent(false);
-        static ManualResetEvent sendDone = new ManualResetEvent(false);
-        static ManualResetEvent receiveDone = new ManualResetEvent(false);
+        ManualResetEvent connectDone = new ManualResetEvent(false);
+        ManualResetEvent sendDone = new ManualResetEvent(false);
+        ManualResetEvent receiveDone = new ManualResetEvent(false);
         Socket mySocket = null;
         volatile bool Listening;
         Thread ListenThread;
