@@ -13,12 +13,12 @@ namespace ZENLELIX.Tools.Messaging
     public class TCPAsyncSockClient
     {
         /// <summary>
-        /// These wait handles are static, so every instance shares them; two clients connecting,
-        /// sending or receiving at the same time can release each other's waits.
+        /// Each instance has its own wait handles, so clients connecting, sending or receiving at
+        /// the same time do not release each other's waits.
         /// </summary>
-        static ManualResetEvent connectDone = new ManualResetEvent(false);
-        static ManualResetEvent sendDone = new ManualResetEvent(false);
-        static ManualResetEvent receiveDone = new ManualResetEvent(false);
+        ManualResetEvent connectDone = new ManualResetEvent(false);
+        ManualResetEvent sendDone = new ManualResetEvent(false);
+        ManualResetEvent receiveDone = new ManualResetEvent(false);
         Socket mySocket = null;
         volatile bool Listening;
         Thread ListenThread;
@@ -69,9 +69,9 @@ namespace ZENLELIX.Tools.Messaging
                 // Blocks the constructor until ConnectCallback signals; this happens whether or
                 // not the connect succeeded.
                 connectDone.WaitOne();
-                // Set to true even when EndConnect failed in the callback, because the callback
-                // swallows that error; Send also checks mySocket.Connected.
-                isSocketConnected = true;
+                // The callback swallows a failed EndConnect, so the socket tells whether it
+                // connected.
+                isSocketConnected = mySocket.Connected;
 
             }
             catch (Exception e)
@@ -208,10 +208,10 @@ namespace ZENLELIX.Tools.Messaging
         {
             if (mySocket.Connected && isSocketConnected)
             {
+                sendDone.Reset();
                 mySocket.BeginSend(theBytesToSend, 0, theBytesToSend.Length, 0, SendCallback, mySocket);
                 // Send is synchronous from the caller's view: it blocks until SendCallback
-                // signals. sendDone is never reset here, so after the first send it stays
-                // signalled and later waits return at once.
+                // signals.
                 sendDone.WaitOne();
             }
         }
