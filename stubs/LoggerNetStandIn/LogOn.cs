@@ -27,6 +27,7 @@ namespace LoggerNetStandIn
             string account = msg.ReadUnicodeString();
             string password = msg.ReadAsciiString();
             session.LoggedOn = account == Setting("account", "admin") && password == Setting("password", "");
+            logTransaction(session.LoggedOn ? "{0} logged on" : "log-on of {0} refused", account);
 
             ZenlelixMsg reply = NewMessage(LoggerNetServerMessages.LogOnAck);
             reply.AppendUInt4(transNum);

@@ -285,6 +285,7 @@ namespace LoggerNetStandIn
             else
             {
                 networkMap.Insert(index, new MapDevice { Id = ++lastDeviceId, Type = type, Name = name, Level = level });
+                logTransaction("device {0} ({1}) added", name, type);
             }
             acknowledge(session, LoggerNetServerMessages.AddDeviceAck, transNum, (uint)response);
             if (response == LoggerNetResponse.TransactionSucceeded)
@@ -316,6 +317,7 @@ namespace LoggerNetStandIn
             }
             else
             {
+                logTransaction("device {0} renamed to {1}", networkMap[index].Name, newName);
                 networkMap[index].Name = newName;
             }
             acknowledge(session, LoggerNetServerMessages.RenameDeviceAck, transNum, (uint)response);
@@ -348,6 +350,7 @@ namespace LoggerNetStandIn
             {
                 List<MapDevice> branch = networkMap.GetRange(index, branchEnd(index) - index + 1);
                 networkMap.RemoveRange(index, branch.Count);
+                logTransaction("branch of device {0} deleted", branch[0].Name);
                 foreach (Session deviceSession in AllSessions.Where(s => branch.Any(d => d.Id == s.DeviceId)))
                 {
                     deviceSession.Connection.Sessions.Remove(deviceSession.Number);
@@ -412,6 +415,7 @@ namespace LoggerNetStandIn
                     uint oldLevel = branch[0].Level;
                     branch.ForEach(d => d.Level = d.Level - oldLevel + level);
                     networkMap.InsertRange(newIndex, branch);
+                    logTransaction("branch of device {0} moved to {1}", branch[0].Name, anchorName);
                 }
             }
             acknowledge(session, LoggerNetServerMessages.MoveBranchAck, transNum, response);
@@ -460,6 +464,7 @@ namespace LoggerNetStandIn
                 return;
             }
             deviceSession.DeviceId = networkMap[index].Id;
+            logCommunication("{0}: device session opened", networkMap[index].Name);
             session.Connection.Sessions[deviceSession.Number] = deviceSession;
             ZenlelixMsg level = NewMessage(LoggerNetDeviceMessages.AnnounceAccessLevel);
             level.AppendUInt4((uint)SecurityIntAccessLevels.Administrator);

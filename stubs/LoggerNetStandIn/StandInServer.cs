@@ -209,6 +209,7 @@ namespace LoggerNetStandIn
                 session = new Session { Connection = connection, Number = msg.SessionID };
                 connection.Sessions.Add(msg.SessionID, session);
             }
+            logDeviceMessage(session, msg);
 
             MethodInfo handler;
             if (!handlers.TryGetValue(msg.MessageType, out handler))

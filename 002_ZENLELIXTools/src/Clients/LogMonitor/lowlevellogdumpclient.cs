@@ -23,6 +23,7 @@ namespace ZENLELIX.Tools.Clients.LogMonitor
         public LowLevelMonClient(NetMapDevice theDevice)
         {
             myDevice = theDevice;
+            myDevice.OnLowLevelLogAdviseNotification += Device_OnLowLevelLogAdviseNotification;
         }
 
         #region commands
@@ -58,8 +59,6 @@ namespace ZENLELIX.Tools.Clients.LogMonitor
                 // Each record carries its own length prefix, and exactly that many bytes are read
                 // for it.
                 logRecLen = (int)args.msg.ReadUInt31();
-                // This handler is not attached to any event in the constructor, so no notification
-                // reaches it.
                 logRecords.Add(args.msg.ReadByteArray(logRecLen));
             }
 

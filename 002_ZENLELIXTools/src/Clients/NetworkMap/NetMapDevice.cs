@@ -1,4 +1,6 @@
+using System;
 using ZENLELIX.Tools.LoggerNet.ServerInterface;
+using ZENLELIX.Tools.Messaging;
 
 namespace ZENLELIX.Tools.Clients.NetworkMap
 {
@@ -28,5 +30,15 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
         public bool Expanded { get; set; }
 
         public bool UpToDate { get; set; }
+
+        /// <summary>
+        /// Raised with each low-level log notification of this device's session.
+        /// </summary>
+        public event EventHandler<MsgTransEventArgs> OnLowLevelLogAdviseNotification;
+
+        protected override void lowLevelLogAdviseNotification(MsgTransEventArgs args)
+        {
+            OnLowLevelLogAdviseNotification?.Invoke(this, args);
+        }
     }
 }

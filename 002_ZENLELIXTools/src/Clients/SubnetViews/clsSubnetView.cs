@@ -249,4 +249,54 @@ namespace ZENLELIX.Tools.Clients.SubnetViews
             theXML = inputXML;
         }
     }
+    /// <summary>
+    /// A device of a subnet view's map, as the map notification lists it
+    /// </summary>
+    public class SubnetDevice
+    {
+        /// <summary>
+        /// Device type (LgrNetDeviceType)
+        /// </summary>
+        public uint Type;
+
+        /// <summary>
+        /// Device ID in the network map
+        /// </summary>
+        public uint ID;
+
+        /// <summary>
+        /// Device name
+        /// </summary>
+        public string Name;
+
+        /// <summary>
+        /// Depth of the device in the subnet
+        /// </summary>
+        public uint Level;
+    }
+    /// <summary>
+    /// The devices of a subnet view, in map order
+    /// </summary>
+    public class Subnet
+    {
+        /// <summary>
+        /// Devices of the subnet
+        /// </summary>
+        public System.Collections.Generic.List<SubnetDevice> Devices = new System.Collections.Generic.List<SubnetDevice>();
+
+        /// <summary>
+        /// True once the map was received from the server
+        /// </summary>
+        public bool Map;
+    }
+    /// <summary>
+    /// Event arg class for the subnet view mapper
+    /// </summary>
+    public class SubnetEventArgs : System.EventArgs
+    {
+        /// <summary>
+        /// Contains the subnet that was mapped
+        /// </summary>
+        public Subnet theSubnet { get; set; }
+    }
 }

@@ -1,0 +1,174 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Threading;
+using Xunit;
+using ZENLELIX.Tools;
+using ZENLELIX.Tools.Clients.LogMonitor;
+using ZENLELIX.Tools.Clients.NetworkMap;
+using ZENLELIX.Tools.LoggerNet.ServerInterface;
+using ZENLELIX.Tools.Messaging;
+
+namespace ZENLELIX.Tests.LogMonitor
+{
+    [Collection("StandIn")]
+    public class LogMonitorTests
+    {
+        readonly BlockingCollection<LogRecordsEventArgs> records = new BlockingCollection<LogRecordsEventArgs>();
+
+        /// <summary>
+        /// Runs the job as a caller with a SynchronizationContext (as a GUI has) that builds and
+        /// connects a monitor collecting the records it raises.
+        /// </summary>
+        void AsCaller(Action<LogMonClient> job)
+        {
+            SynchronizationContext callersContext = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            var monitor = new LogMonClient(new LoggerNetBase());
+            try
+            {
+                monitor.OnTranLogRecords += (sender, e) => records.Add(e);
+                monitor.ConnectToServerViaTCP();
+                job(monitor);
+            }
+            finally
+            {
+                monitor.myLNBase.Dispose();
+                SynchronizationContext.SetSynchronizationContext(callersContext);
+            }
+        }
+
+        static T Next<T>(BlockingCollection<T> queue)
+        {
+            T item;
+            Assert.True(queue.TryTake(out item, StandInFixture.Timeout), "Timed out waiting for the server.");
+            return item;
+        }
+
+        /// <summary>
+        /// Takes records until one matches; the records up to it are returned.
+        /// </summary>
+        string[] RecordsUntil(Func<string, bool> match)
+        {
+            var seen = new System.Collections.Generic.List<string>();
+            while (!seen.Any(match))
+            {
+                LogRecordsEventArgs e = Next(records);
+                Assert.Equal(e.NumRecords, (uint)e.LogRecords.Length);
+                Assert.All(e.LogStamps, stamp => Assert.True(Math.Abs((DateTime.Now - stamp).TotalMinutes) < 1));
+                seen.AddRange(e.LogRecords);
+            }
+            return seen.ToArray();
+        }
+
+        static NetworkMapClient ConnectedMapClient()
+        {
+            var client = new NetworkMapClient(new LoggerNetBase());
+            client.ConnectToServer();
+            SpinWait.SpinUntil(() => client.MyDeviceRelationMap != null, StandInFixture.Timeout);
+            return client;
+        }
+
+        [Fact]
+        public void TransactionLogMonitor_SendsRecentRecordsThenNewOnes_UntilStopped() => AsCaller(monitor =>
+        {
+            monitor.StartTransLogMonitor(10);
+            Assert.Contains(StandInFixture.Account + " logged on", RecordsUntil(r => r.EndsWith("logged on")));
+
+            using (NetworkMapClient client = ConnectedMapClient())
+            {
+                Assert.True(client.RenameDevice("CR10X_1", "CR10X_Log"));
+                RecordsUntil(r => r == "device CR10X_1 renamed to CR10X_Log");
+
+                monitor.StopTransLogMonitor();
+                Thread.Sleep(300);
+                while (records.TryTake(out _))
+                {
+                }
+                Assert.True(client.RenameDevice("CR10X_Log", "CR10X_1"));
+                Thread.Sleep(500);
+                Assert.Empty(records);
+                client.MyLoggerNetBase.Dispose();
+            }
+        });
+
+        [Fact]
+        public void CommLogMonitor_SendsTheDeviceTraffic() => AsCaller(monitor =>
+        {
+            using (NetworkMapClient client = ConnectedMapClient())
+            {
+                monitor.StartCommLogMonitor(100);
+                RecordsUntil(r => r == "CR800_1: device session opened");
+
+                client.DeviceList.GetDevice("CR800_1").ClockCheckCmd(client.GetTransNum());
+                RecordsUntil(r => r == "CR800_1: ClockCheckCmd");
+                monitor.StopCommLogMonitor();
+                client.MyLoggerNetBase.Dispose();
+            }
+        });
+
+        [Fact]
+        public void LowLevelLogMonitor_SendsTheMessagesOfTheDevice()
+        {
+            using (NetworkMapClient client = ConnectedMapClient())
+            {
+                NetMapDevice device = client.DeviceList.GetDevice("PakBusPort_1");
+                var lowLevel = new LowLevelMonClient(device);
+                var received = new BlockingCollection<LowLevelRecordsEventArgs>();
+                lowLevel.OnLowLevelRecords += (sender, e) => received.Add(e);
+
+                device.ClockCheckCmd(client.GetTransNum());
+                device.ManualPollCmd(client.GetTransNum(), true);
+                lowLevel.StartLowLevelLogMonitor(2);
+                LowLevelRecordsEventArgs first = Next(received);
+                Assert.Equal(2u, first.NumRecords);
+                Assert.Equal(new[] { true, true }, first.ServerIncoming);
+                Assert.Equal(new uint[] { (uint)LoggerNetDeviceMessages.ClockCheckCmd, (uint)LoggerNetDeviceMessages.ManualPollCmd },
+                    first.LogBytes.Select(bytes => new ZenlelixMsg(bytes).MessageType));
+                Assert.Equal(device.SessionNumber, new ZenlelixMsg(first.LogBytes[0]).SessionID);
+
+                device.ClockCheckStopCmd(client.GetTransNum());
+                LowLevelRecordsEventArgs next = Next(received);
+                Assert.Equal((uint)LoggerNetDeviceMessages.ClockCheckStopCmd, new ZenlelixMsg(next.LogBytes.Single()).MessageType);
+
+                lowLevel.StopLowLevelLogMonitor();
+                Thread.Sleep(200);
+                device.ClockCheckCmd(client.GetTransNum());
+                Thread.Sleep(500);
+                Assert.Empty(received);
+                client.MyLoggerNetBase.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// A notification handled on the thread that built the monitor is raised at once; each
+        /// record is a time stamp and a text, after the transaction, a flag and the count.
+        /// </summary>
+        [Fact]
+        public void NotificationOnTheCallersThread_IsDecodedAndRaisedDirectly()
+        {
+            var monitor = new LogMonClient(new LoggerNetBase());
+            monitor.OnTranLogRecords += (sender, e) => records.Add(e);
+            monitor.ConnectToServerViaTCP();
+            var stamp = new DateTime(2024, 5, 6, 7, 8, 9);
+            var msg = new ZenlelixMsg((uint)LoggerNetServerMessages.LogAdviseNotification);
+            msg.AppendUInt4(monitor.myLNBase.GetTransNum());
+            msg.AppendBool(true);
+            msg.AppendUInt4(2);
+            foreach (string text in new[] { "first", "" })
+            {
+                msg.AppendInt8(Conversion.DateTimeToNanoSecondsSinceJan1990(stamp));
+                msg.AppendAsciiString(text);
+            }
+            msg = new ZenlelixMsg(msg.GetSendableMessage());
+
+            Assert.True(monitor.myLNBase.HandleMessage(msg));
+            LogRecordsEventArgs e;
+            Assert.True(records.TryTake(out e));
+            Assert.Equal(2u, e.NumRecords);
+            Assert.Equal(new[] { "first", "" }, e.LogRecords);
+            Assert.Equal(new[] { stamp, stamp }, e.LogStamps);
+            monitor.myLNBase.Dispose();
+        }
+    }
+}
