@@ -100,8 +100,8 @@ namespace ZENLELIX.Tests.LogMonitor
                 monitor.StartCommLogMonitor(100);
                 RecordsUntil(r => r == "CR800_1: device session opened");
 
-                client.DeviceList.GetDevice("CR800_1").ClockCheckCmd(client.GetTransNum());
-                RecordsUntil(r => r == "CR800_1: ClockCheckCmd");
+                client.DeviceList.GetDevice("CR800_1").TerminalEmulationStartCmd(client.GetTransNum(), 9600);
+                RecordsUntil(r => r == "CR800_1: TerminalEmulationStartCmd");
                 monitor.StopCommLogMonitor();
                 client.MyLoggerNetBase.Dispose();
             }
@@ -117,23 +117,27 @@ namespace ZENLELIX.Tests.LogMonitor
                 var received = new BlockingCollection<LowLevelRecordsEventArgs>();
                 lowLevel.OnLowLevelRecords += (sender, e) => received.Add(e);
 
-                device.ClockCheckCmd(client.GetTransNum());
-                device.ManualPollCmd(client.GetTransNum(), true);
+                uint transNum = client.GetTransNum();
+                device.TerminalEmulationStartCmd(transNum, 9600);
+                device.TerminalEmulationSendCmd(transNum, "AT\r");
                 lowLevel.StartLowLevelLogMonitor(2);
                 LowLevelRecordsEventArgs first = Next(received);
                 Assert.Equal(2u, first.NumRecords);
                 Assert.Equal(new[] { true, true }, first.ServerIncoming);
-                Assert.Equal(new uint[] { (uint)LoggerNetDeviceMessages.ClockCheckCmd, (uint)LoggerNetDeviceMessages.ManualPollCmd },
-                    first.LogBytes.Select(bytes => new ZenlelixMsg(bytes).MessageType));
-                Assert.Equal(device.SessionNumber, new ZenlelixMsg(first.LogBytes[0]).SessionID);
+                var sent = new ZenlelixMsg(first.LogBytes[1]);
+                Assert.Equal((uint)LoggerNetDeviceMessages.TerminalEmulationStartCmd, new ZenlelixMsg(first.LogBytes[0]).MessageType);
+                Assert.Equal((uint)LoggerNetDeviceMessages.TerminalEmulationSendCmd, sent.MessageType);
+                Assert.Equal(device.SessionNumber, sent.SessionID);
+                Assert.Equal(transNum, sent.ReadUInt31());
+                Assert.Equal("AT\r", sent.ReadAsciiString());
 
-                device.ClockCheckStopCmd(client.GetTransNum());
+                device.TerminalEmulationStopCmd(transNum);
                 LowLevelRecordsEventArgs next = Next(received);
-                Assert.Equal((uint)LoggerNetDeviceMessages.ClockCheckStopCmd, new ZenlelixMsg(next.LogBytes.Single()).MessageType);
+                Assert.Equal((uint)LoggerNetDeviceMessages.TerminalEmulationStopCmd, new ZenlelixMsg(next.LogBytes.Single()).MessageType);
 
                 lowLevel.StopLowLevelLogMonitor();
                 Thread.Sleep(200);
-                device.ClockCheckCmd(client.GetTransNum());
+                device.TerminalEmulationStopCmd(transNum);
                 Thread.Sleep(500);
                 Assert.Empty(received);
                 client.MyLoggerNetBase.Dispose();
