@@ -398,9 +398,6 @@ namespace ZENLELIX.Tools.Clients.Station
             {
                 case ClockCheckResponse.WasChecked:
                 case ClockCheckResponse.WasSet:
-                    // Unlike clockCheckAck, the reader is moved to the body before the two clock
-                    // values are read.
-                    args.msg.SetPositionToBody();
                     deviceLocalSeconds = args.msg.ReadInt8();
                     deviceOffset = args.msg.ReadInt8();
                     break;
@@ -888,7 +885,10 @@ namespace ZENLELIX.Tools.Clients.Station
                 {
                     // The delete command goes to the server while the local entry is dropped at
                     // once, so the area is gone from CollectAreas before any deleted notification
-                    // arrives.
+                    // arrives. That notification then finds no area, so the parent is unlinked
+                    // here and can be cloned again.
+                    ca.parentArea.cloneArea = null;
+                    ca.parentArea.cloneTransNum = 0;
                     DeleteCollectArea(ca.areaName);
                     CollectAreas.RemoveAt(i);
                 }
