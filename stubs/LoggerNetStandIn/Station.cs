@@ -164,6 +164,7 @@ namespace LoggerNetStandIn
                 new StationTable
                 {
                     Name = "Public",
+                    Size = 1,
                     Columns = new List<StationColumn>
                     {
                         new StationColumn { Name = "BattV", Type = ZenlelixType.Ieee4, Units = "Volts" },
@@ -358,10 +359,16 @@ namespace LoggerNetStandIn
             return true;
         }
 
+        /// <summary>
+        /// Every second: each station makes its records and its data broker advises them.
+        /// </summary>
         void makeRecords()
         {
             foreach (Station station in stations.Values)
+            {
                 station.MakeRecords();
+                adviseRecords(station);
+            }
         }
 
         IEnumerable<Session> sessionsOf(Station station)
