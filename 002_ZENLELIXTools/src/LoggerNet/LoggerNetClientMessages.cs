@@ -55,6 +55,7 @@ namespace ZENLELIX.Tools.LoggerNet.Enums
         MonitorSubnetViewStop = (int)LoggerNetServerMessages.MonitorSubnetViewStopCmd,
         MoveBranch = (int)LoggerNetServerMessages.MoveBranchCmd,
         OpenActiveDataBrokerSession = (int)LoggerNetServerMessages.OpenActiveDataBrokerSessionCmd,
+        OpenDataBrokerSession = (int)LoggerNetServerMessages.OpenDataBrokerSessionCmd,
         OpenDeviceSession = (int)LoggerNetServerMessages.OpenDeviceSessionCmd,
         OpenDeviceSessionByID = (int)LoggerNetServerMessages.OpenDeviceSessionByIdCmd,
         OpenNamedPakbusRouterSession = (int)LoggerNetServerMessages.OpenNamedPakbusRouterSessionCommand,

@@ -1054,7 +1054,7 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
         /// <param name="newSessionNum">New session's number</param>
         public void OpenDataBrokerSessionCmd(uint transNum, uint brokerID, uint newSessionNum)
         {
-            ZenlelixMsg msg = new ZenlelixMsg((int)LoggerNetClientMessages.OpenActiveDataBrokerSession);
+            ZenlelixMsg msg = new ZenlelixMsg((int)LoggerNetClientMessages.OpenDataBrokerSession);
             msg.AppendUInt31(transNum);
             msg.AppendUInt31(brokerID);
             msg.AppendUInt31(newSessionNum);
