@@ -95,7 +95,7 @@ namespace ZENLELIX.Tools.LoggerNet.Client
         /// first; otherwise it connects over TCP to the host and port of the settings and queries
         /// the server. The log-on answer arrives in logOnAck.
         /// </summary>
-        public void ConnectToServer()
+        public virtual void ConnectToServer()
         {
             if (IsConnected)
             {
