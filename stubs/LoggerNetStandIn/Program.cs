@@ -2,7 +2,7 @@
 // NetworkMapClient, DeviceBase, DataBrokerBase...) talk to. That server commands real devices and
 // is not available here; this console program listens on loopback and answers the clients'
 // commands from a small in-memory state. Start: mono LoggerNetStandIn.exe <port> [name=value ...]
-// (port 0 takes a free port; settings: account, password). It prints "listening on <port>" once
+// (port 0 takes a free port; settings: account, password, comports). It prints "listening on <port>" once
 // ready, then one line per message it receives.
 using System;
 using System.Collections.Generic;
