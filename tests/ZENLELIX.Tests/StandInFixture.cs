@@ -56,6 +56,27 @@ namespace ZENLELIX.Tests
 
         public int Port { get; private set; }
 
+        /// <summary>
+        /// Waits for a condition on state that the client's reader thread changes.
+        /// </summary>
+        public static void WaitFor(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (watch.Elapsed < Timeout)
+            {
+                try
+                {
+                    if (condition())
+                        return;
+                }
+                catch (InvalidOperationException)
+                {
+                }
+                Thread.Sleep(20);
+            }
+            Assert.Fail("Timed out waiting for the server.");
+        }
+
         public void Dispose()
         {
             process.Kill();

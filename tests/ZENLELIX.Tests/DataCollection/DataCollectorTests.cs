@@ -10,6 +10,7 @@ using ZENLELIX.Tools.Clients.Station;
 using ZENLELIX.Tools.LoggerNet;
 using ZENLELIX.Tools.Messaging;
 using ZENLELIX.Tools.TableData;
+using static ZENLELIX.Tests.StandInFixture;
 
 namespace ZENLELIX.Tests.DataCollection
 {

@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
-using System.Threading;
 using Xunit;
 using ZENLELIX.Tools;
 using ZENLELIX.Tools.Clients.NetworkMap;
 using ZENLELIX.Tools.LoggerNet.ServerInterface;
 using ZENLELIX.Tools.Messaging;
+using static ZENLELIX.Tests.StandInFixture;
 
 namespace ZENLELIX.Tests.NetworkMap
 {
@@ -29,27 +28,6 @@ namespace ZENLELIX.Tests.NetworkMap
         {
             client.Dispose();
             client.MyLoggerNetBase.Dispose();
-        }
-
-        /// <summary>
-        /// Waits for a condition on state that the client's reader thread changes.
-        /// </summary>
-        static void WaitFor(Func<bool> condition)
-        {
-            var watch = Stopwatch.StartNew();
-            while (watch.Elapsed < StandInFixture.Timeout)
-            {
-                try
-                {
-                    if (condition())
-                        return;
-                }
-                catch (InvalidOperationException)
-                {
-                }
-                Thread.Sleep(20);
-            }
-            Assert.Fail("Timed out waiting for the server.");
         }
 
         /// <summary>

@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Threading;
 using Xunit;
 using ZENLELIX.Tools.Clients.NetworkMap;
 using ZENLELIX.Tools.Clients.Station;
 using ZENLELIX.Tools.LoggerNet.ServerInterface;
+using static ZENLELIX.Tests.StandInFixture;
 
 namespace ZENLELIX.Tests.Stations
 {
@@ -35,27 +34,6 @@ namespace ZENLELIX.Tests.Stations
             var station = (StationDevice)Client.DeviceList.GetDevice(name);
             station.OnError += (sender, e) => { lock (Errors) Errors.Add(e.reason); };
             return station;
-        }
-
-        /// <summary>
-        /// Waits for a condition on state that the client's reader thread changes.
-        /// </summary>
-        protected static void WaitFor(Func<bool> condition)
-        {
-            var watch = Stopwatch.StartNew();
-            while (watch.Elapsed < StandInFixture.Timeout)
-            {
-                try
-                {
-                    if (condition())
-                        return;
-                }
-                catch (InvalidOperationException)
-                {
-                }
-                Thread.Sleep(20);
-            }
-            Assert.Fail("Timed out waiting for the server.");
         }
 
         /// <summary>

@@ -8,6 +8,7 @@ using ZENLELIX.Tools.Clients.Station;
 using ZENLELIX.Tools.LoggerNet;
 using ZENLELIX.Tools.LoggerNet.DeviceStructs;
 using ZENLELIX.Tools.Messaging;
+using static ZENLELIX.Tests.StandInFixture;
 
 namespace ZENLELIX.Tests.Stations
 {
