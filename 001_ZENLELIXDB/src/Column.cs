@@ -1,6 +1,9 @@
 using System;
 using ZENLELIX.Tools.LoggerNet;
 using System.Data;
+using System.Data.SqlServerCe;
+using Oracle.ManagedDataAccess.Client;
+using Npgsql;
 
 namespace ZENLELIX.DB
 {

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 
 using ZENLELIX.Tools;
 using System.Data.Common;
+using System.Data.SqlServerCe;
 
 namespace ZENLELIX.DB
 {

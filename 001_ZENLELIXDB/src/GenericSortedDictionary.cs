@@ -32,12 +32,6 @@ namespace ZENLELIX.DB
         public TValue this[TKey key]
         {
             get { return dictionary[key]; }
-            set
-            {
-                if (!dictionary.ContainsKey(key))
-                    InsertKey(key);
-                dictionary[key] = value;
-            }
         }
 
         public void Add(TKey key, TValue value)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Odbc;
 using System.Data.OleDb;
+using System.Data.SqlServerCe;
 using System.Globalization;
 using System.Linq;
 using ZENLELIX;

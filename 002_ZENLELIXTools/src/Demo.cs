@@ -141,18 +141,9 @@ namespace ZENLELIX.Tools
 
 				if (getCoraStringForProduct(productGUID, out coraString))
 				{
-					XElement element;
-					try
-					{
-						coraString = BlowFish.Instance.DecryptPassword(coraString);
-						element = XElement.Parse(coraString);
-					}
-					catch
-					{
-						// A stored value that does not decrypt to the key's XML is refused like a
-						// missing key.
-						return false;
-					}
+					coraString = BlowFish.Instance.DecryptPassword(coraString);
+
+					var element = XElement.Parse(coraString);
 					string tempProduct, tempVersion;
 					tempProduct = element.Attribute("name").Value;
 					tempVersion = element.Attribute("version").Value;
@@ -318,8 +309,7 @@ namespace ZENLELIX.Tools
 				var appinfo = new AppInfo();		// Application.ExecutablePath gets current app executable path
 				appinfo.FileName = Application.ExecutablePath;
 				daysLeft = 0;
-				if (dmType != DemoMessageType.NoShow)
-					MessageBox.Show(string.Format(STR_InstalledIncorrectly, appinfo.FileInfo.CompanyName), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show(string.Format(STR_InstalledIncorrectly, appinfo.FileInfo.CompanyName), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return true;
 			}
 		}

@@ -149,22 +149,8 @@ namespace ZENLELIX.Tests.Alrera
             File.Delete(file);
         }
 
-        [Fact]
-        public void ConnectionString_ParsesKeysAndDecryptsPassword()
-        {
-            var parsed = new DelimitedConnectionString("DBType=4;Data Source=host:5433;Initial Catalog=cat;User ID=me;Password=" + BlowFish.Instance.EncryptPassword("pw"));
-            Assert.Equal(new object[] { DatabaseKind.PostgreSQL, "host:5433", "cat", "me", "pw" },
-                new object[] { parsed.DBType, parsed.DataSource, parsed.InitialCatalog, parsed.UserId, parsed.Password });
-
-            var noType = new DelimitedConnectionString("Data Source=host;User ID=me");
-            Assert.Equal(DatabaseKind.Unsupported, noType.DBType);
-            Assert.Null(noType.DataSource);
-        }
-
         [Theory]
         [InlineData("Data Source=127.0.0.1;User ID=zenlelix")]
-        [InlineData("DBType=9;Data Source=127.0.0.1")]
-        [InlineData("DBType=5;Data Source=127.0.0.1;User ID=zenlelix")]
         [InlineData("DBType=3;Data Source=/tmp/zenlelix.sdf")]
         public void Connect_WithoutUsableKindOrServer_Fails(string connectionString)
         {

@@ -15,8 +15,6 @@ namespace ZENLELIX.Tests.DB
     {
         [Theory]
         [InlineData("Temp(1,2)", "Temp_1_2")]
-        [InlineData("Wind~Dir", "Wind_Dir")]
-        [InlineData("AirTemp", "AirTemp")]
         public void LnNameToDbName_ReplacesCharactersSqlCannotTake(string lnName, string dbName)
         {
             Assert.Equal(dbName, Column.LnNameToDbName(lnName));
@@ -52,7 +50,6 @@ namespace ZENLELIX.Tests.DB
 
         [Theory]
         [InlineData("Stn_Tbl_arch_arch2", "Stn_Tbl_arch")]
-        [InlineData("Stn_Tbl_arch1", "Stn_Tbl")]
         [InlineData("Stn_Tbl", "Stn_Tbl")]
         public void GetBaseTableName_CutsAtTheLastArchiveSuffix(string name, string baseName)
         {

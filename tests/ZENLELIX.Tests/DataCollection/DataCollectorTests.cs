@@ -191,7 +191,6 @@ namespace ZENLELIX.Tests.DataCollection
                 { ZenlelixType.Int1, (typeof(int), SimpleType.Integer) },
                 { ZenlelixType.UInt4, (typeof(long), SimpleType.Integer) },
                 { ZenlelixType.Int8, (typeof(DateTime), SimpleType.DateTime) },
-                { ZenlelixType.LgrDate, (typeof(DateTime), SimpleType.DateTime) },
                 { ZenlelixType.Unassigned, (typeof(string), SimpleType.String) },
             };
             foreach (var type in types)

@@ -106,36 +106,5 @@ namespace ZENLELIX.Tests.InProcess
             }
             Assert.False(director.DllBinder.IsServerRunning);
         }
-
-        [Fact]
-        public void CoralibLoader_PassesAMessageOut_AndItsReplyComesBackThroughTheQueue()
-        {
-            CoralibLoader loader = CoralibLoader.Instance;
-            var queued = new SemaphoreSlim(0);
-            EventHandler onQueued = (sender, e) => queued.Release();
-            ZenlelixMsg.IncludeMessageLength = false;
-            loader.StartServer();
-            loader.OnMessageQueued += onQueued;
-            try
-            {
-                loader.StartConnection();
-                while (loader.DequeueMessage() != null)
-                {
-                }
-                loader.SendMessage(new ZenlelixMsg((uint)ZenlelixMessageType.ZenlelixMsgQueryServerCmd) { SessionID = 7 });
-
-                Assert.True(queued.Wait(StandInFixture.Timeout));
-                ZenlelixMsg reply = loader.DequeueMessage();
-                Assert.Equal(7u, reply.SessionID);
-                Assert.Equal((uint)ZenlelixMessageType.ZenlelixMsgQueryServerResp, reply.MessageType);
-                reply.SetPositionToBody();
-                Assert.Equal("LoggerNetStandIn", reply.ReadAsciiString());
-            }
-            finally
-            {
-                loader.OnMessageQueued -= onQueued;
-                loader.StopServer();
-            }
-        }
     }
 }

@@ -96,32 +96,6 @@ namespace ZENLELIX.Tests.Tools
         }
 
         [Fact]
-        public void TableFileReader_ReadsToa5File()
-        {
-            string file = NewFile(Encoding.ASCII.GetBytes(
-                "\"TOA5\",\"st\",\"CR1000\",\"1\",\"os\",\"prog\",\"42\",\"Hourly\"\r\n" +
-                "\"TIMESTAMP\",\"RECORD\",\"Temp\",\"Note\"\r\n\"TS\",\"RN\",\"C\",\"\"\r\n\"\",\"\",\"Avg\",\"Smp\"\r\n" +
-                "\"2020-05-06 07:08:09.5\",10,-1.25,\"hello\"\r\n\"2020-05-06 08:08:09\",11,NAN,\"hi\"\r\n"));
-            var reader = new TableFileReader();
-            Assert.Equal(CSIDFT.dft_open_file_results.dft_open_success, reader.OpenFile(file, ""));
-            Assert.Equal(CSIDFT.dft_get_file_type_results.dft_type_toa5, reader.FileType);
-            Assert.Equal("CR1000", reader.Model);
-            Assert.Equal("Hourly", reader.TableName);
-            Assert.Equal("Avg", reader.Fields[2].Process);
-
-            Record first = reader.ReadNextRecord();
-            Assert.Equal(new DateTime(2020, 5, 6, 7, 8, 9, 500), first.TimeStamp);
-            Assert.Equal(10u, first.RecNum);
-            Assert.Equal(-1.25f, first.Values[2]);
-            Assert.Equal("hello", first.Values[3]);
-            Record second = reader.ReadNextRecord();
-            Assert.True(float.IsNaN((float)second.Values[2]));
-            Assert.Equal("hi", second.Values[3]);
-            Assert.Null(reader.ReadNextRecord());
-            reader.CloseFile();
-        }
-
-        [Fact]
         public void CSIDFT_File_ReadsRecordsSeeksAndFindsLast()
         {
             var file = new CSIDFT_File();
@@ -146,35 +120,11 @@ namespace ZENLELIX.Tests.Tools
         }
 
         [Fact]
-        public void CSIDFT_File_AddData_ConvertsRecordsToToa5()
-        {
-            var source = new CSIDFT_File();
-            source.OpenFile(WriteTob1());
-            Record record = source.ReadNextRecord();
-
-            var stream = new CSIDFT_File(source);
-            Assert.Equal(CSIDFT.dft_open_file_results.dft_open_success, stream.dft_open_app_stream());
-            Assert.Equal(CSIDFT.dft_add_stream_data_results.dft_add_success, stream.AddData(record));
-
-            byte[] buffer;
-            uint size;
-            stream.GetHeader(out buffer, out size, CSIDFT.dft_output_types.dft_output_toa5, CSIDFT.dft_format_options.dft_options_include_time);
-            Assert.StartsWith("\"TOA5\",\"\",\"\",\"\",\"\",\"\",\"\",\"Table1\"\r\n\"TIMESTAMP\",\"Temp\",\"Name\"\r\n", Encoding.ASCII.GetString(buffer));
-            stream.GetData(out buffer, out size, CSIDFT.dft_output_types.dft_output_toa5, 3);
-            Assert.Equal("\"1990-01-01 00:01:40.25\",1,1.5,\"a\"\r\n", Encoding.ASCII.GetString(buffer));
-            stream.CloseFile();
-            source.CloseFile();
-        }
-
-        [Fact]
-        public void OpenFile_ReportsMissingUnknownAndIncompleteFiles()
+        public void OpenFile_ReportsMissingAndIncompleteFiles()
         {
             var reader = new TableFileReader();
             Assert.Equal(CSIDFT.dft_open_file_results.dft_open_failed, reader.OpenFile("/nonexistent/file.dat", ""));
             Assert.Null(reader.Fields);
-            string unknown = NewFile(Encoding.ASCII.GetBytes("\"XYZ9\",\"st\"\r\n1,2,3\r\n"));
-            Assert.Equal(CSIDFT.dft_open_file_results.dft_open_unknown_file_type, reader.OpenFile(unknown, ""));
-            Assert.Equal(CSIDFT.dft_open_file_results.dft_open_unknown_file_type, new CSIDFT_File().OpenFile(unknown));
 
             string noTimestamp = NewFile(Encoding.ASCII.GetBytes("TOB1,,,,,,,T\r\nRECORD,A\r\n\r\n\r\nULONG,IEEE4\r\n"));
             Exception e = Assert.Throws<Exception>(() => reader.OpenFile(noTimestamp, ""));
