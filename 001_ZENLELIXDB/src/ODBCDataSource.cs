@@ -39,6 +39,10 @@ namespace ZENLELIX.DB
 			{
 				DBType = DatabaseKind.SQLServer;
 			}
+			else if (driver.Contains("PostgreSQL"))
+			{
+				DBType = DatabaseKind.PostgreSQL;
+			}
 			else
 			{
 				DBType = DatabaseKind.Unsupported;

@@ -1382,7 +1382,8 @@ namespace ZENLELIX.DB
 				{
 					int colNameIndex = schemaTable.Columns.IndexOf("column_name");
 					int typeIndex = schemaTable.Columns.IndexOf("data_type");
-					foreach (DataRow row in schemaTable.Rows)
+					// The rows come in no fixed order; the columns are listed in table order.
+					foreach (DataRow row in schemaTable.Select("", "ordinal_position"))
 					{
 						var column = new Column();
 						column.DbName = row[colNameIndex].ToString();

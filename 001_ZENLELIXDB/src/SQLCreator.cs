@@ -301,10 +301,9 @@ namespace ZENLELIX.DB
                 break;
             }
 
-            // This only runs when more than the two forced columns are present. With exactly
-            // [TmStamp, RecNum], only the timestamp pair is selected. Otherwise every column after
-            // index 0, RecNum included, is read from the inner query through the alias t.
-            if (columns.Count > 2)
+            // Every column after index 0, RecNum included, is read from the inner query through
+            // the alias t; with only [TmStamp] just the timestamp pair is selected.
+            if (columns.Count > 1)
             {
                 for (int col = 1; col < columns.Count; col++)
                 {

@@ -63,12 +63,6 @@ namespace alrera
                 tob1Stream = null;
                 return DBQueryStatus.QUERY_COMPLETE;
             }
-            if (numberOfRecords < itemList.Count)
-            {
-                tob1Stream = MyTob1File.Tob1Stream;
-                return DBQueryStatus.QUERY_ONGOING;
-            }
-
             // retrieve numberOfRecords from my record list
             // if we are at the end of the record list, return the last # of records available
             int count = numberOfRecordsRetrieved + numberOfRecords;
@@ -81,8 +75,8 @@ namespace alrera
 
             var currentRecords = itemList.GetRange(numberOfRecordsRetrieved, count - numberOfRecordsRetrieved);
             numberOfRecordsRetrieved += numberOfRecords;
-            // reset my Tob1File
-            myTob1File = null;
+            // my Tob1File holds this batch only
+            myTob1File = DBTob1File.ListToTob1File(this.Query, currentRecords);
             tob1Stream = MyTob1File.Tob1Stream;
             
             return status;

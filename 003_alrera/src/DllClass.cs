@@ -469,7 +469,7 @@ namespace alrera
                 errorCode = DBStatus.DBSuccess;
                 string tableNameString = GetString(tableName);
                 List<string> columnListStrings = getColumnListForQuery(tableNameString, columnList, instance);
-                string query = instance.QueryCreator.GetDataBeginEnd(tableNameString, columnListStrings, beginTime, endTime, recordCount, true, false);
+                string query = instance.QueryCreator.GetDataBeginEnd(tableNameString, columnListStrings, beginTime, endTime, recordCount == 0 ? int.MaxValue : recordCount, true, false);
                 return tryAddingQuery(connectionHandle, query);
             }
             return 1;
@@ -496,7 +496,7 @@ namespace alrera
                 string tableNameString = GetString(tableName);
                 List<string> columnListStrings = getColumnListForQuery(tableNameString, columnList, instance);
                 // The last flag is true here, unlike the other time queries, which pass false.
-                string query = instance.QueryCreator.GetDataFromTime(tableNameString, columnListStrings, beginTime, recordCount, true, true);
+                string query = instance.QueryCreator.GetDataFromTime(tableNameString, columnListStrings, beginTime, recordCount == 0 ? int.MaxValue : recordCount, true, true);
                 return tryAddingQuery(connectionHandle, query);
             }
             return 1;
@@ -526,7 +526,7 @@ namespace alrera
                 List<string> columnListStrings = getColumnListForQuery(tableNameString, columnList, instance);
                 // includeFirstRecord arrives as a one-byte C bool because of the I1 marshalling,
                 // so the native side must pass a single byte.
-                string query = instance.QueryCreator.GetDataTimeRecordNum(tableNameString, columnListStrings, beginTime, beginRecordNumber, recordCount, includeFirstRecord, false);
+                string query = instance.QueryCreator.GetDataTimeRecordNum(tableNameString, columnListStrings, beginTime, beginRecordNumber, recordCount == 0 ? int.MaxValue : recordCount, includeFirstRecord, false);
                 return tryAddingQuery(connectionHandle, query);
             }
             return 1;
@@ -550,7 +550,7 @@ namespace alrera
                 errorCode = DBStatus.DBSuccess;
                 string tableNameString = GetString(tableName);
                 List<string> columnListStrings = getColumnListForQuery(tableNameString, columnList, instance);
-                string query = instance.QueryCreator.GetDataFirst(tableNameString, columnListStrings, recordCount);
+                string query = instance.QueryCreator.GetDataFirst(tableNameString, columnListStrings, recordCount == 0 ? int.MaxValue : recordCount);
                 return tryAddingQuery(connectionHandle, query);
             }
             return 1;
@@ -575,7 +575,7 @@ namespace alrera
                 errorCode = DBStatus.DBSuccess;
                 string tableNameString = GetString(tableName);
                 List<string> columnListStrings = getColumnListForQuery(tableNameString, columnList, instance);
-                string query = instance.QueryCreator.GetDataLast(tableNameString, columnListStrings, recordCount);
+                string query = instance.QueryCreator.GetDataLast(tableNameString, columnListStrings, recordCount == 0 ? int.MaxValue : recordCount);
                 return tryAddingQuery(connectionHandle, query);
             }
             return 1;
@@ -593,16 +593,16 @@ namespace alrera
             DBConnectionInstance instance;
             DBStatus stat;
             stat = DatabaseManagerSingleton.Instance.GetStatusOfInstance(connectionHandle, out instance);
-            // Any state other than DBNotConnected, including errors, still records the file name
-            // and enables output.
+            // Any state other than DBNotConnected, including errors, still records the file name;
+            // output is enabled only when the file can be created.
             if (stat != DBStatus.DBNotConnected)
             {
                 string tob1FileName = GetString(fileName);
-                // Output stays enabled even when DBFailed is returned because the file cannot be
-                // created (UseLogFile is false); the file name is also the connection's log file.
-                instance.OutputTob1Data = true;
+                // The file name is also the connection's log file; UseLogFile is false when the
+                // file cannot be created.
                 instance.Tob1FileName = tob1FileName;
                 instance.LogFileName = tob1FileName;
+                instance.OutputTob1Data = instance.UseLogFile;
                 if (instance.UseLogFile)
                 {
                     stat = DBStatus.DBSuccess;

@@ -7,7 +7,9 @@ using System.Text;
 using alrera;
 using Xunit;
 using ZENLELIX.DB;
+using Microsoft.Win32;
 using ZENLELIX.Tests.DB;
+using ZENLELIX.Tests.Tools;
 using ZENLELIX.Tools;
 using ZENLELIX.Tools.LoggerNet;
 
@@ -64,15 +66,16 @@ namespace ZENLELIX.Tests.Alrera
             char* table = Utf8(DbTable);
             char* column = Utf8("AirTemp");
             long t1 = Ns(1), t2 = Ns(2), t4 = Ns(4), t5 = Ns(5);
-            // A new query on a connection closes the one before, so each is fetched in turn.
+            // A new query on a connection closes the one before, so each is fetched in turn; a
+            // record count of 0 asks for all records.
             var queries = new (string Name, Func<uint> Run, uint[] RecNums)[]
             {
-                ("First", () => DllClass.GetDataFirst(handle, out error, table, column, 10), new uint[] { 1, 2, 3, 4, 5 }),
+                ("First", () => DllClass.GetDataFirst(handle, out error, table, column, 0), new uint[] { 1, 2, 3, 4, 5 }),
                 ("Last", () => DllClass.GetDataLast(handle, out error, table, column, 3), new uint[] { 3, 4, 5 }),
                 ("BetweenTime", () => DllClass.GetDataBetweenTime(handle, out error, table, column, t1, t4), new uint[] { 1, 2, 3 }),
-                ("BeginEnd", () => DllClass.GetDataBeginEnd(handle, out error, table, column, t1, t5, 10), new uint[] { 1, 2, 3, 4 }),
-                ("FromTime", () => DllClass.GetDataFromTime(handle, out error, table, column, t2, 10), new uint[] { 2, 3, 4, 5 }),
-                ("TimeRecordNum", () => DllClass.GetDataTimeRecordNum(handle, out error, table, column, t2, 3, 10, true), new uint[] { 3, 4, 5 }),
+                ("BeginEnd", () => DllClass.GetDataBeginEnd(handle, out error, table, column, t1, t5, 0), new uint[] { 1, 2, 3, 4 }),
+                ("FromTime", () => DllClass.GetDataFromTime(handle, out error, table, column, t2, 0), new uint[] { 2, 3, 4, 5 }),
+                ("TimeRecordNum", () => DllClass.GetDataTimeRecordNum(handle, out error, table, column, t2, 3, 0, true), new uint[] { 3, 4, 5 }),
             };
 
             foreach (var query in queries)
@@ -85,6 +88,9 @@ namespace ZENLELIX.Tests.Alrera
                 Assert.Equal(1.5f * recNums[0], BitConverter.ToSingle(records, 12));
                 Assert.Equal(DBStatus.DBSuccess, error);
             }
+            // A column list of just RecNum gives SECONDS, NANOSECONDS and RECORD: 12 bytes a record.
+            byte[] recNumOnly = FetchAll(DllClass.GetDataFirst(handle, out error, table, Utf8("RecNum"), 10), 10, out int recNumBatches);
+            Assert.Equal(new uint[] { 1, 2, 3, 4, 5 }, Enumerable.Range(0, recNumOnly.Length / 12).Select(i => BitConverter.ToUInt32(recNumOnly, i * 12 + 8)));
             DllClass.Disconnect(handle);
         }
 
@@ -102,28 +108,51 @@ namespace ZENLELIX.Tests.Alrera
             Assert.Equal(DBStatus.DBSuccess, error);
             // Five ASCII(128) fields, then dataType, columnOrder (4 bytes each) and active (1 byte).
             byte[] meta = FetchAll(DllClass.GetMetaData(handle, out error, Utf8(DbTable)), 100, out batches);
-            Assert.Equal(3 * 649, meta.Length);
-            Assert.Equal(new[] { "AirTemp", "RecNum", "TmStamp" }, Enumerable.Range(0, 3).Select(i => Strings(meta.Skip(i * 649 + 128).Take(128).ToArray())[0]).OrderBy(x => x));
+            Assert.Equal(4 * 649, meta.Length);
+            Assert.Equal(new[] { "AirTemp", "Note", "RecNum", "TmStamp" }, Enumerable.Range(0, 4).Select(i => Strings(meta.Skip(i * 649 + 128).Take(128).ToArray())[0]).OrderBy(x => x));
             Assert.Equal(new[] { "Alrera", "Tbl" }, Strings(FetchAll(DllClass.GetStationTableFromDBTablename(handle, out error, Utf8(DbTable)), 100, out batches)));
-            // A batch as long as the list is followed by one more call that ends it.
-            Assert.Equal(new[] { "TmStamp", "RecNum", "AirTemp" }, Strings(FetchAll(DllClass.GetColumns(handle, out error, Utf8(DbTable)), 3, out batches)).Distinct());
+            // The columns in table order, in batches of three, each column once.
+            Assert.Equal(new[] { "TmStamp", "RecNum", "Note", "AirTemp" }, Strings(FetchAll(DllClass.GetColumns(handle, out error, Utf8(DbTable)), 3, out batches)));
             Assert.Equal(2, batches);
             Assert.Contains(TestDatabases.Catalog, Strings(FetchAll(DllClass.GetInitialCatalog(handle, out error), 100, out batches)));
             Assert.Equal(5u, DllClass.GetNumRecordsInTable(handle, out error, Utf8(DbTable)));
             DllClass.Disconnect(handle);
         }
 
-        [Fact]
-        public void A5_SystemDataSources_ListedAsTob1()
+        public class DataSourcesRunner : IsolatedRegistry
         {
-            DBStatus error;
-            uint size;
-            foreach (bool byType in new[] { false, true })
+            /// <summary>
+            /// The records (name:type) of GetSystemDataSources and GetSystemDataSourcesByType(PostgreSql)
+            /// with a PostgreSQL and a MySQL DSN in the machine registry.
+            /// </summary>
+            public string[][] List()
             {
-                void* data = byType ? DllClass.GetSystemDataSourcesByType(out error, out size, DatabaseKind.SqlServerADO) : DllClass.GetSystemDataSources(out error, out size);
-                Assert.Equal(DBStatus.DBSuccess, error);
-                Assert.Contains("\"DataSourceNames\",\"DataSourceType\"", Encoding.UTF8.GetString(Copy(data, size)));
+                RegistryKey sources = Registry.LocalMachine.CreateSubKey(@"Software\ODBC\ODBC.INI\ODBC Data Sources");
+                sources.SetValue("zenlelix_pg", "PostgreSQL Unicode");
+                sources.SetValue("zenlelix_my", "MySQL ODBC 8.0 Unicode Driver");
+                DBStatus error;
+                uint size;
+                var lists = new List<string[]>();
+                foreach (bool byType in new[] { false, true })
+                {
+                    void* data = byType ? DllClass.GetSystemDataSourcesByType(out error, out size, DatabaseKind.PostgreSql) : DllClass.GetSystemDataSources(out error, out size);
+                    Assert.Equal(DBStatus.DBSuccess, error);
+                    byte[] bytes = Copy(data, size);
+                    Assert.Contains("\"DataSourceNames\",\"DataSourceType\"", Encoding.UTF8.GetString(bytes));
+                    // ASCII(128) name, then the type as a 4-byte number.
+                    byte[] records = bytes.Skip(TestDatabases.Tob1HeaderLength(bytes)).ToArray();
+                    lists.Add(Enumerable.Range(0, records.Length / 132).Select(i => Strings(records.Skip(i * 132).Take(128).ToArray())[0] + ":" + BitConverter.ToUInt32(records, i * 132 + 128)).ToArray());
+                }
+                return lists.ToArray();
             }
+        }
+
+        [Fact]
+        public void A5_SystemDataSources_ListPostgreSqlOdbcSourcesAsTob1()
+        {
+            string[][] lists = IsolatedRegistry.Run((DataSourcesRunner r) => r.List());
+            Assert.Equal(new[] { "zenlelix_pg:1" }, lists[0]);
+            Assert.Equal(new[] { "zenlelix_pg:1" }, lists[1]);
         }
 
         [Theory]
@@ -134,11 +163,17 @@ namespace ZENLELIX.Tests.Alrera
             CreateTable(kind);
             uint handle = Connect(kind);
             string file = Path.GetTempFileName();
-            Assert.Equal(DBStatus.DBFailed, DllClass.LogToTob1File(handle, Utf8("/no/such/folder/log.tob1")));
-            Assert.Equal(DBStatus.DBSuccess, DllClass.LogToTob1File(handle, Utf8(file)));
             DBStatus error;
             DBQueryStatus status;
             uint size;
+            int batches;
+            // After a refused path the connection and the data-source list answer as before.
+            Assert.Equal(DBStatus.DBFailed, DllClass.LogToTob1File(handle, Utf8("/no/such/folder/log.tob1")));
+            Assert.Equal(5 * 16, FetchAll(DllClass.GetDataFirst(handle, out error, Utf8(DbTable), Utf8("AirTemp"), 10), 10, out batches).Length);
+            DllClass.GetSystemDataSources(out error, out size);
+            Assert.Equal(DBStatus.DBSuccess, error);
+
+            Assert.Equal(DBStatus.DBSuccess, DllClass.LogToTob1File(handle, Utf8(file)));
 
             uint query = DllClass.GetDataFirst(handle, out error, Utf8(DbTable), Utf8("AirTemp"), 10);
             byte[] batch = Copy(DllClass.GetQueryResults(query, 10, out status, out size), size);
@@ -201,18 +236,18 @@ namespace ZENLELIX.Tests.Alrera
         }
 
         /// <summary>
-        /// Station Alrera, table Tbl (AirTemp) with its meta records and five records a second apart.
+        /// Station Alrera, table Tbl (Note, AirTemp) with its meta records and five records a second apart.
         /// </summary>
         static void CreateTable(DatabaseKind kind)
         {
             using (Database db = TestDatabases.Connect(kind))
             {
-                Table table = TestDatabases.MakeTable("Alrera", "Tbl", ("AirTemp", ZenlelixType.Ieee4));
+                Table table = TestDatabases.MakeTable("Alrera", "Tbl", ("Note", ZenlelixType.AsciiZ), ("AirTemp", ZenlelixType.Ieee4));
                 TestDatabases.Drop(db, table.DbName);
                 db.CreateMetaTables();
                 db.CreateTable(table);
                 db.WriteMetaTable(table, true);
-                db.InsertRecordList(table, Enumerable.Range(1, 5).Select(i => TestDatabases.MakeRecord(T0.AddSeconds(i), (uint)i, 1.5f * i)).ToList());
+                db.InsertRecordList(table, Enumerable.Range(1, 5).Select(i => TestDatabases.MakeRecord(T0.AddSeconds(i), (uint)i, "n" + i, 1.5f * i)).ToList());
             }
         }
 
