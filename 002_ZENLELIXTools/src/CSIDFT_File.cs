@@ -673,7 +673,7 @@ namespace ZENLELIX.Tools
                         ms.Write(ab, 0, 8);
                         break;
                     case TOB1DataType.FP2:
-                        fp2 = doubleToFP2((double)oRecValue);
+                        fp2 = doubleToFP2((float)oRecValue);
                         ms.WriteByte(fp2.a);
                         ms.WriteByte(fp2.b);
                         break;

@@ -1,10 +1,10 @@
 /*
  * Stand-in for coralib3.dll, the maker's native library that runs the data-logger network server
  * inside the calling process (CoralibLoader in ZENLELIX.Tools). That library is not available
- * here. This one keeps the directories, the security and IP settings and the added device
- * relations in memory, and stands in for the server it would run by handing every message to the
- * network-server stand-in (stubs/LoggerNetStandIn): the environment variable CORALIB3_SERVER
- * gives its host:port. Starting the server fails when that is unset or nothing answers there.
+ * here. This one keeps the directories, the IP setting and the added device relations in memory
+ * (security is not enforced), and stands in for the server it would run by handing every message
+ * to the network-server stand-in (stubs/LoggerNetStandIn): the environment variable
+ * CORALIB3_SERVER gives its host:port. Starting the server fails when that is unset or nothing answers there.
  * Each connection is a TCP connection to that server; its messages come back through the
  * callback given to cora_start_connection, on a thread of this library, as event 1.
  * Messages cross this API without a length in front (session number, type, body); on TCP each
@@ -44,9 +44,9 @@ struct connection
 
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static char working_directory[TEXT_SIZE], app_directory[TEXT_SIZE], log_file_directory[TEXT_SIZE];
-static char ip_bind_address[TEXT_SIZE], start_error[TEXT_SIZE];
-static int enforce_security, support_ip, plus_mode, started;
-static uint32_t ip_port = 6789, last_connection_id;
+static char start_error[TEXT_SIZE];
+static int enforce_security, support_ip, started;
+static uint32_t last_connection_id;
 static stop_hook on_stop;
 static struct relation *relations;
 static size_t relation_count;
@@ -70,23 +70,14 @@ int cora_set_working_directory(const char *dir) { set_text(working_directory, di
 char *cora_get_working_directory(char *buffer, uint32_t max_len) { return get_text(working_directory, buffer, max_len); }
 int cora_set_app_directory(const char *dir) { set_text(app_directory, dir); return 1; }
 char *cora_get_app_directory(char *buffer, uint32_t max_len) { return get_text(app_directory, buffer, max_len); }
-int cora_set_log_file_directory(const char *dir) { set_text(log_file_directory, dir); return 1; }
 char *cora_get_log_file_directory(char *buffer, uint32_t max_len) { return get_text(log_file_directory, buffer, max_len); }
-void cora_set_ip_bind_address(const char *address) { set_text(ip_bind_address, address); }
-char *cora_get_ip_bind_address(char *buffer, uint32_t max_len) { return get_text(ip_bind_address, buffer, max_len); }
 char *cora_get_start_server_error(char *buffer, uint32_t max_len) { return get_text(start_error, buffer, max_len); }
 
 const char *cora_get_version(void) { return "3.0 (stand-in)"; }
 const char *cora_get_build_date(void) { return __DATE__; }
 
-void cora_set_should_enforce_security(int value) { enforce_security = value != 0; }
 int cora_get_should_enforce_security(void) { return enforce_security; }
 void cora_set_should_support_ip(int value) { support_ip = value != 0; }
-int cora_get_should_support_ip(void) { return support_ip; }
-void cora_set_ip_port(uint32_t port) { ip_port = port; }
-uint32_t cora_get_ip_port(void) { return ip_port; }
-void cora_set_lgrnet_plus_mode(int value) { plus_mode = value != 0; }
-int cora_get_lgrnet_plus_mode(void) { return plus_mode; }
 int cora_server_is_started(void) { return started; }
 int cora_register_stop_hook(stop_hook hook) { on_stop = hook; return 1; }
 
@@ -112,14 +103,6 @@ int cora_add_relation(uint32_t parent_type, uint32_t child_type)
     }
     pthread_mutex_unlock(&lock);
     return result;
-}
-
-/* Drops the added relations. */
-void cora_use_default_creation_map(void)
-{
-    pthread_mutex_lock(&lock);
-    relation_count = 0;
-    pthread_mutex_unlock(&lock);
 }
 
 /* A socket connected to the network server of CORALIB3_SERVER, or -1 with start_error set. */
@@ -178,11 +161,6 @@ int cora_start_server(void)
     }
     pthread_mutex_unlock(&lock);
     return started;
-}
-
-int cora_start_server_without_automation(void)
-{
-    return cora_start_server();
 }
 
 static int read_exactly(int s, unsigned char *buffer, uint32_t count)

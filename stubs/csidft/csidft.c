@@ -1,7 +1,7 @@
 /*
  * Stand-in for CSIDFT.DLL, the maker's native data-file library that ZENLELIX.Tools calls
  * through CSIDFT.cs (TableFileReader, CSIDFT_File). Written from those callers: only the entry
- * points that CSIDFT.cs declares, doing the real work for TOB1 and TOA5 files.
+ * points of CSIDFT.cs that they reach, doing the real work for TOB1 and TOA5 files.
  *
  * - dft_open_file opens a TOB1 or a TOA5 file; dft_open_file_ex opens a data file of TOB1
  *   records without a header, whose layout a TDF gives. The TDF here is a text file holding the
@@ -161,7 +161,7 @@ static void layout(dft_t *f)
 }
 
 /* TOA5 values are numbers (IEEE4) unless quoted in the first record (ASCII, as wide as the
- * longest value in the file). */
+ * longest value in the file); a quoted NAN, INF or -INF is a number. */
 static void toa5_layout(dft_t *f)
 {
     long long pos = 0;
@@ -175,7 +175,8 @@ static void toa5_layout(dft_t *f)
         split_line(f->data, f->data_len, &pos, &l);
         for (i = 0; !is_blank(&l) && i < f->nfields && k + i < l.n; i++) {
             field_t *d = &f->fields[i];
-            if (first && l.quoted[k + i]) {
+            const char *v = l.v[k + i];
+            if (first && l.quoted[k + i] && strcmp(v, "NAN") && strcmp(v, "INF") && strcmp(v, "-INF")) {
                 d->type = ASCII;
                 d->len = 1;
             }
@@ -585,46 +586,6 @@ int dft_read_next_record(uint32_t csidft_handle, int32_t *file_mark_after_record
         *record_no = f->recno;
     }
     return result;
-}
-
-/* Makes the current record one of null values: NAN for floating point, the smallest LONG,
- * zero for the rest; the timestamp counts nanoseconds since 1990. */
-void dft_set_null_values(uint32_t csidft_handle, int64_t record_timestamp, uint32_t record_number)
-{
-    dft_t *f = get(csidft_handle);
-    float fn = NAN;
-    double dn = NAN;
-    int32_t lmin = INT32_MIN;
-    int i;
-    if (!f)
-        return;
-    f->secs = (uint32_t)(record_timestamp / NS_PER_SEC);
-    f->nanos = (uint32_t)(record_timestamp % NS_PER_SEC);
-    f->recno = record_number;
-    memset(f->values, 0, f->values_len);
-    for (i = 0; i < f->nfields; i++) {
-        unsigned char *v = f->values + f->fields[i].pos;
-        switch (f->fields[i].type) {
-        case IEEE4L:
-        case IEEE4: memcpy(v, &fn, 4); break;
-        case IEEE8: memcpy(v, &dn, 8); break;
-        case LONG: memcpy(v, &lmin, 4); break;
-        case FP2: v[0] = 0x9F; v[1] = 0xFE; break;
-        }
-    }
-    f->have_record = 1;
-}
-
-int dft_format_data_file_footer(uint32_t csidft_handle, int output_format, uint32_t format_options)
-{
-    dft_t *f = get(csidft_handle);
-    (void)format_options;
-    if (!f)
-        return -1;
-    if (output_format != TOA5 && output_format != TOB1)
-        return -2;
-    f->buf_len = 0; /* neither format has a footer */
-    return 1;
 }
 
 int dft_open_app_stream(uint32_t *csidft_handle, const char *tob1_header, uint32_t tob1_length)

@@ -62,23 +62,9 @@ namespace ZENLELIX.Tools.LoggerNet
             set { CoralibLoader.Instance.WorkingDirectory = value; }
         }
 
-        public string LogFileDirectory
-        {
-            get { return CoralibLoader.Instance.LogFileDirectory; }
-            set { CoralibLoader.Instance.LogFileDirectory = value; }
-        }
-
-        public bool EnforceSecurity
-        {
-            get { return CoralibLoader.Instance.EnforceSecurity; }
-            set { CoralibLoader.Instance.EnforceSecurity = value; }
-        }
-
-        public bool ShouldSupportIP
-        {
-            get { return CoralibLoader.Instance.ShouldSupportIP; }
-            set { CoralibLoader.Instance.ShouldSupportIP = value; }
-        }
+        public string LogFileDirectory { get { return CoralibLoader.Instance.LogFileDirectory; } }
+        public bool EnforceSecurity { get { return CoralibLoader.Instance.EnforceSecurity; } }
+        public bool ShouldSupportIP { set { CoralibLoader.Instance.ShouldSupportIP = value; } }
 
         public AddRelationResponse AddRelation(LgrNetDeviceType parentType, LgrNetDeviceType childType)
         {

@@ -120,6 +120,31 @@ namespace ZENLELIX.Tests.Tools
         }
 
         [Fact]
+        public void CSIDFT_File_AddData_WritesRecordsReadFromATob1File()
+        {
+            byte[] values = new byte[] { 0x64, 0xD3 }.Concat(BitConverter.GetBytes(2.5f)).Concat(BitConverter.GetBytes(9u))
+                .Concat(BitConverter.GetBytes(-3)).Concat(new byte[] { 0xFF, (byte)'a', (byte)'b', 0, 0 }).ToArray();
+            var source = new CSIDFT_File();
+            source.OpenFile(WriteTob1("F,I,U,L,B,S", "FP2,IEEE4,ULONG,LONG,BOOL,ASCII(4)", values));
+            Record record = source.ReadNextRecord();
+
+            var stream = new CSIDFT_File(source);
+            Assert.Equal(CSIDFT.dft_open_file_results.dft_open_success, stream.dft_open_app_stream());
+            Assert.Equal(CSIDFT.dft_add_stream_data_results.dft_add_success, stream.AddData(record));
+            byte[] header, data;
+            uint size;
+            stream.GetHeader(out header, out size, CSIDFT.dft_output_types.dft_output_tob1, CSIDFT.dft_format_options.dft_options_include_time | CSIDFT.dft_format_options.dft_options_include_record_no);
+            stream.GetData(out data, out size, CSIDFT.dft_output_types.dft_output_tob1, 3);
+            stream.CloseFile();
+            source.CloseFile();
+
+            var output = new CSIDFT_File();
+            output.OpenFile(NewFile(header.Concat(data).ToArray()));
+            Assert.Equal(new object[] { 100u, 0u, 7u, 1.235f, 2.5f, 9u, -3, true, "ab" }, output.ReadNextRecord().Values);
+            output.CloseFile();
+        }
+
+        [Fact]
         public void OpenFile_ReportsMissingAndIncompleteFiles()
         {
             var reader = new TableFileReader();
@@ -141,7 +166,7 @@ namespace ZENLELIX.Tests.Tools
                 .ToList();
             stream.dft_open_app_stream();
             var record = new Record();
-            foreach (object value in new object[] { 0u, 0u, 1u, 1.2345, 12.34, -123.4, 800.4, 9000.0 })
+            foreach (object value in new object[] { 0u, 0u, 1u, 1.2345f, 12.34f, -123.4f, 800.4f, 9000f })
                 record.AddValue(value);
             Assert.Equal(CSIDFT.dft_add_stream_data_results.dft_add_success, stream.AddData(record));
 
