@@ -640,9 +640,28 @@ namespace LoggerNetStandIn
             }
         }
 
+        /// <summary>
+        /// A station sends the settings it keeps; a port or a router has only its description and
+        /// its time online, which stay at their defaults.
+        /// </summary>
         [Handles(LoggerNetDeviceMessages.SettingsEnumerateStartCmd)]
         void settingsEnumerateStart(Session session, ZenlelixMsg msg)
         {
+            MapDevice device = networkMap.FirstOrDefault(d => d.Id == session.DeviceId);
+            if (device != null && !DeviceSupport.IsALogger(device.Type))
+            {
+                var settings = new SortedDictionary<uint, KeptSetting>
+                {
+                    { (uint)LoggerNetDeviceSettings.MaxTimeOnline, KeptSetting.Make("u", 0) },
+                    { (uint)LoggerNetDeviceSettings.UserDescription, KeptSetting.Make("w", "") },
+                };
+                session.SettingsEnumerateTransNum = msg.ReadUInt31();
+                ZenlelixMsg notification = NewMessage(LoggerNetDeviceMessages.SettingsEnumerateNotification);
+                notification.AppendUInt4(session.SettingsEnumerateTransNum);
+                appendSettings(notification, settings, settings.Keys);
+                Send(session, notification);
+                return;
+            }
             Station station;
             if (!findStation(session, msg, out station))
                 return;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Xunit;
 using ZENLELIX.Tools;
 using ZENLELIX.Tools.Clients.NetworkMap;
@@ -128,11 +129,38 @@ namespace ZENLELIX.Tests.NetworkMap
             Assert.Equal(LoggerNetResponse.DeviceNameInvalid, list.CanMoveBranch("NoSuchDevice", "PakBusPort_1", LoggerNetAnchorCode.AsLastChild));
             Assert.Equal(LoggerNetResponse.UnknownDevice, list.CanMoveBranch("CR800_1", "NoSuchDevice", LoggerNetAnchorCode.AsLastChild));
 
+            // A slot counts only the children of the types it holds: a port with a logger still
+            // takes a router. A branch moved among its siblings leaves its own place in the count,
+            // and a second router still overfills the port's one-router slot.
+            Change(() => client.AddDevice("PakBusPort_2", LoggerNetAnchorCode.AsLastChild, "", LgrNetDeviceType.PakBusPort));
+            Change(() => client.AddDevice("Station_Y", LoggerNetAnchorCode.AsLastChild, "PakBusPort_2", LgrNetDeviceType.CR1000));
+            Change(() => client.AddDevice("Router_Y", LoggerNetAnchorCode.AsLastChild, "PakBusPort_2", LgrNetDeviceType.pbRouter));
+            Assert.Equal(LoggerNetResponse.TransactionSucceeded, list.CanMoveBranch("PBRouter_1", "CR1000_1", LoggerNetAnchorCode.AsSiblingBefore));
+            Assert.Equal(LoggerNetResponse.TransactionSucceeded, list.CanMoveBranch("PBRouter_1", "PakBusPort_1", LoggerNetAnchorCode.AsLastChild));
+            Assert.Equal(LoggerNetResponse.UnableToAttach, list.CanMoveBranch("Router_Y", "PakBusPort_1", LoggerNetAnchorCode.AsLastChild));
+            Change(() => client.DeleteBranch("PakBusPort_2"));
+
             Assert.True(list.IsValidStationName("Station_1"));
             Assert.True(list.IsValidStationName("COM0"));
             Assert.False(list.IsValidStationName("nul"));
             Assert.False(list.IsValidStationName("LPT1"));
             Assert.False(list.IsValidStationName("a?b"));
+        }
+
+        [Fact]
+        public void OnMapSettings_IsRaisedOnceAfterTheLastDevicesSettings()
+        {
+            int raised = 0;
+            client.DeviceList.OnMapSettings += (sender, e) => Interlocked.Increment(ref raised);
+            List<NetMapDevice> devices = client.DeviceList.ToList();
+            foreach (NetMapDevice device in devices)
+            {
+                Assert.Equal(0, raised);
+                device.SettingsEnumerateStartCmd(device.GetTransNum(), false, false);
+                WaitFor(() => device.UpToDate);
+            }
+            WaitFor(() => raised > 0);
+            Assert.Equal(1, raised);
         }
 
         [Fact]

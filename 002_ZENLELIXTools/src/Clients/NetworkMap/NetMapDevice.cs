@@ -40,5 +40,15 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
         {
             OnLowLevelLogAdviseNotification?.Invoke(this, args);
         }
+
+        /// <summary>
+        /// The device is up to date once its settings have arrived, before its subscribers hear of
+        /// them.
+        /// </summary>
+        protected override void settingsEnumerateNotification(MsgTransEventArgs args)
+        {
+            UpToDate = true;
+            base.settingsEnumerateNotification(args);
+        }
     }
 }

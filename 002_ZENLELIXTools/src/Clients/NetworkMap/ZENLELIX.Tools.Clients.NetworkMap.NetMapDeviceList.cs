@@ -661,6 +661,7 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
                     {
                         newDevice = new NetMapDevice(_owner.MyLoggerNetBase, devID, (LgrNetDeviceType)devType);
                     }
+                    newDevice.OnSettingsEnumerateNotification += onDeviceSettings;
                 }
                 newDevice.Level = level;
                 newDevice.Name = devName;
@@ -774,14 +775,14 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
 
                         if (parent != null)
                         {
-                            if (!roomForDevice(parent.ID, branchRootDevice.DeviceType))
+                            if (!roomForDevice(parent.ID, branchRootDevice.DeviceType, branchRootDevice))
                             {
                                 return LoggerNetResponse.UnableToAttach;
                             }
                         }
                         break;
                     case LoggerNetAnchorCode.AsLastChild:
-                        if (!roomForDevice(anchorDevice.ID, branchRootDevice.DeviceType) || anchorInBranch)
+                        if (!roomForDevice(anchorDevice.ID, branchRootDevice.DeviceType, branchRootDevice) || anchorInBranch)
                         {
                             return LoggerNetResponse.UnableToAttach;
                         }
@@ -831,7 +832,11 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
             }
         }
 
-        private bool roomForDevice(uint anchorID, LgrNetDeviceType deviceType)
+        /// <summary>
+        /// A slot counts the anchor's children of the types it holds; the root of a branch being
+        /// moved is left out, so it may take its own place again.
+        /// </summary>
+        private bool roomForDevice(uint anchorID, LgrNetDeviceType deviceType, NetMapDevice movingDevice = null)
         {
             bool roomForDevice = false;
             NetMapDevice anchorDevice = GetDevice(anchorID);
@@ -853,7 +858,7 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
                         {
                             foreach (NetMapDevice subTreeDevice in GetSubTree(anchorDevice.ID, anchorDevice.DeviceType))
                             {
-                                if ((subTreeDevice.Level == anchorDevice.Level + 1) && (slot.Contains(childFound)))
+                                if ((subTreeDevice.Level == anchorDevice.Level + 1) && subTreeDevice != movingDevice && slot.Exists(dev => dev.DevType == subTreeDevice.DeviceType))
                                 {
                                     numAttachedMatches++;
                                 }

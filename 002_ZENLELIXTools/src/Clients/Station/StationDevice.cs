@@ -883,14 +883,14 @@ namespace ZENLELIX.Tools.Clients.Station
                 CollectArea ca = CollectAreas[i];
                 if (ca.IsAClone())
                 {
-                    // The delete command goes to the server while the local entry is dropped at
-                    // once, so the area is gone from CollectAreas before any deleted notification
-                    // arrives. That notification then finds no area, so the parent is unlinked
-                    // here and can be cloned again.
+                    // The local entry is dropped before the delete command goes to the server, so
+                    // the area is gone from CollectAreas before any deleted notification arrives.
+                    // That notification then finds no area, so the parent is unlinked here and can
+                    // be cloned again.
                     ca.parentArea.cloneArea = null;
                     ca.parentArea.cloneTransNum = 0;
-                    DeleteCollectArea(ca.areaName);
                     CollectAreas.RemoveAt(i);
+                    DeleteCollectArea(ca.areaName);
                 }
             }
         }
