@@ -26,8 +26,8 @@ namespace alrera
             {
                 if (myTob1File == null)
                 {
-                    // Built from the whole itemList on first access and cached until myTob1File is
-                    // set back to null.
+                    // Built from the whole itemList on first access, unless GetTob1Data has set
+                    // the file of its batch.
                     myTob1File = DBTob1File.ListToTob1File(this.Query, itemList);
                 }
                 return myTob1File;
