@@ -419,7 +419,7 @@ namespace ZENLELIX.DB
             }
 
             string orderByTimestamp = " Order by " + quote(TIMESTAMP);
-            if (!orderByTimeAndRecNum)
+            if (orderByTimeAndRecNum)
             {
                 orderByTimestamp += ", " + quote(RECNUM);
             }

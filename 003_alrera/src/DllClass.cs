@@ -495,7 +495,7 @@ namespace alrera
                 errorCode = DBStatus.DBSuccess;
                 string tableNameString = GetString(tableName);
                 List<string> columnListStrings = getColumnListForQuery(tableNameString, columnList, instance);
-                // The last flag is true here, unlike the other time queries, which pass false.
+                // The last flag orders records by time stamp and then record number.
                 string query = instance.QueryCreator.GetDataFromTime(tableNameString, columnListStrings, beginTime, recordCount == 0 ? int.MaxValue : recordCount, true, true);
                 return tryAddingQuery(connectionHandle, query);
             }

@@ -60,7 +60,12 @@ namespace ZENLELIX.Tests.Alrera
         [InlineData(DatabaseKind.MySQL)]
         public void A3_GetDataQueries_GiveTob1BatchesUntilDone(DatabaseKind kind)
         {
-            CreateTable(kind);
+            Table dbTable = CreateTable(kind);
+            // Records 7 and 6 share a time stamp; the higher record number is inserted first.
+            using (Database db = TestDatabases.Connect(kind))
+            {
+                db.InsertRecordList(dbTable, new uint[] { 7, 6 }.Select(i => TestDatabases.MakeRecord(T0.AddSeconds(6), i, "n" + i, 1.5f * i)).ToList());
+            }
             uint handle = Connect(kind);
             DBStatus error = DBStatus.DBFailed;
             char* table = Utf8(DbTable);
@@ -70,12 +75,12 @@ namespace ZENLELIX.Tests.Alrera
             // record count of 0 asks for all records.
             var queries = new (string Name, Func<uint> Run, uint[] RecNums)[]
             {
-                ("First", () => DllClass.GetDataFirst(handle, out error, table, column, 0), new uint[] { 1, 2, 3, 4, 5 }),
-                ("Last", () => DllClass.GetDataLast(handle, out error, table, column, 3), new uint[] { 3, 4, 5 }),
+                ("First", () => DllClass.GetDataFirst(handle, out error, table, column, 0), new uint[] { 1, 2, 3, 4, 5, 6, 7 }),
+                ("Last", () => DllClass.GetDataLast(handle, out error, table, column, 3), new uint[] { 5, 6, 7 }),
                 ("BetweenTime", () => DllClass.GetDataBetweenTime(handle, out error, table, column, t1, t4), new uint[] { 1, 2, 3 }),
                 ("BeginEnd", () => DllClass.GetDataBeginEnd(handle, out error, table, column, t1, t5, 0), new uint[] { 1, 2, 3, 4 }),
-                ("FromTime", () => DllClass.GetDataFromTime(handle, out error, table, column, t2, 0), new uint[] { 2, 3, 4, 5 }),
-                ("TimeRecordNum", () => DllClass.GetDataTimeRecordNum(handle, out error, table, column, t2, 3, 0, true), new uint[] { 3, 4, 5 }),
+                ("FromTime", () => DllClass.GetDataFromTime(handle, out error, table, column, t2, 0), new uint[] { 2, 3, 4, 5, 6, 7 }),
+                ("TimeRecordNum", () => DllClass.GetDataTimeRecordNum(handle, out error, table, column, t2, 3, 0, true), new uint[] { 3, 4, 5, 6, 7 }),
             };
 
             foreach (var query in queries)
@@ -90,7 +95,7 @@ namespace ZENLELIX.Tests.Alrera
             }
             // A column list of just RecNum gives SECONDS, NANOSECONDS and RECORD: 12 bytes a record.
             byte[] recNumOnly = FetchAll(DllClass.GetDataFirst(handle, out error, table, Utf8("RecNum"), 10), 10, out int recNumBatches);
-            Assert.Equal(new uint[] { 1, 2, 3, 4, 5 }, Enumerable.Range(0, recNumOnly.Length / 12).Select(i => BitConverter.ToUInt32(recNumOnly, i * 12 + 8)));
+            Assert.Equal(new uint[] { 1, 2, 3, 4, 5, 6, 7 }, Enumerable.Range(0, recNumOnly.Length / 12).Select(i => BitConverter.ToUInt32(recNumOnly, i * 12 + 8)));
             DllClass.Disconnect(handle);
         }
 
@@ -238,7 +243,7 @@ namespace ZENLELIX.Tests.Alrera
         /// <summary>
         /// Station Alrera, table Tbl (Note, AirTemp) with its meta records and five records a second apart.
         /// </summary>
-        static void CreateTable(DatabaseKind kind)
+        static Table CreateTable(DatabaseKind kind)
         {
             using (Database db = TestDatabases.Connect(kind))
             {
@@ -248,6 +253,7 @@ namespace ZENLELIX.Tests.Alrera
                 db.CreateTable(table);
                 db.WriteMetaTable(table, true);
                 db.InsertRecordList(table, Enumerable.Range(1, 5).Select(i => TestDatabases.MakeRecord(T0.AddSeconds(i), (uint)i, "n" + i, 1.5f * i)).ToList());
+                return table;
             }
         }
 
