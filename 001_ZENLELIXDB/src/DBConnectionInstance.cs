@@ -101,7 +101,7 @@ namespace ZENLELIX.DB
 
 		public void Dispose()
 		{
-			Tob1File.FreeUnmanagedMemory(this.unmanagedMemory);
+			this.unmanagedMemory = Tob1File.FreeUnmanagedMemory(this.unmanagedMemory);
 		}
 
 		public bool DidWriteToLogFile(string information)

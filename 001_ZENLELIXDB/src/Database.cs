@@ -707,7 +707,7 @@ namespace ZENLELIX.DB
 
         protected virtual void DropTempColumnMetaTableID()
         {
-            ExecuteNonQuery("Update " + TempTable + " drop Column columnID");
+            ExecuteNonQuery("Alter Table " + TempTable + " drop Column columnID");
         }
 
         protected virtual void DeleteInactiveMetaRecords(int currentTableID)

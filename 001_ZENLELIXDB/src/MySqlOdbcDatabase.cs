@@ -972,8 +972,9 @@ namespace ZENLELIX.DB {
         #region Archiving
         /// <summary>
         /// The rename is DDL, and MySQL auto-commits DDL, so the transaction below cannot undo it.
-        /// On failure the meta changes are rolled back and the table is renamed back by hand. If
-        /// that rename also fails, both messages are combined into one exception.
+        /// On failure the meta changes are rolled back, a TempTable left behind is dropped and the
+        /// table is renamed back by hand. If that also fails, both messages are combined into one
+        /// exception.
         /// </summary>
         public override void ArchiveTable(string currentName, string archiveName) {
             renameTable(currentName, archiveName);
@@ -1004,8 +1005,9 @@ namespace ZENLELIX.DB {
             catch (Exception e) {
                 AbortTransaction();
                 //Since this is a MYSQL database, connected to via ODBC, DDL is auto commited,
-                //so we have to reverse the renaming of the old file.
+                //so we have to drop a TempTable left behind and reverse the renaming of the old file.
                 try {
+                    ExecuteNonQuery("drop table if exists " + QuoteIdentifier(TempTable));
                     renameTable(archiveName, currentName);
                 } catch (Exception ex) {
                     throw new Exception("The process of updating the meta tables failed." + Environment.NewLine + 

@@ -84,9 +84,8 @@ namespace ZENLELIX.DB
 		}
 		public override int GetHashCode()
 		{
-			// This hash stays reference-based while equality compares values, so equal sources may
-			// hash differently in dictionaries and sets.
-			return base.GetHashCode();
+			// The hash is made from the values that equality compares.
+			return DBType.GetHashCode() ^ (Driver ?? "").GetHashCode() ^ (Name ?? "").GetHashCode();
 		}
 		#endregion comparison
 		public override string ToString()

@@ -52,8 +52,8 @@ namespace ZENLELIX.DB {
 			currentTransaction = null;
 		}
 		public override int AddColumnMetaRecords(Table table) {
-			// All column meta records written in one call share the same columnOrder value, taken
-			// before any of them are inserted.
+			// Column meta records written in one call are numbered on from the table's current
+			// maximum columnOrder.
 			var columnOrder = GetMaxColumnOrder(table);
 			var metaTable = new Table();
 			var records = new List<Record>();
@@ -114,7 +114,7 @@ namespace ZENLELIX.DB {
 				record.AddValue(column2.SourceProcess);
 				record.AddValue(column2.SourceUnits);
 				record.AddValue(column2.SourceType);
-				record.AddValue(columnOrder);
+				record.AddValue(++columnOrder);
 				// 1 marks the new column records as active; the active column is NUMBER(1,0).
 				record.AddValue(1);
 				records.Add(record);
@@ -779,15 +779,14 @@ namespace ZENLELIX.DB {
 					if ( float.IsInfinity(floatValue) || float.IsNaN(floatValue) ) {
 						return "DEFAULT";
 					}
-					// Numbers are formatted with the current culture, so a culture using a comma
-					// decimal separator would produce a comma inside the SQL text.
-					return floatValue.ToString();
+					// The invariant culture keeps the decimal point whatever the machine's culture.
+					return floatValue.ToString(System.Globalization.CultureInfo.InvariantCulture);
 				case DbType.Double:
 					double doubleValue = (double)value;
 					if ( double.IsInfinity(doubleValue) || Double.IsNaN(doubleValue) ) {
 						return "DEFAULT";
 					}
-					return doubleValue.ToString();
+					return doubleValue.ToString(System.Globalization.CultureInfo.InvariantCulture);
 				case DbType.Boolean:
 					if ( (bool)value ) {
 						return "1";
@@ -1075,7 +1074,7 @@ namespace ZENLELIX.DB {
 			}
 			try {
 				for ( int i = 0; i < rec.Values.Count; i++ ) {
-					if ( table.Columns[i].dbType == DbType.String ) {
+					if ( table.Columns[i].dbType == DbType.String && rec.Values[i] is string ) {
 						// String parameters start with no size; the size only ever grows to the
 						// longest value seen, so a prepared command reused across
 						// BeginInsert/EndInsert fits every later shorter string.
@@ -1149,14 +1148,8 @@ namespace ZENLELIX.DB {
 			}
 		}
 		private string QuoteSingle(string theStringToQuote) {
-			if ( USE_QUOTED_IDENTIFIERS ) {
-				// With quoted identifiers turned off, literal values are not quoted or escaped
-				// either.
-				return "'" + (theStringToQuote ?? "").Replace("'", "''") + "'";
-			}
-			else {
-				return theStringToQuote;
-			}
+			// Literal values are quoted and escaped whether or not identifiers are quoted.
+			return "'" + (theStringToQuote ?? "").Replace("'", "''") + "'";
 		}
 		public override void RemoveColumnMetaRecords(Dictionary<string, int> metaTables) {
 			if ( metaTables.Count == 0 ) {

@@ -62,8 +62,7 @@ namespace ZENLELIX.DB
 		/// <returns></returns>
 		public override int AddColumnMetaRecords(Table table)
 		{
-			// Every new meta row gets the same columnOrder, the current maximum for this table,
-			// rather than a value that increases per column.
+			// New meta rows are numbered on from the current maximum columnOrder for this table.
 			long columnOrder = GetMaxColumnOrder(table);
 
 			DataTable dTable = new DataTable(ColumnMeta);
@@ -91,7 +90,7 @@ namespace ZENLELIX.DB
 				row[4] = col.SourceProcess;
 				row[5] = col.SourceUnits;
 				row[6] = col.SourceType;
-				row[7] = columnOrder;
+				row[7] = ++columnOrder;
 				row[8] = true;
 				dTable.Rows.Add(row);
 			}
@@ -170,8 +169,10 @@ namespace ZENLELIX.DB
 		{
 			// Bigint and Integer columns are converted to Int64 and Int32 first so that values held
 			// as smaller or unsigned integer types (UInt16 goes to INT) are written with the width
-			// the binary COPY expects.
-			if (type == NpgsqlDbType.Bigint)
+			// the binary COPY expects; a missing value is written as NULL.
+			if (value == null || value == DBNull.Value)
+				importer.WriteNull();
+			else if (type == NpgsqlDbType.Bigint)
 				importer.Write(Convert.ChangeType(value, TypeCode.Int64), type);
 			else if (type == NpgsqlDbType.Integer)
 				importer.Write(Convert.ChangeType(value, TypeCode.Int32), type);
@@ -181,7 +182,7 @@ namespace ZENLELIX.DB
 
 		protected override void DropTempColumnMetaTableID()
 		{
-			ExecuteNonQuery("Update " + quoteCaseSensitive(TempTable) + " drop Column " + quoteCaseSensitive("columnID"));
+			ExecuteNonQuery("Alter Table " + quoteCaseSensitive(TempTable) + " drop Column " + quoteCaseSensitive("columnID"));
 		}
 
 		void DoBulkCopy(DataTable dataTable)
@@ -596,10 +597,10 @@ namespace ZENLELIX.DB
 
 			StringBuilder cmd = new StringBuilder("ALTER TABLE ");
 			cmd.Append(quoteCaseSensitive(table.DbName));
-			cmd.AppendLine(" DROP");
+			cmd.AppendLine();
 			for (int i = 0; i < columns.Count; i++)
 			{
-				cmd.Append("COLUMN ");
+				cmd.Append("DROP COLUMN ");
 				cmd.Append(quoteCaseSensitive(columns[i].DbName));
 				if (i < columns.Count - 1) cmd.AppendLine(",");
 			}
@@ -1052,16 +1053,15 @@ namespace ZENLELIX.DB
 					{
 						return "DEFAULT";
 					}
-					// ToString() uses the current culture, so a comma decimal separator would
-					// produce invalid SQL under some locales.
-					return sng.ToString();
+					// The invariant culture keeps the decimal point whatever the machine's locale.
+					return sng.ToString(System.Globalization.CultureInfo.InvariantCulture);
 				case DbType.Double:
 					double dbl = (double)value;
 					if (double.IsInfinity(dbl) || double.IsNaN(dbl))
 					{
 						return "DEFAULT";
 					}
-					return dbl.ToString();
+					return dbl.ToString(System.Globalization.CultureInfo.InvariantCulture);
 				case DbType.Boolean:
 					// Booleans are written as 1 and 0.
 					if ((bool)value)
@@ -1617,7 +1617,7 @@ namespace ZENLELIX.DB
 				// table has columns.
 				for (int i = 0; i < rec.Values.Count; i++)
 				{
-					if (table.Columns[i].dbType == DbType.String)
+					if (table.Columns[i].dbType == DbType.String && rec.Values[i] is string)
 					{
 						// The parameter Size starts at 16 for text columns and only grows: a
 						// longer value widens it before assignment, so later rows never shrink it

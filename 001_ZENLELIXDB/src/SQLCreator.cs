@@ -99,35 +99,36 @@ namespace ZENLELIX.DB
             {
                 case ZENLELIX.DB.DatabaseKind.Unsupported:
                 //The 24-hour format specifier (HH instead of hh) is more data base friendly
-                return string.Format("'{0:yyyy-MM-dd HH:mm:ss.fff}'", zenlelixTimeConverted);
+                return string.Format(System.Globalization.CultureInfo.InvariantCulture, "'{0:yyyy-MM-dd HH:mm:ss.fff}'", zenlelixTimeConverted);
 
                 case ZENLELIX.DB.DatabaseKind.MySQL:
                 //The 24-hour format specifier (HH instead of hh) is more data base friendly
-                return string.Format("'{0:yyyy-MM-dd HH:mm:ss.fff}'", zenlelixTimeConverted);
+                return string.Format(System.Globalization.CultureInfo.InvariantCulture, "'{0:yyyy-MM-dd HH:mm:ss.fff}'", zenlelixTimeConverted);
 
                 case ZENLELIX.DB.DatabaseKind.Oracle:
                 // Oracle gets 7 fractional digits from "fffffff" plus two literal zeros, giving 9
                 // digits to match nanosecond precision. "hh" with "tt" is a 12-hour clock, so
-                // 14:05 is written as 02 with PM. The month is an abbreviated name.
-                return string.Format("'{0:dd-MMM-yy hh.mm.ss.fffffff00 tt}'", zenlelixTimeConverted);
+                // 14:05 is written as 02 with PM. The month is an abbreviated English name, as the
+                // invariant culture gives it.
+                return string.Format(System.Globalization.CultureInfo.InvariantCulture, "'{0:dd-MMM-yy hh.mm.ss.fffffff00 tt}'", zenlelixTimeConverted);
 
                 case ZENLELIX.DB.DatabaseKind.SQLServer:
                 if ( ! (MyDatabase as ZENLELIX.DB.SqlServerADODatabase).Is2008OrAbove)
                 {
-                    return string.Format("'{0:yyyy-MM-dd HH:mm:ss.fff}'", zenlelixTimeConverted);
+                    return string.Format(System.Globalization.CultureInfo.InvariantCulture, "'{0:yyyy-MM-dd HH:mm:ss.fff}'", zenlelixTimeConverted);
                 }
                 else
                 {
                     // SQL Server 2008 and above gets 6 fractional digits. Older servers get 3,
                     // matching millisecond datetime. For example .1234567 s becomes .123456 here
                     // and .123 below.
-                    return string.Format("'{0:yyyy-MM-dd HH:mm:ss.ffffff}'", zenlelixTimeConverted);
+                    return string.Format(System.Globalization.CultureInfo.InvariantCulture, "'{0:yyyy-MM-dd HH:mm:ss.ffffff}'", zenlelixTimeConverted);
                 }
                 case ZENLELIX.DB.DatabaseKind.SQLServerCompact:
-                return string.Format("'{0:yyyy-MM-dd HH:mm:ss.fff}'", zenlelixTimeConverted);
+                return string.Format(System.Globalization.CultureInfo.InvariantCulture, "'{0:yyyy-MM-dd HH:mm:ss.fff}'", zenlelixTimeConverted);
 
                 default:
-                return string.Format("'{0:yyyy-MM-dd HH:mm:ss.fff}'", zenlelixTimeConverted);
+                return string.Format(System.Globalization.CultureInfo.InvariantCulture, "'{0:yyyy-MM-dd HH:mm:ss.fff}'", zenlelixTimeConverted);
             }
         }
 
@@ -538,8 +539,10 @@ namespace ZENLELIX.DB
                     }
 
                     // The earliest timestamp is selected through a derived table t, because the
-                    // SQL Server timestamp expressions reference t.TmStamp.
+                    // SQL Server timestamp expressions reference t.TmStamp. This path returns
+                    // before the generic wrapper.
                     query = "SELECT " + timestamp + " FROM (SELECT MIN(TmStamp) as TmStamp FROM " + quote(tableName) + ") t";
+                    return query;
                 }
                 else
                 {
@@ -567,22 +570,21 @@ namespace ZENLELIX.DB
             switch (MyDatabase.DbKind)
             {
                 case DatabaseKind.MySQL:
-                // This works because ANY over the first row makes the start at or after that row's
-                // timestamp.
-                query = "SELECT " + produceColumnList(columns) + " FROM " + quote(tableName) + " where TmStamp >= ANY(SELECT TmStamp FROM " + quote(tableName) + " Limit 1) Order by TmStamp Limit " + recordCount;
+                // The start is the table's earliest timestamp.
+                query = "SELECT " + produceColumnList(columns) + " FROM " + quote(tableName) + " where TmStamp >= (SELECT MIN(TmStamp) FROM " + quote(tableName) + ") Order by TmStamp Limit " + recordCount;
                 break;
 
                 case DatabaseKind.PostgreSQL:
-                query = "SELECT " + produceColumnList(columns) + " FROM " + quote(tableName) + " where " + quote(TIMESTAMP) + " >= ANY(SELECT " + quote(TIMESTAMP) + " FROM " + quote(tableName) + " Limit 1) Order by " + quote(TIMESTAMP) + " Limit " + recordCount;
+                query = "SELECT " + produceColumnList(columns) + " FROM " + quote(tableName) + " where " + quote(TIMESTAMP) + " >= (SELECT MIN(" + quote(TIMESTAMP) + ") FROM " + quote(tableName) + ") Order by " + quote(TIMESTAMP) + " Limit " + recordCount;
                 break;
 
                 case DatabaseKind.Oracle:
-                query = "SELECT * FROM (SELECT " + produceColumnList(columns) + " FROM " + quote(tableName) + " where " + quote(TIMESTAMP) + " >= ANY(SELECT " + quote(TIMESTAMP) + " FROM " + quote(tableName) + " WHERE ROWNUM <= 1) Order by " + quote(TIMESTAMP) + ") WHERE ROWNUM <= " + recordCount;
+                query = "SELECT * FROM (SELECT " + produceColumnList(columns) + " FROM " + quote(tableName) + " where " + quote(TIMESTAMP) + " >= (SELECT MIN(" + quote(TIMESTAMP) + ") FROM " + quote(tableName) + ") Order by " + quote(TIMESTAMP) + ") WHERE ROWNUM <= " + recordCount;
                 break;
 
                 case DatabaseKind.SQLServer:
                 case DatabaseKind.SQLServerCompact:
-                query = "SELECT TOP (" + recordCount + ") " + produceColumnList(columns) + " FROM " + quote(tableName) + " where (TmStamp >= ANY(SELECT Top(1) TmStamp FROM " + quote(tableName) + ")) Order by TmStamp";
+                query = "SELECT TOP (" + recordCount + ") " + produceColumnList(columns) + " FROM " + quote(tableName) + " where (TmStamp >= (SELECT MIN(TmStamp) FROM " + quote(tableName) + ")) Order by TmStamp";
                 break;
             }
 

@@ -295,7 +295,17 @@ namespace ZENLELIX.DB
                     param.Size = DBStringSize;
                 }
             }
-            InsertCommand.Prepare();
+            try
+            {
+                InsertCommand.Prepare();
+            }
+            catch
+            {
+                // A command that could not be prepared does not stay open as an insert session.
+                InsertCommand.Dispose();
+                InsertCommand = null;
+                throw;
+            }
         }
 
         protected override DbType getCompatibleDbType(DbType dbType)
@@ -1149,9 +1159,9 @@ namespace ZENLELIX.DB
                     }
                     else
                     {
-                        // ToString uses the current culture, so the decimal separator depends on
-                        // the machine's settings.
-                        floatStr = ((float)value).ToString();
+                        // The invariant culture keeps the decimal point whatever the machine's
+                        // settings.
+                        floatStr = ((float)value).ToString(System.Globalization.CultureInfo.InvariantCulture);
                         return floatStr;
                     }
                 case DbType.Double:
@@ -1162,7 +1172,7 @@ namespace ZENLELIX.DB
                     }
                     else
                     {
-                        floatStr = ((double)value).ToString();
+                        floatStr = ((double)value).ToString(System.Globalization.CultureInfo.InvariantCulture);
                         return floatStr;
                     }
                 case DbType.Boolean:

@@ -584,7 +584,7 @@ namespace ZENLELIX.DB
                     // The parameter Size starts at 16 in BeginInsert and only ever grows here to
                     // fit the longest string seen so far. For example, a 40-character value raises
                     // it from 16 to 40, and a later 10-character value leaves it at 40.
-                    if (table.Columns[i].dbType == DbType.String && ((string)rec.Values[i]).Length > singleInsertCommand.Parameters[i].Size)
+                    if (table.Columns[i].dbType == DbType.String && rec.Values[i] is string && ((string)rec.Values[i]).Length > singleInsertCommand.Parameters[i].Size)
                     {
                         singleInsertCommand.Parameters[i].Size = ((string)rec.Values[i]).Length;
                     }
@@ -797,8 +797,7 @@ namespace ZENLELIX.DB
         /// <returns></returns>
         public override int AddColumnMetaRecords(Table table)
         {
-            // Every new column meta row gets the same columnOrder, which is the current maximum
-            // for the table, rather than a counter that increases per column.
+            // New column meta rows are numbered on from the table's current maximum columnOrder.
             long lastColumnOrder = GetMaxColumnOrder(table);
 
             using (SqlBulkCopy copy = new SqlBulkCopy(DBConnection, SqlBulkCopyOptions.Default, currentTransaction))
@@ -836,7 +835,7 @@ namespace ZENLELIX.DB
                     row[5] = column.SourceProcess;
                     row[6] = column.SourceUnits;
                     row[7] = column.SourceType;
-                    row[8] = lastColumnOrder;
+                    row[8] = ++lastColumnOrder;
                     row[9] = 1;
                     dataTable.Rows.Add(row);
                 }
@@ -1027,10 +1026,9 @@ namespace ZENLELIX.DB
 
             Record lastRec = null;
 
-            // Bulk copy passes a null transaction, so the copy runs outside currentTransaction
-            // even while one is open. FireTriggers makes insert triggers on the destination table
-            // run, which plain bulk copy would skip.
-            using (SqlBulkCopy copy = new SqlBulkCopy(DBConnection, SqlBulkCopyOptions.FireTriggers, null))
+            // Bulk copy runs in currentTransaction when one is open. FireTriggers makes insert
+            // triggers on the destination table run, which plain bulk copy would skip.
+            using (SqlBulkCopy copy = new SqlBulkCopy(DBConnection, SqlBulkCopyOptions.FireTriggers, currentTransaction))
             {
                 // Bulk copy takes a bracketed name, so closing brackets are doubled here instead
                 // of quoting with double quotes as the SQL builders do.
@@ -1169,9 +1167,9 @@ namespace ZENLELIX.DB
                     }
                     else
                     {
-                        // ToString uses the current culture, so the decimal separator in the
-                        // generated SQL follows the machine's regional settings.
-                        return singleVal.ToString();
+                        // The invariant culture keeps the decimal point whatever the machine's
+                        // regional settings.
+                        return singleVal.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     }
                 case DbType.Double:
                     double doubleVal = (double)value;
@@ -1181,7 +1179,7 @@ namespace ZENLELIX.DB
                     }
                     else
                     {
-                        return doubleVal.ToString();
+                        return doubleVal.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     }
                 case DbType.Boolean:
                     if ((bool)value)

@@ -131,10 +131,13 @@ namespace ZENLELIX.Tests.DB
             using (Database db = Connect(kind))
             {
                 db.CreateMetaTables();
-                Table table = MakeTable("D4", "Tbl", ("AirTemp", ZenlelixType.Ieee4), ("Count", ZenlelixType.UInt2), ("Old", ZenlelixType.Int4));
+                Table table = MakeTable("D4", "Tbl", ("AirTemp", ZenlelixType.Ieee4), ("Count", ZenlelixType.UInt2), ("Old", ZenlelixType.Int4), ("Old2", ZenlelixType.Int4));
                 Drop(db, table.DbName, table.DbName + "_arch1", table.DbName + "_arch2");
                 db.CreateTable(table);
                 db.WriteMetaTable(table, true);
+                // Each column's meta record has its own place in the column order.
+                var orders = db.GetDataSet(Database.ColumnMeta).Tables[0].Select().Where(r => Convert.ToInt32(r[Database.TableID]) == table.DbId).Select(r => Convert.ToInt64(r["columnOrder"]));
+                Assert.Equal(6, orders.Distinct().Count());
                 var missing = new List<Column>();
                 var extra = new List<Column>();
 
@@ -145,10 +148,10 @@ namespace ZENLELIX.Tests.DB
                 Assert.False(table.HasConflict());
 
                 var added = new Column { LnName = "New", DbName = "New", SourceType = ZenlelixType.Ieee8, InLoggerNet = true };
-                db.AlterTable(table, new List<Column> { added }, new List<Column> { table.Columns["Old"] });
+                db.AlterTable(table, new List<Column> { added }, new List<Column> { table.Columns["Old"], table.Columns["Old2"] });
                 table.Columns["AirTemp"].SourceType = ZenlelixType.Ascii;
                 db.CompareTableToDbTable(table, ref missing, ref extra);
-                Assert.Equal(new[] { "Old" }, missing.Select(c => c.DbName));
+                Assert.Equal(new[] { "Old", "Old2" }, missing.Select(c => c.DbName));
                 Assert.Equal(new[] { "New" }, extra.Select(c => c.DbName));
                 Assert.Equal(ColumnConflict.dbTypeDiff, table.Columns["AirTemp"].Conflict);
 
@@ -177,13 +180,17 @@ namespace ZENLELIX.Tests.DB
                 db.InsertRecord(table, MakeRecord(T0, 1, 1.5f, (ushort)40000, "it's"));
                 var batch = Enumerable.Range(2, 4).Select(i => MakeRecord(T0.AddMinutes(i), (uint)i, 0.5f * i, (ushort)(60000 + i), "n" + i)).ToList();
                 Assert.True(db.InsertRecordList(table, batch));
+                // Missing values are stored as NULL, one at a time and in a batch.
+                db.InsertRecord(table, MakeRecord(T0.AddMinutes(6), 6, 1f, (ushort)1, null));
+                Assert.True(db.InsertRecordList(table, new List<Record> { MakeRecord(T0.AddMinutes(7), 7, 1f, null, null) }));
 
-                Assert.Equal(T0.AddMinutes(5), table.LastTimeStamp);
-                Assert.Equal(5, table.LastRecNum);
+                Assert.Equal(T0.AddMinutes(7), table.LastTimeStamp);
+                Assert.Equal(7, table.LastRecNum);
                 DataTable rows = Rows(db, table.DbName);
-                Assert.Equal(5, rows.Rows.Count);
-                Assert.Equal(new object[] { 60005, "n5", 2.5f }, new object[] { Convert.ToInt32(rows.Rows[0]["Count"]), rows.Rows[0]["Note"], Convert.ToSingle(rows.Rows[0]["AirTemp"]) });
-                Assert.Equal(new object[] { 40000, "it's", T0 }, new object[] { Convert.ToInt32(rows.Rows[4]["Count"]), rows.Rows[4]["Note"], rows.Rows[4]["TmStamp"] });
+                Assert.Equal(7, rows.Rows.Count);
+                Assert.Equal(new object[] { 60005, "n5", 2.5f }, new object[] { Convert.ToInt32(rows.Rows[2]["Count"]), rows.Rows[2]["Note"], Convert.ToSingle(rows.Rows[2]["AirTemp"]) });
+                Assert.Equal(new object[] { 40000, "it's", T0 }, new object[] { Convert.ToInt32(rows.Rows[6]["Count"]), rows.Rows[6]["Note"], rows.Rows[6]["TmStamp"] });
+                Assert.Equal(new[] { DBNull.Value, DBNull.Value }, new[] { rows.Rows[0]["Count"], rows.Rows[1]["Note"] });
 
                 // PostgreSQL reports a duplicate key; MySQL inserts with INSERT IGNORE and skips it.
                 Record duplicate = MakeRecord(T0, 1, 9f, (ushort)1, "dup");
@@ -191,7 +198,7 @@ namespace ZENLELIX.Tests.DB
                     Assert.Throws<DuplicateRecordException>(() => db.InsertRecord(table, duplicate));
                 else
                     db.InsertRecord(table, duplicate);
-                Assert.Equal("it's", Rows(db, table.DbName).Rows[4]["Note"]);
+                Assert.Equal("it's", Rows(db, table.DbName).Rows[6]["Note"]);
             }
         }
 
@@ -254,6 +261,10 @@ namespace ZENLELIX.Tests.DB
                 }
                 string fromRecord = instance.QueryCreator.GetDataFromRecNumber(table.DbName, new List<string>(), 4, true);
                 Assert.Equal(2, db.GetDataSetSQL(fromRecord).Tables[0].Rows.Count);
+                Assert.Equal(2, db.GetDataSetSQL(instance.QueryCreator.GetDataFromFirstTime(table.DbName, new List<string>(), 2)).Tables[0].Rows.Count);
+                instance.LastError = "error";
+                instance.Dispose();
+                Assert.Equal(IntPtr.Zero, instance.LastErrorUnmanaged);
             }
         }
     }

@@ -1,7 +1,12 @@
+using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Xunit;
 using ZENLELIX.DB;
+using ZENLELIX.Tools;
 using ZENLELIX.Tools.LoggerNet;
 
 namespace ZENLELIX.Tests.DB
@@ -68,6 +73,33 @@ namespace ZENLELIX.Tests.DB
             Assert.Equal(new[] { "Daily", "hourly" }, station.Tables.Select(t => t.LnName));
             station.RemoveDeletedTables();
             Assert.Equal(new[] { "Daily" }, station.Tables.Select(t => t.LnName));
+        }
+
+        [Fact]
+        public void SqlText_KeepsItsFormWhateverTheCulture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                Table table = TestDatabases.MakeTable("S", "T", ("A", ZenlelixType.Ieee4), ("B", ZenlelixType.Ieee8));
+                var record = TestDatabases.MakeRecord(new DateTime(2024, 1, 2, 15, 4, 5), 1, 1.5f, 2.25);
+                foreach (Database db in new Database[] { new PostgreSQLDatabase(), new SqlServerADODatabase(), new SQLServerCompactDatabase(), new OracleDatabase() })
+                {
+                    string insert = db.BuildInsertStatement(table, record);
+                    Assert.True(insert.Contains("1.5") && insert.Contains("2.25"), insert);
+                }
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-FR");
+                long time = Conversion.DateTimeToNanoSecondsSinceJan1990(new DateTime(2024, 1, 2, 15, 4, 5));
+                Assert.Equal("'02-Jan-24 03.04.05.000000000 PM'", new SQLCreator(new OracleDatabase()).ZENLELIXTimeToString(time));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+            // A single time stamp from SQL Server Compact is selected once, not wrapped again.
+            string first = new SQLCreator(new SQLServerCompactDatabase()).GetDataFirst("T", new List<string> { "TmStamp" }, 1);
+            Assert.StartsWith("SELECT TmStamp, DatePart(ms, t.TmStamp) * 1000000 as NANOSECONDS FROM (SELECT MIN(TmStamp)", first);
         }
 
         [Theory]
