@@ -69,12 +69,14 @@ namespace alrera
             DBQueryStatus status = DBQueryStatus.QUERY_OK;
             if (count > itemList.Count)
             {
+                // The last batch reports finished (QUERY_ONGOING is dbQueryFinished); a call after
+                // it has no records left and reports finished with no results.
                 count = itemList.Count;
-                status = DBQueryStatus.QUERY_ONGOING;
+                status = numberOfRecordsRetrieved < count ? DBQueryStatus.QUERY_ONGOING : DBQueryStatus.QUERY_COMPLETE;
             }
 
             var currentRecords = itemList.GetRange(numberOfRecordsRetrieved, count - numberOfRecordsRetrieved);
-            numberOfRecordsRetrieved += numberOfRecords;
+            numberOfRecordsRetrieved = count;
             // my Tob1File holds this batch only
             myTob1File = DBTob1File.ListToTob1File(this.Query, currentRecords);
             tob1Stream = MyTob1File.Tob1Stream;

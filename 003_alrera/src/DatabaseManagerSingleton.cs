@@ -115,10 +115,10 @@ namespace alrera
             if (retval == DBStatus.DB_CONNECTED)
             {
                 // Close any existing queries on this connection
-                Queries.Clear();
+                AbortExistingQueriesOnConnection(instance);
                 // Then disconnect
                 instance.MyDataBase.Disconnect();
-                return instance.MyDataBase.Connected ? DBStatus.DB_CONNECTED : DBStatus.DB_CONNECTED;
+                return instance.MyDataBase.Connected ? DBStatus.DB_CONNECTED : DBStatus.DBSuccess;
             }
             return retval;
         }

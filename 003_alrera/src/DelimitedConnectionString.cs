@@ -142,7 +142,7 @@ namespace alrera
             string result = list.FirstOrDefault(x => x.ToLower().Contains(property.ToLower()));
             if(!string.IsNullOrEmpty(result))
             {
-                result = result.Replace(property, "");
+                result = result.Substring(result.ToLower().IndexOf(property.ToLower()) + property.Length);
                 // some deliminated strings may have quotes so we should replace these
                 result = result.Replace("'", string.Empty);
                 result = result.Replace("\"", string.Empty);

@@ -405,7 +405,7 @@ namespace alrera
                 {
                     // Convert.ToUInt32 throws for a negative or oversized count, or for a value
                     // that cannot be converted. That lands in the catch, so the method returns 0
-                    // while errorCode stays DBSuccess.
+                    // with errorCode DBCouldNotDoIt, as a failed query does.
                     uint recordCount = Convert.ToUInt32(instance.MyDataBase.GetScalarSQL(query));
                     return recordCount;
                 }
@@ -413,6 +413,7 @@ namespace alrera
                 {
                     // The message is stored both on the connection and globally, so both
                     // GetLastErrorMsg and GetLastErrorMsgForConn report it.
+                    errorCode = DBStatus.DBCouldNotDoIt;
                     instance.LastError = e.Message;
                     DatabaseManagerSingleton.Instance.LastError = e.Message;
                 }

@@ -36,6 +36,11 @@ namespace ZENLELIX.Tests.Alrera
 
             Assert.Equal(DBStatus.DBSuccess, DllClass.Disconnect(handle));
             Assert.Equal(0, DllClass.IsStillConnected(handle));
+
+            // Keys are matched in any letter case.
+            Assert.Equal(DBStatus.DBSuccess, DllClass.Connect(out handle, Utf8("dbtype=" + (int)kind + ";data source=" + TestDatabases.DataSource(kind) + ";initial catalog=" + TestDatabases.Catalog +
+                ";user id=" + TestDatabases.User + ";password=" + BlowFish.Instance.EncryptPassword(TestDatabases.Password))));
+            Assert.Equal(DBStatus.DBSuccess, DllClass.Disconnect(handle));
         }
 
         [Theory]
@@ -119,8 +124,18 @@ namespace ZENLELIX.Tests.Alrera
             // The columns in table order, in batches of three, each column once.
             Assert.Equal(new[] { "TmStamp", "RecNum", "Note", "AirTemp" }, Strings(FetchAll(DllClass.GetColumns(handle, out error, Utf8(DbTable)), 3, out batches)));
             Assert.Equal(2, batches);
+            // A call after the last batch reports finished with no results.
+            uint columns = DllClass.GetColumns(handle, out error, Utf8(DbTable));
+            DBQueryStatus status = DBQueryStatus.QUERY_OK;
+            uint size;
+            for (int i = 0; i < 3; i++)
+                DllClass.GetQueryResults(columns, 3, out status, out size);
+            Assert.Equal(DBQueryStatus.QUERY_COMPLETE, status);
+            DllClass.CloseQueryResults(columns);
             Assert.Contains(TestDatabases.Catalog, Strings(FetchAll(DllClass.GetInitialCatalog(handle, out error), 100, out batches)));
             Assert.Equal(5u, DllClass.GetNumRecordsInTable(handle, out error, Utf8(DbTable)));
+            Assert.Equal(0u, DllClass.GetNumRecordsInTable(handle, out error, Utf8("NoSuchTable")));
+            Assert.Equal(DBStatus.DBCouldNotDoIt, error);
             DllClass.Disconnect(handle);
         }
 
