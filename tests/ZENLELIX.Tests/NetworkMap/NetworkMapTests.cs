@@ -148,6 +148,16 @@ namespace ZENLELIX.Tests.NetworkMap
         }
 
         [Fact]
+        public void DoParentCheck_RecordsThisDeviceAmongTheChildsParents()
+        {
+            SupportedDevice port = client.MyDeviceRelationMap.GetChildDeviceList(LgrNetDeviceType.PakBusPort);
+            SupportedDevice logger = client.MyDeviceRelationMap.GetChildDeviceList(LgrNetDeviceType.CR1000);
+            port.DoParentCheck(logger);
+            Assert.Equal(new[] { LgrNetDeviceType.PakBusPort }, logger.Parents.ToArray());
+            Assert.Empty(port.Parents);
+        }
+
+        [Fact]
         public void OnMapSettings_IsRaisedOnceAfterTheLastDevicesSettings()
         {
             int raised = 0;

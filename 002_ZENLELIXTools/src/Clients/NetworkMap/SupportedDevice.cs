@@ -115,14 +115,14 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
         /// as a slot device, for instance</param>
         public void DoParentCheck(SupportedDevice device)
         {
-            // A type is added once for each slot that holds it, so Parents can contain the same
-            // type more than once. Despite the list's name, the type recorded is the checked
-            // device's type, not this device's type.
+            // This device's type is added to the checked device's Parents once for each slot
+            // that holds the checked device's type, so Parents can contain the same type more
+            // than once.
             foreach (var child in AllSlotDevices)
             {
                 if (device.DeviceType.Equals(child.DevType))
                 {
-                    _parents.Add(device.DeviceType);
+                    device._parents.Add(this.DeviceType);
                 }
             }
         }
