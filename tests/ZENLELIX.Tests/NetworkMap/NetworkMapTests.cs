@@ -193,5 +193,17 @@ namespace ZENLELIX.Tests.NetworkMap
             Assert.Equal(new[] { "PBRouter_1", "CR800_1" },
                 list.GetSubTree(Device("CR800_1").ID, LgrNetDeviceType.pbRouter).Select(d => d.Name));
         }
+
+        [Fact]
+        public void AddedSiblings_JoinTheParentsChildList()
+        {
+            NetMapDeviceList list = client.DeviceList;
+            list.AddDevice("CR1000_1", LoggerNetAnchorCode.AsSiblingBefore, LgrNetDeviceType.CR6, "Station_Before", 0);
+            list.AddDevice("CR1000_1", LoggerNetAnchorCode.AsSiblingAfter, LgrNetDeviceType.CR6, "Station_After", 0);
+
+            Assert.Equal(new[] { "CR1000_1", "PBRouter_1", "Station_Before", "Station_After" },
+                Device("PakBusPort_1").ChildList.Select(d => d.Name));
+            Assert.Empty(Device("CR1000_1").ChildList);
+        }
     }
 }

@@ -163,7 +163,7 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
                         rootNetworkMapDevice.Level = anchorDevice.Level;
                         rootNetworkMapDevice.ParentName = anchorDevice.ParentName;
                         rootNetworkMapDevice.ParentID = anchorDevice.ParentID;
-                        anchorDevice.ChildList.Add(rootNetworkMapDevice);
+                        GetChildList(anchorDevice.ParentID)?.Add(rootNetworkMapDevice);
                         Insert(deviceIndex, rootNetworkMapDevice);
                     }
                     break;
@@ -192,7 +192,7 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
                         rootNetworkMapDevice.Level = anchorDevice.Level;
                         rootNetworkMapDevice.ParentName = anchorDevice.ParentName;
                         rootNetworkMapDevice.ParentID = anchorDevice.ParentID;
-                        anchorDevice.ChildList.Add(rootNetworkMapDevice);
+                        GetChildList(anchorDevice.ParentID)?.Add(rootNetworkMapDevice);
 
                         int insertIndex = deviceIndex;
                         if (deviceIndex == this.Count - 1)
