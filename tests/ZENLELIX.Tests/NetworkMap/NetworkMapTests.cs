@@ -205,5 +205,18 @@ namespace ZENLELIX.Tests.NetworkMap
                 Device("PakBusPort_1").ChildList.Select(d => d.Name));
             Assert.Empty(Device("CR1000_1").ChildList);
         }
+
+        [Fact]
+        public void SiblingAddedAfter_GoesRightAfterTheAnchorsBranch()
+        {
+            NetMapDeviceList list = client.DeviceList;
+            list.AddDevice("PBRouter_1", LoggerNetAnchorCode.AsSiblingAfter, LgrNetDeviceType.CR1000, "Station_1", 0);
+            list.AddDevice("CR1000_1", LoggerNetAnchorCode.AsSiblingAfter, LgrNetDeviceType.CR6, "Station_2", 0);
+            list.AddDevice("ComPort_1", LoggerNetAnchorCode.AsSiblingAfter, LgrNetDeviceType.ComPort, "ComPort_2", 0);
+            list.AddDevice("CR10X_1", LoggerNetAnchorCode.AsSiblingAfter, LgrNetDeviceType.CR10, "CR10_1", 0);
+
+            Assert.Equal(new[] { "PakBusPort_1", "CR1000_1", "Station_2", "PBRouter_1", "CR800_1", "Station_1", "ComPort_1", "CR10X_1", "CR10_1", "ComPort_2" },
+                list.Select(d => d.Name));
+        }
     }
 }

@@ -207,10 +207,10 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
                                 insertIndex++;
                                 netMapDevice = this.ElementAt(insertIndex);
                             }
-                            while ((netMapDevice.Level == anchorDevice.Level) ||
-                                   (insertIndex == this.Count - 1));
+                            while ((netMapDevice.Level > anchorDevice.Level) &&
+                                   (insertIndex < this.Count - 1));
 
-                            if (insertIndex == this.Count - 1)
+                            if ((insertIndex == this.Count - 1) && (netMapDevice.Level > anchorDevice.Level))
                             {
                                 insertIndex++;
                             }
