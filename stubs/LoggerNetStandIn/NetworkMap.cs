@@ -55,7 +55,7 @@ namespace LoggerNetStandIn
             { LgrNetDeviceType.ComPort, new[] { new Slot { NumAllowed = uint.MaxValue, Types = new[] { LgrNetDeviceType.CR10X, LgrNetDeviceType.CR10, LgrNetDeviceType.CR23X, LgrNetDeviceType.CR510 } } } },
             { LgrNetDeviceType.PakBusPort, new[] { new Slot { NumAllowed = uint.MaxValue, Types = pakBusLoggers }, new Slot { NumAllowed = 1, Types = new[] { LgrNetDeviceType.pbRouter } } } },
             { LgrNetDeviceType.IPComPort, new[] { new Slot { NumAllowed = uint.MaxValue, Types = pakBusLoggers } } },
-            { LgrNetDeviceType.pbRouter, new[] { new Slot { NumAllowed = uint.MaxValue, Types = pakBusLoggers } } },
+            { LgrNetDeviceType.pbRouter, new[] { new Slot { NumAllowed = uint.MaxValue, Types = pakBusLoggers }, new Slot { NumAllowed = uint.MaxValue, Types = new[] { LgrNetDeviceType.pbRouter } } } },
         };
 
         static readonly Regex invalidNameChars = new Regex("[\\\\:*?\"<>|^]");

@@ -125,6 +125,8 @@ namespace ZENLELIX.Tests.NetworkMap
 
             Assert.Equal(LoggerNetResponse.TransactionSucceeded, list.CanMoveBranch("CR800_1", "PakBusPort_1", LoggerNetAnchorCode.AsLastChild));
             Assert.Equal(LoggerNetResponse.UnableToAttach, list.CanMoveBranch("PBRouter_1", "CR800_1", LoggerNetAnchorCode.AsLastChild));
+            // A router may sit under a router, but not beside a device inside its own branch.
+            Assert.Equal(LoggerNetResponse.UnableToAttach, list.CanMoveBranch("PBRouter_1", "CR800_1", LoggerNetAnchorCode.AsSiblingAfter));
             Assert.Equal(LoggerNetResponse.UnableToAttach, list.CanMoveBranch("CR10X_1", "PakBusPort_1", LoggerNetAnchorCode.AsLastChild));
             Assert.Equal(LoggerNetResponse.DeviceNameInvalid, list.CanMoveBranch("NoSuchDevice", "PakBusPort_1", LoggerNetAnchorCode.AsLastChild));
             Assert.Equal(LoggerNetResponse.UnknownDevice, list.CanMoveBranch("CR800_1", "NoSuchDevice", LoggerNetAnchorCode.AsLastChild));

@@ -775,7 +775,7 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
 
                         if (parent != null)
                         {
-                            if (!roomForDevice(parent.ID, branchRootDevice.DeviceType, branchRootDevice))
+                            if (!roomForDevice(parent.ID, branchRootDevice.DeviceType, branchRootDevice) || anchorInBranch)
                             {
                                 return LoggerNetResponse.UnableToAttach;
                             }
