@@ -35,9 +35,9 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
             }
             private set
             {
-                if (value > Count)
+                if (value >= Count)
                 {
-                    _selectedDeviceIndex = Math.Max(Count - 1, 1);
+                    _selectedDeviceIndex = Count - 1;
                 }
                 else
                 {
