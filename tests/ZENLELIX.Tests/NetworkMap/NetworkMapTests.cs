@@ -125,6 +125,8 @@ namespace ZENLELIX.Tests.NetworkMap
 
             Assert.Equal(LoggerNetResponse.TransactionSucceeded, list.CanMoveBranch("CR800_1", "PakBusPort_1", LoggerNetAnchorCode.AsLastChild));
             Assert.Equal(LoggerNetResponse.UnableToAttach, list.CanMoveBranch("PBRouter_1", "CR800_1", LoggerNetAnchorCode.AsLastChild));
+            // A router may sit under a router, but not beside a device inside its own branch.
+            Assert.Equal(LoggerNetResponse.UnableToAttach, list.CanMoveBranch("PBRouter_1", "CR800_1", LoggerNetAnchorCode.AsSiblingAfter));
             Assert.Equal(LoggerNetResponse.UnableToAttach, list.CanMoveBranch("CR10X_1", "PakBusPort_1", LoggerNetAnchorCode.AsLastChild));
             Assert.Equal(LoggerNetResponse.DeviceNameInvalid, list.CanMoveBranch("NoSuchDevice", "PakBusPort_1", LoggerNetAnchorCode.AsLastChild));
             Assert.Equal(LoggerNetResponse.UnknownDevice, list.CanMoveBranch("CR800_1", "NoSuchDevice", LoggerNetAnchorCode.AsLastChild));
@@ -145,6 +147,16 @@ namespace ZENLELIX.Tests.NetworkMap
             Assert.False(list.IsValidStationName("nul"));
             Assert.False(list.IsValidStationName("LPT1"));
             Assert.False(list.IsValidStationName("a?b"));
+        }
+
+        [Fact]
+        public void DoParentCheck_RecordsThisDeviceAmongTheChildsParents()
+        {
+            SupportedDevice port = client.MyDeviceRelationMap.GetChildDeviceList(LgrNetDeviceType.PakBusPort);
+            SupportedDevice logger = client.MyDeviceRelationMap.GetChildDeviceList(LgrNetDeviceType.CR1000);
+            port.DoParentCheck(logger);
+            Assert.Equal(new[] { LgrNetDeviceType.PakBusPort }, logger.Parents.ToArray());
+            Assert.Empty(port.Parents);
         }
 
         [Fact]
@@ -182,6 +194,31 @@ namespace ZENLELIX.Tests.NetworkMap
                 client.GetSubTree(Device("CR800_1").ID, LgrNetDeviceType.PakBusPort).Select(d => d.Name));
             Assert.Equal(new[] { "PBRouter_1", "CR800_1" },
                 list.GetSubTree(Device("CR800_1").ID, LgrNetDeviceType.pbRouter).Select(d => d.Name));
+        }
+
+        [Fact]
+        public void AddedSiblings_JoinTheParentsChildList()
+        {
+            NetMapDeviceList list = client.DeviceList;
+            list.AddDevice("CR1000_1", LoggerNetAnchorCode.AsSiblingBefore, LgrNetDeviceType.CR6, "Station_Before", 0);
+            list.AddDevice("CR1000_1", LoggerNetAnchorCode.AsSiblingAfter, LgrNetDeviceType.CR6, "Station_After", 0);
+
+            Assert.Equal(new[] { "CR1000_1", "PBRouter_1", "Station_Before", "Station_After" },
+                Device("PakBusPort_1").ChildList.Select(d => d.Name));
+            Assert.Empty(Device("CR1000_1").ChildList);
+        }
+
+        [Fact]
+        public void SiblingAddedAfter_GoesRightAfterTheAnchorsBranch()
+        {
+            NetMapDeviceList list = client.DeviceList;
+            list.AddDevice("PBRouter_1", LoggerNetAnchorCode.AsSiblingAfter, LgrNetDeviceType.CR1000, "Station_1", 0);
+            list.AddDevice("CR1000_1", LoggerNetAnchorCode.AsSiblingAfter, LgrNetDeviceType.CR6, "Station_2", 0);
+            list.AddDevice("ComPort_1", LoggerNetAnchorCode.AsSiblingAfter, LgrNetDeviceType.ComPort, "ComPort_2", 0);
+            list.AddDevice("CR10X_1", LoggerNetAnchorCode.AsSiblingAfter, LgrNetDeviceType.CR10, "CR10_1", 0);
+
+            Assert.Equal(new[] { "PakBusPort_1", "CR1000_1", "Station_2", "PBRouter_1", "CR800_1", "Station_1", "ComPort_1", "CR10X_1", "CR10_1", "ComPort_2" },
+                list.Select(d => d.Name));
         }
     }
 }

@@ -35,9 +35,9 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
             }
             private set
             {
-                if (value > Count)
+                if (value >= Count)
                 {
-                    _selectedDeviceIndex = Math.Max(Count - 1, 1);
+                    _selectedDeviceIndex = Count - 1;
                 }
                 else
                 {
@@ -163,7 +163,7 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
                         rootNetworkMapDevice.Level = anchorDevice.Level;
                         rootNetworkMapDevice.ParentName = anchorDevice.ParentName;
                         rootNetworkMapDevice.ParentID = anchorDevice.ParentID;
-                        anchorDevice.ChildList.Add(rootNetworkMapDevice);
+                        GetChildList(anchorDevice.ParentID)?.Add(rootNetworkMapDevice);
                         Insert(deviceIndex, rootNetworkMapDevice);
                     }
                     break;
@@ -192,7 +192,7 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
                         rootNetworkMapDevice.Level = anchorDevice.Level;
                         rootNetworkMapDevice.ParentName = anchorDevice.ParentName;
                         rootNetworkMapDevice.ParentID = anchorDevice.ParentID;
-                        anchorDevice.ChildList.Add(rootNetworkMapDevice);
+                        GetChildList(anchorDevice.ParentID)?.Add(rootNetworkMapDevice);
 
                         int insertIndex = deviceIndex;
                         if (deviceIndex == this.Count - 1)
@@ -207,10 +207,10 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
                                 insertIndex++;
                                 netMapDevice = this.ElementAt(insertIndex);
                             }
-                            while ((netMapDevice.Level == anchorDevice.Level) ||
-                                   (insertIndex == this.Count - 1));
+                            while ((netMapDevice.Level > anchorDevice.Level) &&
+                                   (insertIndex < this.Count - 1));
 
-                            if (insertIndex == this.Count - 1)
+                            if ((insertIndex == this.Count - 1) && (netMapDevice.Level > anchorDevice.Level))
                             {
                                 insertIndex++;
                             }
@@ -775,7 +775,7 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
 
                         if (parent != null)
                         {
-                            if (!roomForDevice(parent.ID, branchRootDevice.DeviceType, branchRootDevice))
+                            if (!roomForDevice(parent.ID, branchRootDevice.DeviceType, branchRootDevice) || anchorInBranch)
                             {
                                 return LoggerNetResponse.UnableToAttach;
                             }
