@@ -181,13 +181,14 @@ namespace ZENLELIX.Tools
             if (Product == "" || VersionShort == "")
                 return "";
 
-            // The command line overrides the registry. Its value is used as given, with no
-            // trailing separator added, and IniDir and LogDir append their subfolders directly to
-            // it.
+            // The command line overrides the registry. Its value gets a trailing separator, so
+            // IniDir and LogDir append their subfolders inside it.
             workDir = getCommandLineOptionValue("workdir");
 
             if (workDir == "")
                 workDir = GetWorkDir(Product, VersionShort);
+            else
+                workDir = VCL.IncludeTrailingPathDelimiter(workDir);
 
             if (workDir != "")
                 Directory.CreateDirectory(workDir);

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
@@ -32,6 +33,48 @@ namespace ZENLELIX.Tests.Tools
                 AppInfo.MyMajorProduct = "Major";
                 var info = new AppInfo();
                 return new[] { info.Product, info.Version, info.Company, info.Copyright, info.WorkDir, info.IniDir, info.LogDir, AppInfo.GetWorkDir("Minor", "2.0") };
+            }
+        }
+
+        [Fact]
+        public void WorkdirOption_HoldsTheIniAndLogFolders()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            try
+            {
+                // A program of its own prints its ini and log folders, started with the option.
+                var program = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Workdir"), AssemblyBuilderAccess.Save, folder);
+                program.SetCustomAttribute(new CustomAttributeBuilder(typeof(AssemblyProductAttribute).GetConstructor(new[] { typeof(string) }), new object[] { "Major" }));
+                TypeBuilder type = program.DefineDynamicModule("Workdir.exe", "Workdir.exe").DefineType("Program");
+                MethodBuilder main = type.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static, typeof(void), Type.EmptyTypes);
+                ILGenerator il = main.GetILGenerator();
+                il.Emit(OpCodes.Newobj, typeof(AppInfo).GetConstructor(Type.EmptyTypes));
+                il.Emit(OpCodes.Dup);
+                foreach (string property in new[] { "IniDir", "LogDir" })
+                {
+                    il.Emit(OpCodes.Callvirt, typeof(AppInfo).GetProperty(property).GetGetMethod());
+                    il.Emit(OpCodes.Call, typeof(Console).GetMethod("WriteLine", new[] { typeof(string) }));
+                }
+                il.Emit(OpCodes.Ret);
+                type.CreateType();
+                program.SetEntryPoint(main);
+                program.Save("Workdir.exe");
+                File.Copy(typeof(AppInfo).Assembly.Location, Path.Combine(folder, "ZENLELIX.Tools.dll"));
+
+                string work = Path.Combine(folder, "work");
+                var start = new ProcessStartInfo("mono", "Workdir.exe \"-workdir=" + work + "\"") { WorkingDirectory = folder, RedirectStandardOutput = true, UseShellExecute = false };
+                start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(folder, "registry");
+                using (Process process = Process.Start(start))
+                {
+                    char sep = Path.DirectorySeparatorChar;
+                    Assert.Equal(new[] { work + sep + "sys" + sep + "inifiles" + sep, work + sep + "logs" + sep }, process.StandardOutput.ReadToEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries));
+                    process.WaitForExit();
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
             }
         }
 
