@@ -61,7 +61,11 @@ namespace ZENLELIX.Tools
 
         public string VersionShort
         {
-            get { return Assembly.GetEntryAssembly().GetName().Version.ToString(2); }
+            get
+            {
+                string[] parts = version.Split('.');
+                return parts.Length > 2 ? parts[0] + "." + parts[1] : version;
+            }
         }
 
         /// <summary>
