@@ -29,7 +29,7 @@ namespace ZENLELIX.Tools
             this.maxFileSize = maxFileSize;
             this.writeNewInstanceText = writeNewInstanceText;
 
-            string folder = Path.GetDirectoryName(filename);
+            string folder = Path.GetDirectoryName(Path.GetFullPath(filename));
 
             Directory.CreateDirectory(folder);
 

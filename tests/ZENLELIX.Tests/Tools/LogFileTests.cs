@@ -24,5 +24,17 @@ namespace ZENLELIX.Tests.Tools
             Assert.Equal(new[] { "line 299", "line 99", "line 199" }, files.Select(lines => lines[2]));
             Assert.Equal(new[] { "line 352", "line 198", "line 298" }, files.Select(lines => lines.Last()));
         }
+
+        [Fact]
+        public void PlainFileName_IsWrittenInTheCurrentFolder()
+        {
+            string name = Path.GetRandomFileName() + ".log";
+            var log = new LogFile(name, 1, 100);
+            log.WriteLine("line");
+            log.Dispose();
+            string[] lines = File.ReadAllLines(name);
+            File.Delete(name);
+            Assert.Equal("line", lines.Last());
+        }
     }
 }
