@@ -106,6 +106,10 @@ namespace ZENLELIX.Tests.Stations
             Assert.Equal("p.cr1", ((LgrProgInf)read[LoggerNetDeviceSettings.LgrProg]).progName);
             Assert.Equal(3u, ((LowLevelPoll)read[LoggerNetDeviceSettings.LowLevelPoll]).computerOffset);
             Assert.Equal(new[] { "Public", "Status" }, ((TablesToExclude)read[LoggerNetDeviceSettings.TablesToExclude]).tables);
+            var excluded = new ZenlelixStream();
+            new TablesToExclude { tables = { "Public", "Status" } }.AppendToZenlelixStream(excluded);
+            excluded.Position = 0;
+            Assert.Equal(new[] { "Public", "Status" }, new TablesToExclude(excluded).tables);
 
             entry((uint)LoggerNetDeviceSettings.StatUpdateInt, s => s.AppendUInt31(1));
             Assert.Throws<NotImplementedException>(() => Read<LoggerNetDeviceSettings>(6, entries.ToArray()));

@@ -17,14 +17,14 @@ namespace ZENLELIX.Tools.LoggerNet.DeviceStructs
         }
 
         /// <summary>
-        /// Writes ASCII strings with no leading count, while ReadFromMessage expects a count and
-        /// Unicode strings.
+        /// Writes the count, then the tables as Unicode strings, as ReadFromMessage reads them.
         /// </summary>
         public void AppendToZenlelixStream(ZenlelixStream msg)
         {
+            msg.AppendUInt31((uint)tables.Count);
             foreach (var s in tables)
             {
-                msg.AppendAsciiString(s);
+                msg.AppendUnicodeString(s);
             }
         }
 
