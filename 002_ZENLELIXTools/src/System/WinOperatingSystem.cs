@@ -30,9 +30,8 @@ namespace System
 		/// </summary>
 		public static bool IsWindows7()
 		{        
-			// Compares the whole version string, so only build 7600 with revision 0 matches; any
-			// other Windows 7 build returns false.
-			if(Environment.OSVersion.Version.ToString() != "6.1.7600.0")
+			// Compares major and minor only, so any Windows 7 build or service pack matches.
+			if(Environment.OSVersion.Platform != PlatformID.Win32NT || Environment.OSVersion.Version.ToString(2) != "6.1")
 			{
 				return false;
 			}
@@ -44,7 +43,7 @@ namespace System
         /// </summary>
         public static bool IsWindowsXP()
         {        
-            if( Environment.OSVersion.Version.ToString() != "5.1.2600.0")
+            if( Environment.OSVersion.Platform != PlatformID.Win32NT || Environment.OSVersion.Version.ToString(3) != "5.1.2600")
             {
                 return false;
             }
@@ -56,7 +55,7 @@ namespace System
 		/// </summary>
 		public static bool IsWindowsXP64()
 		{        
-			if( Environment.OSVersion.Version.ToString() != "5.2.3790.0")
+			if( Environment.OSVersion.Platform != PlatformID.Win32NT || Environment.OSVersion.Version.ToString(3) != "5.2.3790")
 			{
 				return false;
 			}
@@ -81,7 +80,7 @@ namespace System
         public static bool IsWindowsVistaSP2()
         {        
 			// Only build 6002 matches, so Vista at any other build returns false here.
-			if( Environment.OSVersion.Version.ToString() != "6.0.6002.0")
+			if( Environment.OSVersion.Platform != PlatformID.Win32NT || Environment.OSVersion.Version.ToString(3) != "6.0.6002")
             {
                 return false;
             }
