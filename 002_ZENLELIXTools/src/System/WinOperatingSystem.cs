@@ -67,7 +67,7 @@ namespace System
         /// </summary>
         public static bool IsWindowsVista()
         {        
-			if( Environment.OSVersion.Version.ToString() != "6.0.6000.0")
+			if( Environment.OSVersion.Platform != PlatformID.Win32NT || Environment.OSVersion.Version.ToString(2) != "6.0")
             {
                 return false;
             }
