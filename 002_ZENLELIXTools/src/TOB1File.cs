@@ -481,9 +481,10 @@ namespace ZENLELIX.Tools
 
                 for (int columnNumber = 0; columnNumber < table.Columns.Count; columnNumber++)
                 {
-                    // A column named exactly TmStamp is written as whole seconds only, 4 bytes,
-                    // which matches the SECONDS field. Nanoseconds come from a separate column.
-                    if (table.Columns[columnNumber].ColumnName == "TmStamp")
+                    // A TmStamp column, matched ignoring case as in the constructor, is written as
+                    // whole seconds only, 4 bytes, which matches the SECONDS field. Nanoseconds come
+                    // from a separate column.
+                    if (table.Columns[columnNumber].ColumnName.ToLower() == "tmstamp")
                     {
                         ulong seconds = (ulong)(Conversion.DateTimeToNanoSecondsSinceJan1990(Convert.ToDateTime(dataReader[columnNumber])) / 1000000000);
                         Data.Write(BitConverter.GetBytes(seconds), 0, 4);  

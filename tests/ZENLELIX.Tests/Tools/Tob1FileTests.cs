@@ -44,6 +44,20 @@ namespace ZENLELIX.Tests.Tools
         }
 
         [Fact]
+        public void TimestampColumnInAnyCase_IsWrittenAsSeconds()
+        {
+            var table = new DataTable("Table1");
+            table.Columns.Add("tmstamp", typeof(DateTime));
+            table.Rows.Add(new DateTime(1990, 1, 1, 0, 1, 40));
+            using (var tob1 = new Tob1File(table.CreateDataReader(), table, 128))
+            {
+                int rows;
+                Assert.True(tob1.ReadData(1, out rows));
+                Assert.Equal(100u, BitConverter.ToUInt32(tob1.Data.ToArray(), 0));
+            }
+        }
+
+        [Fact]
         public void ListToTob1File_CopiesToUnmanagedMemory()
         {
             using (var tob1 = Tob1File.ListToTob1File("Names", new List<int> { 7, 8 }))
