@@ -185,7 +185,7 @@ namespace ZENLELIX.Tools.TableData
                 case ZenlelixType.UInt2Lsf:
                     return msg.ReadUInt2();
                 case ZenlelixType.UInt4Lsf:
-                    return msg.ReadInt4();
+                    return msg.ReadUInt4();
                 case ZenlelixType.NSecLsf:
                     return msg.ReadInt8();
                 case ZenlelixType.Ieee4Lsf:

@@ -141,6 +141,12 @@ namespace ZENLELIX.Tests.DataCollection
             value.Position = 0;
             Assert.Equal("ab", note.ReadDataValue(note.DataType, value));
             Assert.Equal('X', value.ReadAscii());
+
+            // An unsigned 4-byte value past the signed range stays unsigned.
+            var large = new ZenlelixMsg();
+            large.AppendUInt4(3000000000);
+            large.Position = 0;
+            Assert.Equal(3000000000u, note.ReadDataValue(ZenlelixType.UInt4Lsf, large));
         }
 
         [Fact]
