@@ -81,6 +81,19 @@ namespace ZENLELIX.Tests.Tools
         }
 
         [Fact]
+        public void TableFileReader_CloseFile_ReleasesTheFile()
+        {
+            // The data-file library keeps a limited number of files open at once.
+            string file = WriteTob1();
+            var reader = new TableFileReader();
+            for (int i = 0; i < 100; i++)
+            {
+                Assert.Equal(CSIDFT.dft_open_file_results.dft_open_success, reader.OpenFile(file, ""));
+                reader.CloseFile();
+            }
+        }
+
+        [Fact]
         public void TableFileReader_OpenFileWithTdf_ReadsRecordsWithoutHeader()
         {
             using (var tob1 = MakeTob1())
