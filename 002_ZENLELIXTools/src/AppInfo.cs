@@ -61,11 +61,7 @@ namespace ZENLELIX.Tools
 
         public string VersionShort
         {
-            get
-            {
-                string[] parts = version.Split('.');
-                return parts.Length > 2 ? parts[0] + "." + parts[1] : version;
-            }
+            get { return Assembly.GetEntryAssembly().GetName().Version.ToString(2); }
         }
 
         /// <summary>

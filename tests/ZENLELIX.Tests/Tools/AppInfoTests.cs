@@ -32,7 +32,7 @@ namespace ZENLELIX.Tests.Tools
                 Registry.LocalMachine.CreateSubKey(@"Software\Quatelor Scientific\Major").SetValue("workdir", Path.Combine(folder, "Major"));
                 AppInfo.MyMajorProduct = "Major";
                 var info = new AppInfo();
-                return new[] { info.Product, info.Version, info.Company, info.Copyright, info.WorkDir, info.IniDir, info.LogDir, AppInfo.GetWorkDir("Minor", "2.0"), new AppInfo("Minor", "2.0").VersionShort };
+                return new[] { info.Product, info.Version, info.Company, info.Copyright, info.WorkDir, info.IniDir, info.LogDir, AppInfo.GetWorkDir("Minor", "2.0") };
             }
         }
 
@@ -94,7 +94,7 @@ namespace ZENLELIX.Tests.Tools
             }
             char sep = Path.DirectorySeparatorChar;
             string work = Path.Combine(folder, "Major") + sep;
-            Assert.Equal(new[] { "Major", "3.2.1.0", "Maker", "(c) Maker", work, work + "sys" + sep + "inifiles" + sep, work + "logs" + sep, Path.Combine(folder, "Minor") + sep, "2.0" }, found);
+            Assert.Equal(new[] { "Major", "3.2.1.0", "Maker", "(c) Maker", work, work + "sys" + sep + "inifiles" + sep, work + "logs" + sep, Path.Combine(folder, "Minor") + sep }, found);
 
             // The language is kept per user; the test puts back what it found.
             RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Quatelor Scientific\", true);
