@@ -68,6 +68,32 @@ namespace ZENLELIX.Tests.DataCollection
             Assert.StartsWith("DataBrokerException: The client has sent a message", Errors[1]);
             Assert.Equal(4, records.Count);
         }
+
+        /// <summary>
+        /// A later enumeration notification (changed tables are described again) marks the
+        /// station defined again once its own definitions have come.
+        /// </summary>
+        [Fact]
+        public void LaterEnumerations_DefineTheStationAgain()
+        {
+            StationDevice station = Station("CR800_1");
+            int defined = 0;
+            station.OnStationDefined += (sender, e) => defined++;
+            DataCollector collector = station.MyDataCollector;
+            WaitFor(() => defined == 1);
+            Action<string, TableDefEnumChangeResponse> notify = (name, change) =>
+            {
+                var msg = new ZenlelixMsg((uint)LoggerNetDataBrokerMessages.TableDefinitionsEnumerateNotification);
+                msg.AppendUInt4(collector.GetTransNum());
+                msg.AppendUInt4((uint)TableDefEnumResponse.TransWillContinue);
+                msg.AppendUInt4(1);
+                msg.AppendUnicodeString(name);
+                msg.AppendUInt4((uint)change);
+                Assert.True(collector.HandleMessage(new ZenlelixMsg(msg.GetSendableMessage())));
+            };
+            notify("Data", TableDefEnumChangeResponse.TableChanged);
+            WaitFor(() => defined == 2);
+        }
     }
 
     public class TableDefinitionTests

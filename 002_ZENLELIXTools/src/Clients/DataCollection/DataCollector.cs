@@ -264,12 +264,13 @@ namespace ZENLELIX.Tools.Clients.DataCollection
                     break;
             }
 
-            // Once replies reach the announced total the station is marked defined and the reply
-            // counter resets; the announced total is not reset.
+            // Once replies reach the announced total the station is marked defined and both
+            // counters reset, so a later enumeration counts on its own.
             if (this.numDefinedTables >= this.numDefinedTablesCompleted)
             {
                 myStation.StationDefined();
                 this.numDefinedTables = 0;
+                this.numDefinedTablesCompleted = 0;
             }
         }
 
