@@ -2,12 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 using ZENLELIX.Tests.Stations;
 using ZENLELIX.Tools;
 using ZENLELIX.Tools.Clients.DataCollection;
 using ZENLELIX.Tools.Clients.Station;
 using ZENLELIX.Tools.LoggerNet;
+using ZENLELIX.Tools.LoggerNet.ServerInterface;
 using ZENLELIX.Tools.Messaging;
 using ZENLELIX.Tools.TableData;
 using static ZENLELIX.Tests.StandInFixture;
@@ -70,8 +72,8 @@ namespace ZENLELIX.Tests.DataCollection
         }
 
         /// <summary>
-        /// A later enumeration notification (changed tables are described again) marks the
-        /// station defined again once its own definitions have come.
+        /// A later enumeration (changed tables are described again, deleted ones only dropped)
+        /// marks the station defined again once its own definitions have come.
         /// </summary>
         [Fact]
         public void LaterEnumerations_DefineTheStationAgain()
@@ -81,18 +83,19 @@ namespace ZENLELIX.Tests.DataCollection
             station.OnStationDefined += (sender, e) => defined++;
             DataCollector collector = station.MyDataCollector;
             WaitFor(() => defined == 1);
-            Action<string, TableDefEnumChangeResponse> notify = (name, change) =>
-            {
-                var msg = new ZenlelixMsg((uint)LoggerNetDataBrokerMessages.TableDefinitionsEnumerateNotification);
-                msg.AppendUInt4(collector.GetTransNum());
-                msg.AppendUInt4((uint)TableDefEnumResponse.TransWillContinue);
-                msg.AppendUInt4(1);
-                msg.AppendUnicodeString(name);
-                msg.AppendUInt4((uint)change);
-                Assert.True(collector.HandleMessage(new ZenlelixMsg(msg.GetSendableMessage())));
-            };
-            notify("Data", TableDefEnumChangeResponse.TableChanged);
+            typeof(DataBrokerBase).GetMethod("TableDefinitionsEnumerateCmd", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(collector, new object[] { collector.GetTransNum(), false });
             WaitFor(() => defined == 2);
+
+            var msg = new ZenlelixMsg((uint)LoggerNetDataBrokerMessages.TableDefinitionsEnumerateNotification);
+            msg.AppendUInt4(collector.GetTransNum());
+            msg.AppendUInt4((uint)TableDefEnumResponse.TransWillContinue);
+            msg.AppendUInt4(1);
+            msg.AppendUnicodeString("Data");
+            msg.AppendUInt4((uint)TableDefEnumChangeResponse.TableDeleted);
+            Assert.True(collector.HandleMessage(new ZenlelixMsg(msg.GetSendableMessage())));
+            Assert.Equal(3, defined);
+            Assert.Null(station.GetTable("Data"));
         }
     }
 

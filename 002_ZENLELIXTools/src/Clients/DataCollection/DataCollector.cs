@@ -73,7 +73,7 @@ namespace ZENLELIX.Tools.Clients.DataCollection
 
         /// <summary>
         /// numDefinedTables counts definition replies received; numDefinedTablesCompleted counts
-        /// tables announced by enumeration.
+        /// definitions requested for tables announced by enumeration.
         /// </summary>
         private UInt32 numDefinedTables = 0;
         private UInt32 numDefinedTablesCompleted = 0;
@@ -298,10 +298,8 @@ namespace ZENLELIX.Tools.Clients.DataCollection
 
         private void readTableDefinitions(MsgTransRespEventArgs args)
         {
-            // The count is added before the loop, so deleted tables, which get no definition
-            // request, are still counted as expected replies.
+            // Only tables that get a definition request are counted as expected replies.
             UInt32 numTables = args.msg.ReadUInt4();
-            numDefinedTablesCompleted += numTables;
             for (UInt32 cntr = 0; cntr < numTables; cntr++)
             {
                 String tableName = args.msg.ReadUnicodeString();
@@ -310,14 +308,15 @@ namespace ZENLELIX.Tools.Clients.DataCollection
                 Table table = this.myStation.UpdateTableList(tableName, changeType);
                 if (table != null && changeType != TableDefEnumChangeResponse.TableDeleted)
                 {
+                    numDefinedTablesCompleted++;
                     // Definition requests reuse the table's advise transaction number, which is
                     // how the acknowledgement finds the table again.
                     this.ExtendedTableDefinitionGetCmd(table.DataAdviseTransNum, table.Name);
                 }
             }
 
-            // With no tables announced no acknowledgements will come, so the station is marked
-            // defined here.
+            // With no definition requested no acknowledgements will come, so the station is
+            // marked defined here.
             if (numDefinedTablesCompleted == 0)
                 myStation.StationDefined();
         }
