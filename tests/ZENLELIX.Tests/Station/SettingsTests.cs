@@ -44,6 +44,7 @@ namespace ZENLELIX.Tests.Stations
             {
                 { LoggerNetDeviceSettings.ClkChkSched, new ClkChkSched { clkChkOn = true, clkStart = 1234567890123, clkInterval = 3600, clkMaxDev = 5 } },
                 { LoggerNetDeviceSettings.MaxTimeOnline, 60u },
+                { LoggerNetDeviceSettings.PakbusRouteBroadcastInterval, 3000000000u },
                 { LoggerNetDeviceSettings.SwitchID, (byte)7 },
                 { LoggerNetDeviceSettings.Bmp1StationID, (ushort)513 },
                 { LoggerNetDeviceSettings.TzDiff, -3600 },

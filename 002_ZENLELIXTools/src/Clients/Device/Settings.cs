@@ -1065,7 +1065,7 @@ namespace ZENLELIX.Tools.Clients.Device
                     settingStream.AppendUInt31((UInt32)setting);
                     break;
                 case LoggerNetDeviceSettings.PakbusRouteBroadcastInterval:
-                    settingStream.AppendInt4((int)setting);
+                    settingStream.AppendUInt4((UInt32)setting);
                     break;
                 case LoggerNetDeviceSettings.PakbusNodeIdentifier:
                     settingStream.AppendUInt2((ushort)setting);
