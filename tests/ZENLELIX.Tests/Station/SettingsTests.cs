@@ -51,6 +51,9 @@ namespace ZENLELIX.Tests.Stations
                 { LoggerNetDeviceSettings.SecurityCode, "1234" },
                 { LoggerNetDeviceSettings.PhoneModemType, "Modem \u00e9" },
                 { LoggerNetDeviceSettings.DoHoleCollect, true },
+                { LoggerNetDeviceSettings.ExtraRespTime, 250u },
+                { LoggerNetDeviceSettings.CollectSched, new CollectSched { collectOn = true, collectInt = 60000, primMaxRetryCount = 3 } },
+                { LoggerNetDeviceSettings.LgrProg, new LgrProgInf { respCode = 1, progName = "p.cr1", when = 9, resultText = "ok" } },
             };
             Assert.Equal(values, RoundTrip(values));
         }

@@ -1220,10 +1220,17 @@ namespace ZENLELIX.Tools.Clients.Device
                 case LoggerNetDeviceSettings.SerialUseSimplifiedIO:
                     settingStream.AppendBool((bool)setting);
                     break;
-                // These ids, and ExtraRespTime, are sent with an empty payload. The entry is
-                // written as the id followed by a length of 0.
+                case LoggerNetDeviceSettings.ExtraRespTime:
+                    settingStream.AppendUInt31((UInt32)setting);
+                    break;
                 case LoggerNetDeviceSettings.CollectSched:
+                    ((CollectSched)setting).AppendToZenlelixStream(settingStream);
+                    break;
                 case LoggerNetDeviceSettings.LgrProg:
+                    ((LgrProgInf)setting).AppendToZenlelixStream(settingStream);
+                    break;
+                // These ids are sent with an empty payload. The entry is written as the id
+                // followed by a length of 0.
                 case LoggerNetDeviceSettings.LowLevelPoll:
                 case LoggerNetDeviceSettings.TablesToExclude:
                 case LoggerNetDeviceSettings.StatUpdateInt:
@@ -1242,7 +1249,6 @@ namespace ZENLELIX.Tools.Clients.Device
                 case LoggerNetDeviceSettings.FileSynchScheduleInterval:
                 case LoggerNetDeviceSettings.FileSynchControlEx:
                 case LoggerNetDeviceSettings.PakbusTcpOutAddresses:
-                case LoggerNetDeviceSettings.ExtraRespTime:
                 case LoggerNetDeviceSettings.Bmp3StationID:
                     break;
                 default:
