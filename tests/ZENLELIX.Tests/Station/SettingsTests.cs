@@ -101,18 +101,20 @@ namespace ZENLELIX.Tests.Stations
             };
             entry((uint)LoggerNetDeviceSettings.CollectSched, s => new CollectSched().AppendToZenlelixStream(s));
             entry(99, s => s.AppendAsciiString("unknown"));
+            entry((uint)LoggerNetDeviceSettings.Bmp3StationID, s => s.AppendUInt2(12));
+            entry((uint)LoggerNetDeviceSettings.PakbusTcpMaintainedNodes, s => { s.AppendUInt31(1); s.AppendUInt2(4); });
             entry((uint)LoggerNetDeviceSettings.LgrProg, s => new LgrProgInf { respCode = 1, progName = "p.cr1", when = 9, resultText = "ok" }.AppendToZenlelixStream(s));
             entry((uint)LoggerNetDeviceSettings.LowLevelPoll, s => new LowLevelPoll { interval = 1, routerOffset = 2, computerOffset = 3 }.AppendToZenlelixStream(s));
             entry((uint)LoggerNetDeviceSettings.TablesToExclude, s => { s.AppendUInt31(2); s.AppendUnicodeString("Public"); s.AppendUnicodeString("Status"); });
 
-            IDictionary<LoggerNetDeviceSettings, object> read = Read<LoggerNetDeviceSettings>(5, entries.ToArray());
+            IDictionary<LoggerNetDeviceSettings, object> read = Read<LoggerNetDeviceSettings>(7, entries.ToArray());
             Assert.Equal(4, read.Count);
             Assert.Equal("p.cr1", ((LgrProgInf)read[LoggerNetDeviceSettings.LgrProg]).progName);
             Assert.Equal(3u, ((LowLevelPoll)read[LoggerNetDeviceSettings.LowLevelPoll]).computerOffset);
             Assert.Equal(new[] { "Public", "Status" }, ((TablesToExclude)read[LoggerNetDeviceSettings.TablesToExclude]).tables);
 
             entry((uint)LoggerNetDeviceSettings.StatUpdateInt, s => s.AppendUInt31(1));
-            Assert.Throws<NotImplementedException>(() => Read<LoggerNetDeviceSettings>(6, entries.ToArray()));
+            Assert.Throws<NotImplementedException>(() => Read<LoggerNetDeviceSettings>(8, entries.ToArray()));
         }
 
         [Fact]

@@ -884,11 +884,9 @@ namespace ZENLELIX.Tools.Clients.Device
                         objSetting = msg.ReadBool();
                         break;
                     case LoggerNetDeviceSettings.Bmp3StationID:
-                        break;
                     case LoggerNetDeviceSettings.PakbusTcpMaintainedNodes:
-                        break;
-                    // Only ids that are not listed in this switch are skipped. Listed ids that
-                    // throw stop the read instead.
+                    // These two and the ids that are not listed in this switch are skipped.
+                    // Listed ids that throw stop the read instead.
                     default: //hit new settings. skip them as to not cause errors. DO NOT READ THE setting length adjust the position.
                         msg.Position += settingLen;
                         continue;
