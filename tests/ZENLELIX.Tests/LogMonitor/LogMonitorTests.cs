@@ -17,13 +17,13 @@ namespace ZENLELIX.Tests.LogMonitor
         readonly BlockingCollection<LogRecordsEventArgs> records = new BlockingCollection<LogRecordsEventArgs>();
 
         /// <summary>
-        /// Runs the job as a caller with a SynchronizationContext (as a GUI has) that builds and
-        /// connects a monitor collecting the records it raises.
+        /// Runs the job as a caller with a SynchronizationContext (as a GUI has), or without one (as
+        /// a console has), that builds and connects a monitor collecting the records it raises.
         /// </summary>
-        void AsCaller(Action<LogMonClient> job)
+        void AsCaller(Action<LogMonClient> job, bool console = false)
         {
             SynchronizationContext callersContext = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            SynchronizationContext.SetSynchronizationContext(console ? null : new SynchronizationContext());
             var monitor = new LogMonClient(new LoggerNetBase());
             try
             {
@@ -91,6 +91,14 @@ namespace ZENLELIX.Tests.LogMonitor
                 client.MyLoggerNetBase.Dispose();
             }
         });
+
+        [Fact]
+        public void TransactionLogMonitor_OfAConsoleCaller_SendsTheRecords() => AsCaller(monitor =>
+        {
+            monitor.StartTransLogMonitor(10);
+            Assert.Contains(StandInFixture.Account + " logged on", RecordsUntil(r => r.EndsWith("logged on")));
+            monitor.StopTransLogMonitor();
+        }, true);
 
         [Fact]
         public void CommLogMonitor_SendsTheDeviceTraffic() => AsCaller(monitor =>

@@ -48,7 +48,7 @@ namespace ZENLELIX.Tools.Clients.LogMonitor
         {
             myLNBase.ConnectToServer();
             // The context is captured on the thread that connects. If that thread has no
-            // SynchronizationContext, posting from another thread fails.
+            // SynchronizationContext, the event is raised on the thread that got the notification.
             MainThreadContext = SynchronizationContext.Current;  
         }
 
@@ -129,7 +129,7 @@ namespace ZENLELIX.Tools.Clients.LogMonitor
         /// <param name="e">Event Parameters</param>
         protected virtual void TranLogRecords(LogRecordsEventArgs e)
         {
-            if (Thread.CurrentThread.ManagedThreadId == MainThreadID)
+            if (Thread.CurrentThread.ManagedThreadId == MainThreadID || MainThreadContext == null)
                 TriggerTranLogRecords(e);
             else
                 MainThreadContext.Post(this.TriggerTranLogRecords, e);
