@@ -116,6 +116,26 @@ namespace ZENLELIX.Tests.LogMonitor
         });
 
         [Fact]
+        public void BothLogMonitors_TellTheirRecordsApart() => AsCaller(monitor =>
+        {
+            using (NetworkMapClient client = ConnectedMapClient())
+            {
+                monitor.StartTransLogMonitor(10);
+                monitor.StartCommLogMonitor(100);
+                var seen = new System.Collections.Generic.HashSet<LogType>();
+                while (seen.Count < 2)
+                {
+                    LogRecordsEventArgs e = Next(records);
+                    Assert.All(e.LogRecords, r => Assert.Equal(r.Contains(": ") ? LogType.CommunicationsLog : LogType.TransactionLog, e.LogType));
+                    seen.Add(e.LogType);
+                }
+                monitor.StopTransLogMonitor();
+                monitor.StopCommLogMonitor();
+                client.MyLoggerNetBase.Dispose();
+            }
+        });
+
+        [Fact]
         public void LowLevelLogMonitor_SendsTheMessagesOfTheDevice()
         {
             using (NetworkMapClient client = ConnectedMapClient())

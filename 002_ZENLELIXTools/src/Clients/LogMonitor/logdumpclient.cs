@@ -84,8 +84,8 @@ namespace ZENLELIX.Tools.Clients.LogMonitor
             args.msg.SetPositionToBody();
 
             // Transaction log and comm log notifications both come through here, and both are
-            // raised as OnTranLogRecords. The transaction number is used only to request the next
-            // batch.
+            // raised as OnTranLogRecords. The transaction number tells their LogType apart and
+            // requests the next batch.
             uint TranID = args.transactionNumber;
             UInt32 nextReqRec = args.msg.ReadUInt31();    //next requested record (for cycling thru a device file)
             bool flag = args.msg.ReadBool();     //flag to signal if the current file is done (for cycling thru a device file)
@@ -104,6 +104,7 @@ namespace ZENLELIX.Tools.Clients.LogMonitor
             logRecordEvent.NumRecords = num;
             logRecordEvent.LogStamps = logStamps.ToArray();
             logRecordEvent.LogRecords = logRecords.ToArray();
+            logRecordEvent.LogType = TranID == CommTranID ? LogConstants.ComLogType : LogConstants.TransactionLogType;
 
             TranLogRecords(logRecordEvent);
 
@@ -147,6 +148,7 @@ namespace ZENLELIX.Tools.Clients.LogMonitor
         public uint NumRecords { get; set; }
         public DateTime[] LogStamps { get; set; }
         public string[] LogRecords { get; set; }
+        public LogType LogType { get; set; }
     }
 
 }
