@@ -34,6 +34,12 @@ namespace ZENLELIX.Tests.Stations
             ClockEventArgs after = Answer<ClockEventArgs>(h => station.OnClockCheck += h, station.CheckClock);
             Assert.Equal(0, after.timeDiff);
             Assert.InRange(after.loggerTime - check.serverTime, 0, 5);
+
+            // A ping (a clock check while pinging) ends without an OnDeviceConnected handler too.
+            station.IsPinging = true;
+            station.CheckClock();
+            WaitFor(() => !station.IsPinging);
+            Assert.Equal(ClockCheckResponse.WasChecked, Answer<ClockEventArgs>(h => station.OnClockCheck += h, station.CheckClock).response);
         }
 
         [Fact]

@@ -366,14 +366,15 @@ namespace ZENLELIX.Tools.Clients.Station
                     break;
             }
             // While pinging, the result is reported as a connection, not as a clock check.
-            // IsPinging is cleared only after OnDeviceConnected has been raised.
+            // IsPinging is cleared after OnDeviceConnected has been raised, or at once when no
+            // handler is attached.
             if (IsPinging)
             {
                 if (OnDeviceConnected != null)
                 {
                     OnDeviceConnected(this, new DeviceConnectedEventArgs(this, response));
-                    IsPinging = false;
                 }
+                IsPinging = false;
             }
             else
                 if (OnClockCheck != null)
