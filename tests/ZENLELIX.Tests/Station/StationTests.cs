@@ -160,6 +160,12 @@ namespace ZENLELIX.Tests.Stations
 
             station.StopEnumeratingCollectAreas();
             WaitFor(() => station.CollectAreas.Count == 0);
+
+            // A reset acknowledgement that comes after its area is gone is dropped.
+            var ack = new ZenlelixMsg((uint)LoggerNetDeviceMessages.CollectAreaResetAck);
+            ack.AppendUInt4(station.GetTransNum());
+            ack.AppendUInt4(1);
+            Assert.True(station.HandleMessage(new ZenlelixMsg(ack.GetSendableMessage())));
         }
     }
 }

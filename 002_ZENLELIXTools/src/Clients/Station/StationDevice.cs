@@ -650,10 +650,13 @@ namespace ZENLELIX.Tools.Clients.Station
         protected override void collectAreaResetAck(TransRespEventArgs args)
         {
             CollectArea collectArea = GetCollectAreaFromResetTransNum(args.transactionNumber);
-            collectArea.resetTransNum = 0;
-            if (OnAreaReset != null)
+            if (collectArea != null)
             {
-                OnAreaReset(this, new CollectAreaResetEventArgs(collectArea, args.responseCode));
+                collectArea.resetTransNum = 0;
+                if (OnAreaReset != null)
+                {
+                    OnAreaReset(this, new CollectAreaResetEventArgs(collectArea, args.responseCode));
+                }
             }
         }
 
