@@ -92,6 +92,35 @@ namespace ZENLELIX.Tests.SubnetViews
             }
         }
 
+        /// <summary>
+        /// A caller without a SynchronizationContext (as a console has) gets the events on the
+        /// thread that receives the server's messages.
+        /// </summary>
+        [Fact]
+        public void SubnetViewEvents_ReachAConsoleCaller()
+        {
+            SynchronizationContext callersContext = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            var client = new SubnetViewClient(new LoggerNetBase());
+            try
+            {
+                var lists = new BlockingCollection<SubnetEnumeration>();
+                var stops = new BlockingCollection<uint>();
+                client.OnEnumeratorStarted += (sender, e) => lists.Add(e.theSubEnum);
+                client.OnEnumeratorStopped += (sender, e) => stops.Add(e.code);
+                client.ConnectToServerViaTCP();
+                client.StartSubnetEnumerator();
+                Assert.Equal((uint)SubnetEnumTriggerType.SubnetAddedOrInitialListing, Next(lists).Trigger);
+                client.StopSubnetEnumerator();
+                Assert.Equal(2u, Next(stops));
+            }
+            finally
+            {
+                client.myLNBase.Dispose();
+                SynchronizationContext.SetSynchronizationContext(callersContext);
+            }
+        }
+
         static SubnetEnumeration Enumeration(uint transId, params object[] views)
         {
             var msg = new ZenlelixMsg((uint)LoggerNetServerMessages.EnumerateSubnetViewsNotification);

@@ -239,7 +239,7 @@ namespace ZENLELIX.Tools.Clients.SubnetViews
             theCallArgs.theSubEnum = LatestEnumeration;
 
             //determine whether or not the subnet is running on the main thread
-            if (System.Threading.Thread.CurrentThread.ManagedThreadId == MainThreadID)
+            if (System.Threading.Thread.CurrentThread.ManagedThreadId == MainThreadID || MainThreadContext == null)
             {
                 //..and call the trigger method for enumerator list including parameters.
                 TriggerEnumeratorStart(theCallArgs);
@@ -293,7 +293,7 @@ namespace ZENLELIX.Tools.Clients.SubnetViews
             ReasonEventArgs theCallArgs = new ReasonEventArgs(theCode, theString);
 
             //determine whether or not the subnet is running on the main thread
-            if (System.Threading.Thread.CurrentThread.ManagedThreadId == MainThreadID)
+            if (System.Threading.Thread.CurrentThread.ManagedThreadId == MainThreadID || MainThreadContext == null)
             {
                 //..and call the trigger method for enumerator list including parameters.
                 TriggerEnumeratorStop(theCallArgs);
@@ -307,7 +307,7 @@ namespace ZENLELIX.Tools.Clients.SubnetViews
         }
         /// <summary>
         /// Raised on the thread that built the client, or posted to the context captured at
-        /// connect.
+        /// connect if there is one.
         /// </summary>
         public event EventHandler<ReasonEventArgs> OnEnumeratorStopped;
 
@@ -344,7 +344,7 @@ namespace ZENLELIX.Tools.Clients.SubnetViews
             XMLEventArgs theCallArgs = new XMLEventArgs(System.Text.Encoding.UTF8.GetString(theByteArray));
 
             //determine whether or not the subnet is running on the main thread
-            if (System.Threading.Thread.CurrentThread.ManagedThreadId == MainThreadID)
+            if (System.Threading.Thread.CurrentThread.ManagedThreadId == MainThreadID || MainThreadContext == null)
             {
                 //..and call the trigger method for enumerator list including parameters.
                 TriggerMonitorStart(theCallArgs);
@@ -394,7 +394,7 @@ namespace ZENLELIX.Tools.Clients.SubnetViews
             else if (theCode == 1) theCallArgs = new ReasonEventArgs(theCode, "Invalid Transaction ID specified by Client");
 
             //determine whether or not the subnet is running on the main thread
-            if (System.Threading.Thread.CurrentThread.ManagedThreadId == MainThreadID)
+            if (System.Threading.Thread.CurrentThread.ManagedThreadId == MainThreadID || MainThreadContext == null)
             {
                 //..and call the trigger method for enumerator list including parameters.
                 TriggerMonitorStop(theCallArgs);
@@ -407,7 +407,8 @@ namespace ZENLELIX.Tools.Clients.SubnetViews
             }
         }
         /// <summary>
-        /// Delivered on the constructing thread or posted to the context captured at connect.
+        /// Delivered on the constructing thread or posted to the context captured at connect if
+        /// there is one.
         /// </summary>
         public event EventHandler<ReasonEventArgs> OnMonitorStopped;
         /// <summary>
@@ -471,7 +472,7 @@ namespace ZENLELIX.Tools.Clients.SubnetViews
             theCallArgs.theSubnet = theSubnet;
 
             //determine whether or not the subnet is running on the main thread
-            if (System.Threading.Thread.CurrentThread.ManagedThreadId == MainThreadID)
+            if (System.Threading.Thread.CurrentThread.ManagedThreadId == MainThreadID || MainThreadContext == null)
             {
                 //..and call the trigger method for enumerator list including parameters.
                 TriggerMapperStart(theCallArgs);
@@ -483,7 +484,8 @@ namespace ZENLELIX.Tools.Clients.SubnetViews
             }
         }
         /// <summary>
-        /// Raised on the constructing thread, or posted to the context captured at connect.
+        /// Raised on the constructing thread, or posted to the context captured at connect if
+        /// there is one.
         /// </summary>
         public event EventHandler<SubnetEventArgs> OnMapperStarted;
 
@@ -545,7 +547,7 @@ namespace ZENLELIX.Tools.Clients.SubnetViews
             theCallArgs = new ReasonEventArgs(theCode, theString);
 
             //determine whether or not the subnet is running on the main thread
-            if (System.Threading.Thread.CurrentThread.ManagedThreadId == MainThreadID)
+            if (System.Threading.Thread.CurrentThread.ManagedThreadId == MainThreadID || MainThreadContext == null)
             {
                 //..and call the trigger method for enumerator list including parameters.
                 TriggerMapperStop(theCallArgs);
@@ -558,7 +560,7 @@ namespace ZENLELIX.Tools.Clients.SubnetViews
             }
         }
         /// <summary>
-        /// Delivered on the constructing thread or posted to the captured context.
+        /// Delivered on the constructing thread or posted to the captured context if there is one.
         /// </summary>
         public event EventHandler<ReasonEventArgs> OnMapperStopped;
         /// <summary>
@@ -606,7 +608,7 @@ namespace ZENLELIX.Tools.Clients.SubnetViews
             TransRespEventArgs theCallArgs = new TransRespEventArgs(theTrans, theState);
 
             //determine whether or not the subnet is running on the main thread
-            if (System.Threading.Thread.CurrentThread.ManagedThreadId == MainThreadID)
+            if (System.Threading.Thread.CurrentThread.ManagedThreadId == MainThreadID || MainThreadContext == null)
             {
                 //..and call the trigger method for enumerator list including parameters.
                 TriggerSubnetRemoved(theCallArgs);
