@@ -164,6 +164,15 @@ namespace ZENLELIX.Tests.SubnetViews
             views.RemoveSubnet(7, 12);
             Assert.Equal(new uint[] { 4, 9 }, views.ViewIDs);
             Assert.Equal(2u, views.Count);
+
+            // A view the enumeration does not list, or an empty one, is left as it is.
+            views.RemoveSubnet(7, 12);
+            Assert.Equal(new uint[] { 4, 9 }, views.ViewIDs);
+            Assert.Equal(2u, views.Count);
+            SubnetEnumeration none = Enumeration(7);
+            none.RemoveSubnet(7, 4);
+            Assert.Empty(none.ViewIDs);
+            Assert.Equal(0u, none.Count);
         }
     }
 }

@@ -156,11 +156,11 @@ namespace ZENLELIX.Tools.Clients.SubnetViews
         public void RemoveSubnet(uint theTransID, uint theSubnetID)
         {
             //first check to see if the transaction is the right one for the enumeration
-            if (TransID == theTransID)
+            if (TransID == theTransID && System.Array.IndexOf(ViewIDs, theSubnetID) >= 0)
             {
                 //temp the arrays
                 uint[] tempIDs = new uint[ViewIDs.Length - 1];
-                // Both arrays shrink by exactly one before the match is known.
+                // Both arrays shrink by exactly one, for the match found above.
                 string[] tempNames = new string[ViewNames.Length - 1];
 
                 //copy the arrays but exclude the deleted element
