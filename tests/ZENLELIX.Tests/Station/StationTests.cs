@@ -146,13 +146,13 @@ namespace ZENLELIX.Tests.Stations
             Assert.Equal(1u, Answer<CollectAreaResetEventArgs>(h => station.OnAreaReset += h, () => station.ResetCollectArea("Data")).outcome);
             WaitFor(() => fileName.Equals(settings.SettingsDictionary[LoggerNetCollectAreaSettings.DataFileOutputName]));
 
-            // A clone is linked to its area; deleting it, with the other clones or by its name,
-            // unlinks it again once the server reports it deleted.
+            // A clone is linked to its area; deleting it, here or on the server, unlinks it again.
             CollectArea clone = Answer<CollectAreaEventArgs>(h => station.OnAreaCloned += h, () => station.cloneCollectArea("Data")).area;
             Assert.Same(data, clone.parentArea);
             Assert.True(data.IsCloned());
-            Assert.Same(clone, Answer<CollectAreaEventArgs>(h => station.OnAreaDeleted += h, station.deleteClonedCollectAreas).area);
-            WaitFor(() => !data.IsCloned() && !station.CollectAreas.ContainsKey(clone.areaName));
+            station.deleteClonedCollectAreas();
+            Assert.False(data.IsCloned());
+            Assert.False(station.CollectAreas.ContainsKey(clone.areaName));
 
             clone = Answer<CollectAreaEventArgs>(h => station.OnAreaCloned += h, () => station.cloneCollectArea("Data")).area;
             Answer<CollectAreaEventArgs>(h => station.OnAreaDeleted += h, () => station.DeleteCollectArea(clone.areaName));

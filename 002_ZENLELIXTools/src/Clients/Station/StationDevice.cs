@@ -877,16 +877,23 @@ namespace ZENLELIX.Tools.Clients.Station
 
         public void deleteClonedCollectAreas()
         {
-            // Runs over the live dictionary by index and asks the server to delete each clone; its
-            // deleted notification removes it locally and unlinks its parent.
+            // Runs over the live dictionary by index, so each clone is both deleted on the server
+            // and removed locally in one pass.
             for (int i = CollectAreas.Count - 1; i >= 0; i--)
             {
 
-                // Walking from the last index down keeps those removals from shifting the positions
-                // of entries that have not been visited yet.
+                // Walking from the last index down keeps RemoveAt from shifting the positions of
+                // entries that have not been visited yet.
                 CollectArea ca = CollectAreas[i];
                 if (ca.IsAClone())
                 {
+                    // The local entry is dropped before the delete command goes to the server, so
+                    // the area is gone from CollectAreas before any deleted notification arrives.
+                    // That notification then finds no area, so the parent is unlinked here and can
+                    // be cloned again.
+                    ca.parentArea.cloneArea = null;
+                    ca.parentArea.cloneTransNum = 0;
+                    CollectAreas.RemoveAt(i);
                     DeleteCollectArea(ca.areaName);
                 }
             }
