@@ -2,12 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 using ZENLELIX.Tests.Stations;
 using ZENLELIX.Tools;
 using ZENLELIX.Tools.Clients.DataCollection;
 using ZENLELIX.Tools.Clients.Station;
 using ZENLELIX.Tools.LoggerNet;
+using ZENLELIX.Tools.LoggerNet.ServerInterface;
 using ZENLELIX.Tools.Messaging;
 using ZENLELIX.Tools.TableData;
 using static ZENLELIX.Tests.StandInFixture;
@@ -67,6 +69,33 @@ namespace ZENLELIX.Tests.DataCollection
             Assert.Equal("Invalid table name specied", Errors[0]);
             Assert.StartsWith("DataBrokerException: The client has sent a message", Errors[1]);
             Assert.Equal(4, records.Count);
+        }
+
+        /// <summary>
+        /// A later enumeration (changed tables are described again, deleted ones only dropped)
+        /// marks the station defined again once its own definitions have come.
+        /// </summary>
+        [Fact]
+        public void LaterEnumerations_DefineTheStationAgain()
+        {
+            StationDevice station = Station("CR800_1");
+            int defined = 0;
+            station.OnStationDefined += (sender, e) => defined++;
+            DataCollector collector = station.MyDataCollector;
+            WaitFor(() => defined == 1);
+            typeof(DataBrokerBase).GetMethod("TableDefinitionsEnumerateCmd", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(collector, new object[] { collector.GetTransNum(), false });
+            WaitFor(() => defined == 2);
+
+            var msg = new ZenlelixMsg((uint)LoggerNetDataBrokerMessages.TableDefinitionsEnumerateNotification);
+            msg.AppendUInt4(collector.GetTransNum());
+            msg.AppendUInt4((uint)TableDefEnumResponse.TransWillContinue);
+            msg.AppendUInt4(1);
+            msg.AppendUnicodeString("Data");
+            msg.AppendUInt4((uint)TableDefEnumChangeResponse.TableDeleted);
+            Assert.True(collector.HandleMessage(new ZenlelixMsg(msg.GetSendableMessage())));
+            Assert.Equal(3, defined);
+            Assert.Null(station.GetTable("Data"));
         }
     }
 

@@ -17,13 +17,13 @@ namespace ZENLELIX.Tests.LogMonitor
         readonly BlockingCollection<LogRecordsEventArgs> records = new BlockingCollection<LogRecordsEventArgs>();
 
         /// <summary>
-        /// Runs the job as a caller with a SynchronizationContext (as a GUI has) that builds and
-        /// connects a monitor collecting the records it raises.
+        /// Runs the job as a caller with a SynchronizationContext (as a GUI has), or without one (as
+        /// a console has), that builds and connects a monitor collecting the records it raises.
         /// </summary>
-        void AsCaller(Action<LogMonClient> job)
+        void AsCaller(Action<LogMonClient> job, bool console = false)
         {
             SynchronizationContext callersContext = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            SynchronizationContext.SetSynchronizationContext(console ? null : new SynchronizationContext());
             var monitor = new LogMonClient(new LoggerNetBase());
             try
             {
@@ -93,6 +93,14 @@ namespace ZENLELIX.Tests.LogMonitor
         });
 
         [Fact]
+        public void TransactionLogMonitor_OfAConsoleCaller_SendsTheRecords() => AsCaller(monitor =>
+        {
+            monitor.StartTransLogMonitor(10);
+            Assert.Contains(StandInFixture.Account + " logged on", RecordsUntil(r => r.EndsWith("logged on")));
+            monitor.StopTransLogMonitor();
+        }, true);
+
+        [Fact]
         public void CommLogMonitor_SendsTheDeviceTraffic() => AsCaller(monitor =>
         {
             using (NetworkMapClient client = ConnectedMapClient())
@@ -102,6 +110,26 @@ namespace ZENLELIX.Tests.LogMonitor
 
                 client.DeviceList.GetDevice("CR800_1").TerminalEmulationStartCmd(client.GetTransNum(), 9600);
                 RecordsUntil(r => r == "CR800_1: TerminalEmulationStartCmd");
+                monitor.StopCommLogMonitor();
+                client.MyLoggerNetBase.Dispose();
+            }
+        });
+
+        [Fact]
+        public void BothLogMonitors_TellTheirRecordsApart() => AsCaller(monitor =>
+        {
+            using (NetworkMapClient client = ConnectedMapClient())
+            {
+                monitor.StartTransLogMonitor(10);
+                monitor.StartCommLogMonitor(100);
+                var seen = new System.Collections.Generic.HashSet<LogType>();
+                while (seen.Count < 2)
+                {
+                    LogRecordsEventArgs e = Next(records);
+                    Assert.All(e.LogRecords, r => Assert.Equal(r.Contains(": ") ? LogType.CommunicationsLog : LogType.TransactionLog, e.LogType));
+                    seen.Add(e.LogType);
+                }
+                monitor.StopTransLogMonitor();
                 monitor.StopCommLogMonitor();
                 client.MyLoggerNetBase.Dispose();
             }

@@ -884,11 +884,9 @@ namespace ZENLELIX.Tools.Clients.Device
                         objSetting = msg.ReadBool();
                         break;
                     case LoggerNetDeviceSettings.Bmp3StationID:
-                        break;
                     case LoggerNetDeviceSettings.PakbusTcpMaintainedNodes:
-                        break;
-                    // Only ids that are not listed in this switch are skipped. Listed ids that
-                    // throw stop the read instead.
+                    // These two and the ids that are not listed in this switch are skipped.
+                    // Listed ids that throw stop the read instead.
                     default: //hit new settings. skip them as to not cause errors. DO NOT READ THE setting length adjust the position.
                         msg.Position += settingLen;
                         continue;
@@ -1065,7 +1063,7 @@ namespace ZENLELIX.Tools.Clients.Device
                     settingStream.AppendUInt31((UInt32)setting);
                     break;
                 case LoggerNetDeviceSettings.PakbusRouteBroadcastInterval:
-                    settingStream.AppendInt4((int)setting);
+                    settingStream.AppendUInt4((UInt32)setting);
                     break;
                 case LoggerNetDeviceSettings.PakbusNodeIdentifier:
                     settingStream.AppendUInt2((ushort)setting);
@@ -1220,10 +1218,17 @@ namespace ZENLELIX.Tools.Clients.Device
                 case LoggerNetDeviceSettings.SerialUseSimplifiedIO:
                     settingStream.AppendBool((bool)setting);
                     break;
-                // These ids, and ExtraRespTime, are sent with an empty payload. The entry is
-                // written as the id followed by a length of 0.
+                case LoggerNetDeviceSettings.ExtraRespTime:
+                    settingStream.AppendUInt31((UInt32)setting);
+                    break;
                 case LoggerNetDeviceSettings.CollectSched:
+                    ((CollectSched)setting).AppendToZenlelixStream(settingStream);
+                    break;
                 case LoggerNetDeviceSettings.LgrProg:
+                    ((LgrProgInf)setting).AppendToZenlelixStream(settingStream);
+                    break;
+                // These ids are sent with an empty payload. The entry is written as the id
+                // followed by a length of 0.
                 case LoggerNetDeviceSettings.LowLevelPoll:
                 case LoggerNetDeviceSettings.TablesToExclude:
                 case LoggerNetDeviceSettings.StatUpdateInt:
@@ -1242,7 +1247,6 @@ namespace ZENLELIX.Tools.Clients.Device
                 case LoggerNetDeviceSettings.FileSynchScheduleInterval:
                 case LoggerNetDeviceSettings.FileSynchControlEx:
                 case LoggerNetDeviceSettings.PakbusTcpOutAddresses:
-                case LoggerNetDeviceSettings.ExtraRespTime:
                 case LoggerNetDeviceSettings.Bmp3StationID:
                     break;
                 default:
