@@ -54,6 +54,7 @@ namespace ZENLELIX.Tests.Stations
                 { LoggerNetDeviceSettings.ExtraRespTime, 250u },
                 { LoggerNetDeviceSettings.CollectSched, new CollectSched { collectOn = true, collectInt = 60000, primMaxRetryCount = 3 } },
                 { LoggerNetDeviceSettings.LgrProg, new LgrProgInf { respCode = 1, progName = "p.cr1", when = 9, resultText = "ok" } },
+                { LoggerNetDeviceSettings.LowLevelPoll, new LowLevelPoll { interval = 1000, routerOffset = 2, computerOffset = 3 } },
             };
             Assert.Equal(values, RoundTrip(values));
         }

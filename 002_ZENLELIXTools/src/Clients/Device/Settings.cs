@@ -1227,10 +1227,14 @@ namespace ZENLELIX.Tools.Clients.Device
                 case LoggerNetDeviceSettings.LgrProg:
                     ((LgrProgInf)setting).AppendToZenlelixStream(settingStream);
                     break;
+                case LoggerNetDeviceSettings.LowLevelPoll:
+                    ((LowLevelPoll)setting).AppendToZenlelixStream(settingStream);
+                    break;
+                case LoggerNetDeviceSettings.TablesToExclude:
+                    ((TablesToExclude)setting).AppendToZenlelixStream(settingStream);
+                    break;
                 // These ids are sent with an empty payload. The entry is written as the id
                 // followed by a length of 0.
-                case LoggerNetDeviceSettings.LowLevelPoll:
-                case LoggerNetDeviceSettings.TablesToExclude:
                 case LoggerNetDeviceSettings.StatUpdateInt:
                 case LoggerNetDeviceSettings.DialStrList:
                 case LoggerNetDeviceSettings.PhoneNo:
