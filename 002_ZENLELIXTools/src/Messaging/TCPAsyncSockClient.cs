@@ -76,10 +76,10 @@ namespace ZENLELIX.Tools.Messaging
             }
             catch (Exception e)
             {
-                // The cast assumes the base exception is a SocketException; a FormatException from
-                // Parse, for example, makes the cast itself throw out of the constructor.
-                SocketException SockEx = (SocketException) e.GetBaseException();
-                int ErrCode = SockEx.ErrorCode;
+                // Any error (a SocketException, or a FormatException from Parse when the host gave
+                // no usable address) leaves the client unconnected; only a SocketException has a code.
+                SocketException SockEx = e.GetBaseException() as SocketException;
+                int ErrCode = SockEx != null ? SockEx.ErrorCode : 0;
                 return;
             }
         }

@@ -109,5 +109,23 @@ namespace ZENLELIX.Tests.Messaging
             connection.Close();
             listener.Stop();
         }
+
+        [Fact]
+        public void AConnectionThatCannotBeMade_LeavesTheClientUnconnected()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            uint closedPort = (uint)((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            var connection = new TCPServerConnection("127.0.0.1", closedPort);
+            ReasonEventArgs failed = null;
+            connection.OnConnectionFailed += (sender, e) => failed = e;
+            Assert.False(connection.Open());
+            Assert.Equal((uint)ErrorCodes.ConnectStartFailed, failed.code);
+            Assert.Contains("Could not connect", failed.reason);
+
+            Assert.False(new TCPAsyncSockClient("127.0.0.1", 70000).isSocketConnected);
+        }
     }
 }
