@@ -317,8 +317,15 @@ namespace ZENLELIX.Tools.Messaging
         {
             Listening = false;
             isSocketConnected = false;
-            // Shutdown throws if the socket never connected.
-            mySocket.Shutdown(SocketShutdown.Both);
+            // Shutdown throws if the socket never connected or the peer reset it; the socket is
+            // closed all the same.
+            try
+            {
+                mySocket.Shutdown(SocketShutdown.Both);
+            }
+            catch (SocketException)
+            {
+            }
             mySocket.Close();
             mySocket.Dispose();
         }

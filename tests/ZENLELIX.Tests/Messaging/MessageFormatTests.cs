@@ -126,6 +126,7 @@ namespace ZENLELIX.Tests.Messaging
             Assert.Contains("Could not connect", failed.reason);
 
             Assert.False(new TCPAsyncSockClient("127.0.0.1", 70000).isSocketConnected);
+            new TCPAsyncSockClient("127.0.0.1", closedPort).Close();
         }
     }
 }
