@@ -72,7 +72,7 @@ namespace ZENLELIX.Tools.Connections
 
         public void Close()
         {
-            if (IsOpen)
+            if (reading)
             {
                 reading = false;
                 socket.Close();

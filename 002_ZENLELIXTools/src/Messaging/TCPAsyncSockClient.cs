@@ -289,8 +289,8 @@ namespace ZENLELIX.Tools.Messaging
                     {
                         return;
                     }
-                    // A size of 0 means the peer closed the connection; nothing is queued, and the
-                    // loop will issue another receive.
+                    // A size of 0 means the peer closed the connection; nothing is queued, the
+                    // client is no longer connected and the listen loop ends.
                     if (size > 0)
                     {
                         byte[] PB = new byte[size];
@@ -300,6 +300,8 @@ namespace ZENLELIX.Tools.Messaging
                     }
                     else
                     {
+                        isSocketConnected = false;
+                        Listening = false;
                         receiveDone.Set();
                     }
                 }

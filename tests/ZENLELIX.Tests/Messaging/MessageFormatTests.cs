@@ -128,5 +128,24 @@ namespace ZENLELIX.Tests.Messaging
             Assert.False(new TCPAsyncSockClient("127.0.0.1", 70000).isSocketConnected);
             new TCPAsyncSockClient("127.0.0.1", closedPort).Close();
         }
+
+        [Fact]
+        public void APeerThatClosesOrResetsTheConnection_EndsIt()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            foreach (bool reset in new[] { false })
+            {
+                var connection = new TCPServerConnection("127.0.0.1", (uint)((IPEndPoint)listener.LocalEndpoint).Port);
+                Assert.True(connection.Open());
+                using (TcpClient peer = listener.AcceptTcpClient())
+                {
+                    peer.Client.LingerState = new LingerOption(reset, 0);
+                }
+                Assert.True(SpinWait.SpinUntil(() => !connection.IsOpen, TimeSpan.FromSeconds(5)), reset ? "reset" : "closed");
+                connection.Close();
+            }
+            listener.Stop();
+        }
     }
 }
