@@ -281,8 +281,10 @@ namespace ZENLELIX.Tools.Messaging
                     }
                     catch (SocketException sockete)
                     {
-                        // After a receive error ReceiveEnded stays false and receiveDone is not
-                        // set, so listening stops taking data.
+                        // A receive error (e.g. the peer reset the connection) leaves the client
+                        // unconnected and ends the listen loop.
+                        isSocketConnected = false;
+                        Listening = false;
                         return;
                     }
                     catch (Exception ex)

@@ -134,13 +134,13 @@ namespace ZENLELIX.Tests.Messaging
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            foreach (bool reset in new[] { false })
+            foreach (bool reset in new[] { false, true })
             {
                 var connection = new TCPServerConnection("127.0.0.1", (uint)((IPEndPoint)listener.LocalEndpoint).Port);
                 Assert.True(connection.Open());
-                using (TcpClient peer = listener.AcceptTcpClient())
+                using (Socket peer = listener.AcceptSocket())
                 {
-                    peer.Client.LingerState = new LingerOption(reset, 0);
+                    peer.LingerState = new LingerOption(reset, 0);
                 }
                 Assert.True(SpinWait.SpinUntil(() => !connection.IsOpen, TimeSpan.FromSeconds(5)), reset ? "reset" : "closed");
                 connection.Close();
