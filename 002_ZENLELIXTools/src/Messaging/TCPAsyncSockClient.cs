@@ -221,7 +221,15 @@ namespace ZENLELIX.Tools.Messaging
             // If Close ran before this callback, EndSend is skipped and sendDone is not set.
             if (isSocketConnected)
             {
-                int bytesSent = mySocket.EndSend(ar);
+                // A failed send (e.g. the peer reset the connection) must not escape this
+                // thread-pool callback, which would end the process; Send is released either way.
+                try
+                {
+                    int bytesSent = mySocket.EndSend(ar);
+                }
+                catch (SocketException sockete)
+                {
+                }
                 sendDone.Set();
             }
         }

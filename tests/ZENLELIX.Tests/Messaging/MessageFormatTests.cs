@@ -145,6 +145,15 @@ namespace ZENLELIX.Tests.Messaging
                 Assert.True(SpinWait.SpinUntil(() => !connection.IsOpen, TimeSpan.FromSeconds(5)), reset ? "reset" : "closed");
                 connection.Close();
             }
+
+            var client = new TCPAsyncSockClient("127.0.0.1", (uint)((IPEndPoint)listener.LocalEndpoint).Port);
+            using (Socket peer = listener.AcceptSocket())
+            {
+                peer.LingerState = new LingerOption(true, 0);
+            }
+            Thread.Sleep(200);
+            client.Send(new byte[] { 1, 2, 3, 4 });
+            client.Close();
             listener.Stop();
         }
     }
