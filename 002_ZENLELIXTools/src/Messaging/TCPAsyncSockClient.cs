@@ -33,7 +33,7 @@ namespace ZENLELIX.Tools.Messaging
         byte[] WorkingBuffer = new byte[1024 * 2];
         /// <summary>
         /// Starts true so the listen loop issues its first BeginReceive at once; ReceiveCallback
-        /// sets it back to true after each completed receive.
+        /// sets it back to true after each received chunk has been copied.
         /// </summary>
         volatile bool ReceiveEnded = true;
         object QueueMutex = new object();
@@ -283,9 +283,6 @@ namespace ZENLELIX.Tools.Messaging
                     try
                     {
                         size = mySocket.EndReceive(ar);
-                        // Set before the buffer is copied; the listen loop can then start the next
-                        // receive into WorkingBuffer after its next 10 ms poll.
-                        ReceiveEnded = true;
                     }
                     catch (SocketException sockete)
                     {
@@ -306,6 +303,9 @@ namespace ZENLELIX.Tools.Messaging
                         byte[] PB = new byte[size];
                         Array.Copy(WorkingBuffer, PB, size);
                         Packets.Enqueue(PB);
+                        // Set only once the chunk is copied out of WorkingBuffer, so the listen
+                        // loop's next receive cannot overwrite it during the copy.
+                        ReceiveEnded = true;
                         receiveDone.Set();
                     }
                     else
