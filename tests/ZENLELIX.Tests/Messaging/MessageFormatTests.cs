@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 using ZENLELIX.Tools.Connections;
+using ZENLELIX.Tools.LoggerNet.ServerInterface;
 using ZENLELIX.Tools.Messaging;
 
 namespace ZENLELIX.Tests.Messaging
@@ -155,6 +156,34 @@ namespace ZENLELIX.Tests.Messaging
             client.Send(new byte[] { 1, 2, 3, 4 });
             client.Close();
             listener.Stop();
+        }
+
+        class SentMessages : IConnection
+        {
+            public readonly List<uint> Types = new List<uint>();
+            public Router MessageRouter { get; set; }
+            public bool IsOpen { get { return true; } }
+            public bool Open() { return true; }
+            public void Close() { }
+            public void SendMessage(ZenlelixMsg msg) { Types.Add(msg.MessageType); }
+            public event EventHandler OnAttemptingConnection { add { } remove { } }
+            public event EventHandler OnConnected { add { } remove { } }
+            public event EventHandler<ReasonEventArgs> OnConnectionFailed { add { } remove { } }
+            public event EventHandler<ReasonEventArgs> OnConnectionClosed { add { } remove { } }
+            public event EventHandler<ReasonEventArgs> OnError { add { } remove { } }
+        }
+
+        [Fact]
+        public void Commands_SendTheirOwnMessageTypes()
+        {
+            var sent = new SentMessages();
+            var server = new LoggerNetBase();
+            server.OpenSession(new Router(sent));
+            var security = new SecurityBase(server);
+            sent.Types.Clear();
+
+            security.MonitorStatusStopCmd(1);
+            Assert.Equal(new[] { (uint)LoggerNetSecurity2Messages.MonitorStatusStopCmd }, sent.Types);
         }
     }
 }

@@ -257,12 +257,9 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
             SendMsg(msg);
         }
 
-        /// <summary>
-        /// Sends message type 708, the same type LockSecurityStopCmd sends.
-        /// </summary>
         public void MonitorStatusStopCmd(uint transNum)
         {
-            var msg = new ZenlelixMsg(708);
+            var msg = new ZenlelixMsg(719);
             msg.AppendUInt31(transNum);
             SendMsg(msg);
         }
