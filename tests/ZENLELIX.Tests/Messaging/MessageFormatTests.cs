@@ -183,7 +183,9 @@ namespace ZENLELIX.Tests.Messaging
             sent.Types.Clear();
 
             security.MonitorStatusStopCmd(1);
-            Assert.Equal(new[] { (uint)LoggerNetSecurity2Messages.MonitorStatusStopCmd }, sent.Types);
+            server.OpenDataBrokerSessionCmd(2, 5, 6);
+            Assert.Equal(new[] { (uint)LoggerNetSecurity2Messages.MonitorStatusStopCmd,
+                (uint)LoggerNetServerMessages.OpenDataBrokerSessionCmd }, sent.Types);
         }
     }
 }
