@@ -187,5 +187,32 @@ namespace ZENLELIX.Tests.Messaging
             Assert.Equal(new[] { (uint)LoggerNetSecurity2Messages.MonitorStatusStopCmd,
                 (uint)LoggerNetServerMessages.OpenDataBrokerSessionCmd }, sent.Types);
         }
+
+        class Notified : LoggerNetBase
+        {
+            public readonly List<string> Calls = new List<string>();
+
+            protected override void enumeratePakBusRoutersStoppedNotification(object sender, TransRespEventArgs args)
+            {
+                Calls.Add("routers stopped " + args.transactionNumber + " " + args.responseCode);
+            }
+
+            protected override void enumeratePakbusRouterNamesStoppedNotification(object sender, TransEventArgs args)
+            {
+                Calls.Add("router names stopped " + args.transactionNumber);
+            }
+        }
+
+        [Fact]
+        public void ServerNotifications_ReachTheirOwnHandlers()
+        {
+            var client = new Notified();
+            var msg = new ZenlelixMsg((uint)LoggerNetServerMessages.EnumeratePakBusRoutersStoppedNotification);
+            msg.AppendUInt4(7);
+            msg.AppendUInt4(2);
+            msg.SetPositionToBody();
+            Assert.True(client.HandleMessage(msg));
+            Assert.Equal(new[] { "routers stopped 7 2" }, client.Calls);
+        }
     }
 }

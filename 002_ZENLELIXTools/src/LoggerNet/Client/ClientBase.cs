@@ -272,7 +272,7 @@ namespace ZENLELIX.Tools.LoggerNet.Client
         protected virtual void enumeratePakBusRouterNamesStartAck(object sender, TransEventArgs args) { }
         protected virtual void enumeratePakBusRouterNamesNotification(object sender, MsgTransRespEventArgs args) { }
         protected virtual void enumeratePakbusRouterNamesStoppedNotification(object sender, TransEventArgs args) { }
-        protected virtual void enumeratePakbusRouterNamesStoppedNotification(object sender, TransRespEventArgs args) { }
+        protected virtual void enumeratePakBusRoutersStoppedNotification(object sender, TransRespEventArgs args) { }
         protected virtual void openNamedPakbusRouterSessionAck(object sender, TransRespEventArgs args) { }
         protected virtual void lockNetworkStartAck(object sender, MsgTransEventArgs args) { }
         protected virtual void lockNetworkStoppedNotification(object sender, MsgTransRespEventArgs args) { }

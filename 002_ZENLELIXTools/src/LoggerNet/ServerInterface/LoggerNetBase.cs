@@ -275,7 +275,7 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
 
                 case LoggerNetServerMessages.EnumeratePakBusRoutersStoppedNotification:
                     msg.GetMessageInfo(out transId, out respCode);
-                    enumeratePakbusRouterNamesStoppedNotification(this, new TransRespEventArgs(transId, respCode));
+                    enumeratePakBusRoutersStoppedNotification(this, new TransRespEventArgs(transId, respCode));
                     break;
 
                 case LoggerNetServerMessages.OpenPakBusRouterSessionAck:
