@@ -201,6 +201,11 @@ namespace ZENLELIX.Tests.Messaging
             {
                 Calls.Add("router names stopped " + args.transactionNumber);
             }
+
+            protected override void enumerateSubnetViewsStoppedNotification(object sender, MsgTransEventArgs args, bool flag)
+            {
+                Calls.Add("subnet views stopped " + args.transactionNumber + " " + flag);
+            }
         }
 
         [Fact]
@@ -212,7 +217,13 @@ namespace ZENLELIX.Tests.Messaging
             msg.AppendUInt4(2);
             msg.SetPositionToBody();
             Assert.True(client.HandleMessage(msg));
-            Assert.Equal(new[] { "routers stopped 7 2" }, client.Calls);
+
+            msg = new ZenlelixMsg((uint)LoggerNetServerMessages.EnumerateSubnetViewsStoppedNotification);
+            msg.AppendUInt4(8);
+            msg.AppendBool(true);
+            msg.SetPositionToBody();
+            Assert.True(client.HandleMessage(msg));
+            Assert.Equal(new[] { "routers stopped 7 2", "subnet views stopped 8 True" }, client.Calls);
         }
     }
 }

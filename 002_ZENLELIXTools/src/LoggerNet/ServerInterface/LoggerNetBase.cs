@@ -386,7 +386,7 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
                     enumerateSubnetViewsNotification(this, new MsgTransEventArgs(msg, transId), flag);
                     break;
                 case LoggerNetServerMessages.EnumerateSubnetViewsStoppedNotification:
-                    msg.GetMessageInfo(out transId, out respCode);
+                    msg.GetMessageInfo(out transId, out flag);
                     enumerateSubnetViewsStoppedNotification(this, new MsgTransEventArgs(msg, transId), flag);
                     break;
                 case LoggerNetServerMessages.MonitorSubnetViewNotification:
