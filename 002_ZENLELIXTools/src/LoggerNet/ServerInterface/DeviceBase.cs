@@ -345,9 +345,7 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
                     break;
                 case LoggerNetDeviceMessages.ProgramFileAssociateSendAck:
                     msg.GetMessageInfo(out transNum, out respCode);
-                    // The associate-send acknowledgement is passed to the same handler, and so
-                    // raises the same event, as the program-file send acknowledgement.
-                    progFileSendAck(new TransRespEventArgs(transNum, respCode));
+                    progFileAssociateSendAck(new TransRespEventArgs(transNum, respCode));
                     break;
                 case LoggerNetDeviceMessages.TogglePortOrFlagAck:
                     transNum = msg.ReadUInt4();
