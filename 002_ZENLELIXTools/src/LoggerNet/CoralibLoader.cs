@@ -367,12 +367,13 @@ namespace ZENLELIX.Tools.LoggerNet
             {
                 unsafe
                 {
-                    // The native copy is not freed after the forward call.
+                    // The native copy is freed once the forward call has returned.
                     IntPtr uArray = Marshal.AllocHGlobal(sendableMessage.Length);
                     Marshal.Copy(sendableMessage, 0, uArray, sendableMessage.Length);
                     // Every outgoing message is sent with event ID 1.
                     uint eventId = 1;
                     cora_messaging_call_forward(this._connectionID, eventId, (uint)sendableMessage.Length, (void*)(IntPtr)uArray);
+                    Marshal.FreeHGlobal(uArray);
                 }
             }
         }
