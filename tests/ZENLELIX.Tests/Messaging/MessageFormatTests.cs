@@ -11,6 +11,12 @@ using ZENLELIX.Tools.Messaging;
 
 namespace ZENLELIX.Tests.Messaging
 {
+    /// <summary>
+    /// In the stand-in collection, because TCPServerConnection.Open and ServerDllConnection set the
+    /// process-wide ZenlelixMsg.IncludeMessageLength, so these tests must not run beside the
+    /// in-process server's.
+    /// </summary>
+    [Collection("StandIn")]
     public class MessageFormatTests
     {
         [Fact]
