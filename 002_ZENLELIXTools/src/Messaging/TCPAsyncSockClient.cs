@@ -33,7 +33,7 @@ namespace ZENLELIX.Tools.Messaging
         byte[] WorkingBuffer = new byte[1024 * 2];
         /// <summary>
         /// Starts true so the listen loop issues its first BeginReceive at once; ReceiveCallback
-        /// sets it back to true after each completed receive.
+        /// sets it back to true after each received chunk has been copied.
         /// </summary>
         volatile bool ReceiveEnded = true;
         object QueueMutex = new object();
@@ -76,10 +76,10 @@ namespace ZENLELIX.Tools.Messaging
             }
             catch (Exception e)
             {
-                // The cast assumes the base exception is a SocketException; a FormatException from
-                // Parse, for example, makes the cast itself throw out of the constructor.
-                SocketException SockEx = (SocketException) e.GetBaseException();
-                int ErrCode = SockEx.ErrorCode;
+                // Any error (a SocketException, or a FormatException from Parse when the host gave
+                // no usable address) leaves the client unconnected; only a SocketException has a code.
+                SocketException SockEx = e.GetBaseException() as SocketException;
+                int ErrCode = SockEx != null ? SockEx.ErrorCode : 0;
                 return;
             }
         }
@@ -221,7 +221,15 @@ namespace ZENLELIX.Tools.Messaging
             // If Close ran before this callback, EndSend is skipped and sendDone is not set.
             if (isSocketConnected)
             {
-                int bytesSent = mySocket.EndSend(ar);
+                // A failed send (e.g. the peer reset the connection) must not escape this
+                // thread-pool callback, which would end the process; Send is released either way.
+                try
+                {
+                    int bytesSent = mySocket.EndSend(ar);
+                }
+                catch (SocketException sockete)
+                {
+                }
                 sendDone.Set();
             }
         }
@@ -275,31 +283,35 @@ namespace ZENLELIX.Tools.Messaging
                     try
                     {
                         size = mySocket.EndReceive(ar);
-                        // Set before the buffer is copied; the listen loop can then start the next
-                        // receive into WorkingBuffer after its next 10 ms poll.
-                        ReceiveEnded = true;
                     }
                     catch (SocketException sockete)
                     {
-                        // After a receive error ReceiveEnded stays false and receiveDone is not
-                        // set, so listening stops taking data.
+                        // A receive error (e.g. the peer reset the connection) leaves the client
+                        // unconnected and ends the listen loop.
+                        isSocketConnected = false;
+                        Listening = false;
                         return;
                     }
                     catch (Exception ex)
                     {
                         return;
                     }
-                    // A size of 0 means the peer closed the connection; nothing is queued, and the
-                    // loop will issue another receive.
+                    // A size of 0 means the peer closed the connection; nothing is queued, the
+                    // client is no longer connected and the listen loop ends.
                     if (size > 0)
                     {
                         byte[] PB = new byte[size];
                         Array.Copy(WorkingBuffer, PB, size);
                         Packets.Enqueue(PB);
+                        // Set only once the chunk is copied out of WorkingBuffer, so the listen
+                        // loop's next receive cannot overwrite it during the copy.
+                        ReceiveEnded = true;
                         receiveDone.Set();
                     }
                     else
                     {
+                        isSocketConnected = false;
+                        Listening = false;
                         receiveDone.Set();
                     }
                 }
@@ -317,8 +329,15 @@ namespace ZENLELIX.Tools.Messaging
         {
             Listening = false;
             isSocketConnected = false;
-            // Shutdown throws if the socket never connected.
-            mySocket.Shutdown(SocketShutdown.Both);
+            // Shutdown throws if the socket never connected or the peer reset it; the socket is
+            // closed all the same.
+            try
+            {
+                mySocket.Shutdown(SocketShutdown.Both);
+            }
+            catch (SocketException)
+            {
+            }
             mySocket.Close();
             mySocket.Dispose();
         }

@@ -6,10 +6,17 @@ using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 using ZENLELIX.Tools.Connections;
+using ZENLELIX.Tools.LoggerNet.ServerInterface;
 using ZENLELIX.Tools.Messaging;
 
 namespace ZENLELIX.Tests.Messaging
 {
+    /// <summary>
+    /// In the stand-in collection, because TCPServerConnection.Open and ServerDllConnection set the
+    /// process-wide ZenlelixMsg.IncludeMessageLength, so these tests must not run beside the
+    /// in-process server's.
+    /// </summary>
+    [Collection("StandIn")]
     public class MessageFormatTests
     {
         [Fact]
@@ -108,6 +115,121 @@ namespace ZENLELIX.Tests.Messaging
             }
             connection.Close();
             listener.Stop();
+        }
+
+        [Fact]
+        public void AConnectionThatCannotBeMade_LeavesTheClientUnconnected()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            uint closedPort = (uint)((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            var connection = new TCPServerConnection("127.0.0.1", closedPort);
+            ReasonEventArgs failed = null;
+            connection.OnConnectionFailed += (sender, e) => failed = e;
+            Assert.False(connection.Open());
+            Assert.Equal((uint)ErrorCodes.ConnectStartFailed, failed.code);
+            Assert.Contains("Could not connect", failed.reason);
+
+            Assert.False(new TCPAsyncSockClient("127.0.0.1", 70000).isSocketConnected);
+            new TCPAsyncSockClient("127.0.0.1", closedPort).Close();
+        }
+
+        [Fact]
+        public void APeerThatClosesOrResetsTheConnection_EndsIt()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            foreach (bool reset in new[] { false, true })
+            {
+                var connection = new TCPServerConnection("127.0.0.1", (uint)((IPEndPoint)listener.LocalEndpoint).Port);
+                Assert.True(connection.Open());
+                using (Socket peer = listener.AcceptSocket())
+                {
+                    peer.LingerState = new LingerOption(reset, 0);
+                }
+                Assert.True(SpinWait.SpinUntil(() => !connection.IsOpen, TimeSpan.FromSeconds(5)), reset ? "reset" : "closed");
+                connection.Close();
+            }
+
+            var client = new TCPAsyncSockClient("127.0.0.1", (uint)((IPEndPoint)listener.LocalEndpoint).Port);
+            using (Socket peer = listener.AcceptSocket())
+            {
+                peer.LingerState = new LingerOption(true, 0);
+            }
+            Thread.Sleep(200);
+            client.Send(new byte[] { 1, 2, 3, 4 });
+            client.Close();
+            listener.Stop();
+        }
+
+        class SentMessages : IConnection
+        {
+            public readonly List<uint> Types = new List<uint>();
+            public Router MessageRouter { get; set; }
+            public bool IsOpen { get { return true; } }
+            public bool Open() { return true; }
+            public void Close() { }
+            public void SendMessage(ZenlelixMsg msg) { Types.Add(msg.MessageType); }
+            public event EventHandler OnAttemptingConnection { add { } remove { } }
+            public event EventHandler OnConnected { add { } remove { } }
+            public event EventHandler<ReasonEventArgs> OnConnectionFailed { add { } remove { } }
+            public event EventHandler<ReasonEventArgs> OnConnectionClosed { add { } remove { } }
+            public event EventHandler<ReasonEventArgs> OnError { add { } remove { } }
+        }
+
+        [Fact]
+        public void Commands_SendTheirOwnMessageTypes()
+        {
+            var sent = new SentMessages();
+            var server = new LoggerNetBase();
+            server.OpenSession(new Router(sent));
+            var security = new SecurityBase(server);
+            sent.Types.Clear();
+
+            security.MonitorStatusStopCmd(1);
+            server.OpenDataBrokerSessionCmd(2, 5, 6);
+            Assert.Equal(new[] { (uint)LoggerNetSecurity2Messages.MonitorStatusStopCmd,
+                (uint)LoggerNetServerMessages.OpenDataBrokerSessionCmd }, sent.Types);
+        }
+
+        class Notified : LoggerNetBase
+        {
+            public readonly List<string> Calls = new List<string>();
+
+            protected override void enumeratePakBusRoutersStoppedNotification(object sender, TransRespEventArgs args)
+            {
+                Calls.Add("routers stopped " + args.transactionNumber + " " + args.responseCode);
+            }
+
+            protected override void enumeratePakbusRouterNamesStoppedNotification(object sender, TransEventArgs args)
+            {
+                Calls.Add("router names stopped " + args.transactionNumber);
+            }
+
+            protected override void enumerateSubnetViewsStoppedNotification(object sender, MsgTransEventArgs args, bool flag)
+            {
+                Calls.Add("subnet views stopped " + args.transactionNumber + " " + flag);
+            }
+        }
+
+        [Fact]
+        public void ServerNotifications_ReachTheirOwnHandlers()
+        {
+            var client = new Notified();
+            var msg = new ZenlelixMsg((uint)LoggerNetServerMessages.EnumeratePakBusRoutersStoppedNotification);
+            msg.AppendUInt4(7);
+            msg.AppendUInt4(2);
+            msg.SetPositionToBody();
+            Assert.True(client.HandleMessage(msg));
+
+            msg = new ZenlelixMsg((uint)LoggerNetServerMessages.EnumerateSubnetViewsStoppedNotification);
+            msg.AppendUInt4(8);
+            msg.AppendBool(true);
+            msg.SetPositionToBody();
+            Assert.True(client.HandleMessage(msg));
+            Assert.Equal(new[] { "routers stopped 7 2", "subnet views stopped 8 True" }, client.Calls);
         }
     }
 }

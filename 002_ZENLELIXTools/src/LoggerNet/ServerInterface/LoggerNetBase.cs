@@ -275,7 +275,7 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
 
                 case LoggerNetServerMessages.EnumeratePakBusRoutersStoppedNotification:
                     msg.GetMessageInfo(out transId, out respCode);
-                    enumeratePakbusRouterNamesStoppedNotification(this, new TransRespEventArgs(transId, respCode));
+                    enumeratePakBusRoutersStoppedNotification(this, new TransRespEventArgs(transId, respCode));
                     break;
 
                 case LoggerNetServerMessages.OpenPakBusRouterSessionAck:
@@ -386,7 +386,7 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
                     enumerateSubnetViewsNotification(this, new MsgTransEventArgs(msg, transId), flag);
                     break;
                 case LoggerNetServerMessages.EnumerateSubnetViewsStoppedNotification:
-                    msg.GetMessageInfo(out transId, out respCode);
+                    msg.GetMessageInfo(out transId, out flag);
                     enumerateSubnetViewsStoppedNotification(this, new MsgTransEventArgs(msg, transId), flag);
                     break;
                 case LoggerNetServerMessages.MonitorSubnetViewNotification:
