@@ -15,7 +15,7 @@ using static ZENLELIX.Tests.DB.TestDatabases;
 namespace ZENLELIX.Tests.DB
 {
     /// <summary>
-    /// One test per ZENLELIX.DB job (D1-D7), each on PostgreSQL and on MariaDB over ODBC.
+    /// One test per ZENLELIX.DB job, each on PostgreSQL and on MariaDB over ODBC.
     /// </summary>
     [Collection(TestDatabases.Collection)]
     public class DatabaseJobTests
@@ -25,7 +25,7 @@ namespace ZENLELIX.Tests.DB
         [Theory]
         [InlineData(DatabaseKind.PostgreSQL)]
         [InlineData(DatabaseKind.MySQL)]
-        public void D1_BackEndFromXml_KeepsSettingsWithEncryptedPassword(DatabaseKind kind)
+        public void BackEndFromXml_KeepsSettingsWithEncryptedPassword(DatabaseKind kind)
         {
             Database db = Create(kind);
             db.Remember = true;
@@ -41,7 +41,7 @@ namespace ZENLELIX.Tests.DB
         }
 
         [Fact]
-        public void D1_LNServerAndOdbcDataSource_RoundTripThroughXml()
+        public void LNServerAndOdbcDataSource_RoundTripThroughXml()
         {
             var server = new LNServer { HostAndPort = "loggerhost:7000", Username = "admin", Password = "pw", Remember = true };
             var element = new XElement("lnserver");
@@ -65,7 +65,7 @@ namespace ZENLELIX.Tests.DB
         [Theory]
         [InlineData(DatabaseKind.PostgreSQL)]
         [InlineData(DatabaseKind.MySQL)]
-        public void D2_Transactions_CommitKeepsAndAbortDropsRecords(DatabaseKind kind)
+        public void Transactions_CommitKeepsAndAbortDropsRecords(DatabaseKind kind)
         {
             using (Database db = Connect(kind))
             {
@@ -90,7 +90,7 @@ namespace ZENLELIX.Tests.DB
         [Theory]
         [InlineData(DatabaseKind.PostgreSQL)]
         [InlineData(DatabaseKind.MySQL)]
-        public void D3_MetaTables_WriteReadDeactivateRemove(DatabaseKind kind)
+        public void MetaTables_WriteReadDeactivateRemove(DatabaseKind kind)
         {
             using (Database db = Connect(kind))
             {
@@ -126,7 +126,7 @@ namespace ZENLELIX.Tests.DB
         [Theory]
         [InlineData(DatabaseKind.PostgreSQL)]
         [InlineData(DatabaseKind.MySQL)]
-        public void D4_Schema_CompareAlterAndArchive(DatabaseKind kind)
+        public void Schema_CompareAlterAndArchive(DatabaseKind kind)
         {
             using (Database db = Connect(kind))
             {
@@ -169,7 +169,7 @@ namespace ZENLELIX.Tests.DB
         [Theory]
         [InlineData(DatabaseKind.PostgreSQL)]
         [InlineData(DatabaseKind.MySQL)]
-        public void D5_Records_SingleAndBatchInsertsWithDuplicates(DatabaseKind kind)
+        public void Records_SingleAndBatchInsertsWithDuplicates(DatabaseKind kind)
         {
             using (Database db = Connect(kind))
             {
@@ -205,7 +205,7 @@ namespace ZENLELIX.Tests.DB
         [Theory]
         [InlineData(DatabaseKind.PostgreSQL)]
         [InlineData(DatabaseKind.MySQL)]
-        public void D6_StartConditionsPermissionsDatabasesAndTables(DatabaseKind kind)
+        public void StartConditionsPermissionsDatabasesAndTables(DatabaseKind kind)
         {
             using (Database db = Connect(kind))
             {
@@ -233,7 +233,7 @@ namespace ZENLELIX.Tests.DB
         [Theory]
         [InlineData(DatabaseKind.PostgreSQL)]
         [InlineData(DatabaseKind.MySQL)]
-        public void D7_Query_GivesTob1BatchesUntilFinished(DatabaseKind kind)
+        public void Query_GivesTob1BatchesUntilFinished(DatabaseKind kind)
         {
             using (Database db = Connect(kind))
             {
