@@ -282,12 +282,12 @@ namespace ZENLELIX.DB
                 }
                 else
                 {
-                    selectClause += "TmStamp, DatePart(ms, t.TmStamp) * 1000000 as NANOSECONDS";
+                    selectClause += SQLSERVER2005_TIMESTAMP;
                 }
                 break;
 
                 case DatabaseKind.SQLServerCompact:
-                selectClause += "TmStamp, DatePart(ms, t.TmStamp) * 1000000 as NANOSECONDS";
+                selectClause += SQLSERVERCOMPACT_TIMESTAMP;
                 break;
 
                 case DatabaseKind.PostgreSQL:
@@ -535,7 +535,7 @@ namespace ZENLELIX.DB
 
                     if (MyDatabase is ZENLELIX.DB.SqlServerADODatabase)
                     {
-                        timestamp = (MyDatabase as ZENLELIX.DB.SqlServerADODatabase).Is2008OrAbove ? SQLSERVER2008_TIMESTAMP : "TmStamp, DatePart(ms, t.TmStamp) * 1000000 as NANOSECONDS";
+                        timestamp = (MyDatabase as ZENLELIX.DB.SqlServerADODatabase).Is2008OrAbove ? SQLSERVER2008_TIMESTAMP : SQLSERVER2005_TIMESTAMP;
                     }
 
                     // The earliest timestamp is selected through a derived table t, because the
@@ -671,7 +671,7 @@ namespace ZENLELIX.DB
                         }
                         else if (MyDatabase is ZENLELIX.DB.SqlServerADODatabase)
                         {
-                            timestamp = (MyDatabase as ZENLELIX.DB.SqlServerADODatabase).Is2008OrAbove ? SQLSERVER2008_TIMESTAMP : "TmStamp, DatePart(ms, t.TmStamp) * 1000000 as NANOSECONDS";
+                            timestamp = (MyDatabase as ZENLELIX.DB.SqlServerADODatabase).Is2008OrAbove ? SQLSERVER2008_TIMESTAMP : SQLSERVER2005_TIMESTAMP;
                         }
 
                         // The MAX is taken in a derived table t so the engine-specific timestamp
