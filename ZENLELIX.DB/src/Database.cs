@@ -292,8 +292,7 @@ namespace ZENLELIX.DB
                     // earlier keeps its value.
                     if (!list.ContainsKey(key))
                     {
-                        string info = objKeyOdbc.GetValue(key).ToString();
-                        ODBCDataSource source = new ODBCDataSource(key, info);
+                        ODBCDataSource source = new ODBCDataSource(key, objKeyOdbc.GetValue(key).ToString());
                         if (source.DBType == dbType)
                         {
                             list.Add(key,source);
@@ -888,8 +887,7 @@ namespace ZENLELIX.DB
         public long GetMaxColumnOrder(Table table)
         {
             long order = 0;
-            string select = GetSQL_GetMaxColumnOrder(table);
-            DataSet ds = GetDataSetSQL(select);
+            DataSet ds = GetDataSetSQL(GetSQL_GetMaxColumnOrder(table));
             if (ds.Tables.Count > 0)
             {                
                 using(DataTableReader dr = ds.Tables[0].CreateDataReader())
@@ -975,8 +973,7 @@ namespace ZENLELIX.DB
             {
                 foreach (DataRow row in resultSet.Tables[0].Rows)
                 {
-                    string item = (string)row.ItemArray[0];
-                    metaDbTables.Add(item);
+                    metaDbTables.Add((string)row.ItemArray[0]);
                 }
                 return true;
             }
