@@ -234,7 +234,7 @@ namespace ZENLELIX.DB
 		public static DBTob1File DataTableToTob1File(DataTable table)
 		{
 			// Reads every row at once, so the returned file already holds the whole table.
-			DBTob1File tob1 = new DBTob1File((IDataReader)table.CreateDataReader(), table, DBQuery.Tob1AsciiSize);
+			DBTob1File tob1 = new DBTob1File(table.CreateDataReader(), table, DBQuery.Tob1AsciiSize);
 			int numRecords;
 			tob1.ReadData(table.Rows.Count, out numRecords);
 			return tob1;
