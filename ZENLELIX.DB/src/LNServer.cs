@@ -161,10 +161,9 @@ namespace ZENLELIX.DB
 			}
 			if (indexOfLastColon > 0)
 			{ //We have a port.
-				string ps = hostAndPort.Remove(0, indexOfLastColon + 1);
 				// Parse throws on non-numeric text or values above 65535, and port zero is
 				// rejected below as overflow too.
-				port = ushort.Parse(ps);
+				port = ushort.Parse(hostAndPort.Remove(0, indexOfLastColon + 1));
 				if (port < 1)
 				{
 					throw new OverflowException();
