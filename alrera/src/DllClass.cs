@@ -226,8 +226,7 @@ namespace alrera
             }
             DBTob1File DSNList = getDataSourcesData(dataSources);
             dataSize = (uint)DSNList.Tob1Stream.Length;
-            IntPtr byteArrayPtr = DSNList.GetUnmanagedTob1Memory();
-            return byteArrayPtr.ToPointer();
+            return DSNList.GetUnmanagedTob1Memory().ToPointer();
         }
 
         /// <summary>
@@ -266,8 +265,7 @@ namespace alrera
             }
             DBTob1File DSNList = getDataSourcesData(dataSources);
             dataSize = (uint)DSNList.Tob1Stream.Length;
-            IntPtr byteArrayPtr = DSNList.GetUnmanagedTob1Memory();
-            return byteArrayPtr.ToPointer();
+            return DSNList.GetUnmanagedTob1Memory().ToPointer();
         }
 
         /// <summary>
@@ -406,8 +404,7 @@ namespace alrera
                     // Convert.ToUInt32 throws for a negative or oversized count, or for a value
                     // that cannot be converted. That lands in the catch, so the method returns 0
                     // with errorCode DBCouldNotDoIt, as a failed query does.
-                    uint recordCount = Convert.ToUInt32(instance.MyDataBase.GetScalarSQL(query));
-                    return recordCount;
+                    return Convert.ToUInt32(instance.MyDataBase.GetScalarSQL(query));
                 }
                 catch (Exception e)
                 {
@@ -626,7 +623,6 @@ namespace alrera
             // The buffer grows one byte at a time; an empty C string, one whose first byte is
             // zero, yields an empty managed string.
             List<byte> buffer = new List<byte>();
-            var pOriginal = unmanagedString;
 
             // this loop reads a null terminated C string
             for (int i = 0; ;)
@@ -634,7 +630,7 @@ namespace alrera
                 // GetString reads single bytes until the first zero byte, so the char* is treated
                 // as a byte pointer despite its type; a UTF-16 string from the caller would stop
                 // after its first character because its second byte is zero.
-                byte b = Marshal.ReadByte((IntPtr)pOriginal, i++);
+                byte b = Marshal.ReadByte((IntPtr)unmanagedString, i++);
                 if (b == 0)
                     break;
                 buffer.Add(b);
@@ -642,8 +638,7 @@ namespace alrera
             // The collected bytes are decoded as UTF-8 only after the terminator is found, so a
             // multi-byte character is never split across reads. Bytes that are not valid UTF-8
             // become replacement characters rather than an error.
-            string str = Encoding.UTF8.GetString(buffer.ToArray());
-            return str;
+            return Encoding.UTF8.GetString(buffer.ToArray());
         }
 
         /// <summary>
