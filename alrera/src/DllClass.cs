@@ -287,8 +287,8 @@ namespace alrera
             {
                 errorCode = DBStatus.DBSuccess;
                 string tableNameString = GetString(tableName);
-                List<string> pList = new List<string>();
-                string query = instance.QueryCreator.GetMetaDataForTable(tableNameString, pList);
+                List<string> columns = new List<string>();
+                string query = instance.QueryCreator.GetMetaDataForTable(tableNameString, columns);
                 return tryAddingQuery(connectionHandle, query);
             }
             // The same value 1 that tryAddingQuery uses for failure is returned here, while
@@ -312,8 +312,8 @@ namespace alrera
             {
                 errorCode = DBStatus.DBSuccess;
                 string dbtablename = GetString(dbTableName);
-                string tablename = instance.QueryCreator.GetStationTableFromDBTablename(dbtablename);
-                return tryAddingQuery(connectionHandle, tablename);
+                string query = instance.QueryCreator.GetStationTableFromDBTablename(dbtablename);
+                return tryAddingQuery(connectionHandle, query);
             }
             return 1;
         }
