@@ -293,7 +293,7 @@ namespace alrera
             }
             // The same value 1 that tryAddingQuery uses for failure is returned here, while
             // errorCode keeps the status reported for the instance.
-            return 1;
+            return (uint)DBQueryStatus.QueryError;
         }
 
         /// <summary>
@@ -315,7 +315,7 @@ namespace alrera
                 string query = instance.QueryCreator.GetStationTableFromDBTablename(dbtablename);
                 return tryAddingQuery(connectionHandle, query);
             }
-            return 1;
+            return (uint)DBQueryStatus.QueryError;
         }
 
         /// <summary>
@@ -335,7 +335,7 @@ namespace alrera
                 string query = instance.QueryCreator.GetTablesFromMetaTable();
                 return tryAddingQuery(connectionHandle, query);
             }
-            return 1;
+            return (uint)DBQueryStatus.QueryError;
         }
 
         /// <summary>
@@ -358,7 +358,7 @@ namespace alrera
                 // Columns type tells the manager how to read it.
                 return tryAddingQuery(connectionHandle, tableNameString, true, DBListQueryType.Columns);
             }
-            return 1;
+            return (uint)DBQueryStatus.QueryError;
         }
 
         /// <summary>
@@ -379,7 +379,7 @@ namespace alrera
                 // tells the manager to list catalogs instead of running it as SQL.
                 return tryAddingQuery(connectionHandle, "databases", true, DBListQueryType.Databases);
             }
-            return 1;
+            return (uint)DBQueryStatus.QueryError;
         }
 
         /// <summary>
@@ -443,7 +443,7 @@ namespace alrera
                 string query = instance.QueryCreator.GetDataBetweenTime(tableNameString, columnListStrings, beginTime, endTime, true, false);
                 return tryAddingQuery(connectionHandle, query);
             }
-            return 1;
+            return (uint)DBQueryStatus.QueryError;
         }
 
         /// <summary>
@@ -470,7 +470,7 @@ namespace alrera
                 string query = instance.QueryCreator.GetDataBeginEnd(tableNameString, columnListStrings, beginTime, endTime, recordCount == 0 ? int.MaxValue : recordCount, true, false);
                 return tryAddingQuery(connectionHandle, query);
             }
-            return 1;
+            return (uint)DBQueryStatus.QueryError;
         }
 
         /// <summary>
@@ -497,7 +497,7 @@ namespace alrera
                 string query = instance.QueryCreator.GetDataFromTime(tableNameString, columnListStrings, beginTime, recordCount == 0 ? int.MaxValue : recordCount, true, true);
                 return tryAddingQuery(connectionHandle, query);
             }
-            return 1;
+            return (uint)DBQueryStatus.QueryError;
         }
 
         /// <summary>
@@ -527,7 +527,7 @@ namespace alrera
                 string query = instance.QueryCreator.GetDataTimeRecordNum(tableNameString, columnListStrings, beginTime, beginRecordNumber, recordCount == 0 ? int.MaxValue : recordCount, includeFirstRecord, false);
                 return tryAddingQuery(connectionHandle, query);
             }
-            return 1;
+            return (uint)DBQueryStatus.QueryError;
         }
 
         /// <summary>
@@ -551,7 +551,7 @@ namespace alrera
                 string query = instance.QueryCreator.GetDataFirst(tableNameString, columnListStrings, recordCount == 0 ? int.MaxValue : recordCount);
                 return tryAddingQuery(connectionHandle, query);
             }
-            return 1;
+            return (uint)DBQueryStatus.QueryError;
         }
 
         /// <summary>
@@ -576,7 +576,7 @@ namespace alrera
                 string query = instance.QueryCreator.GetDataLast(tableNameString, columnListStrings, recordCount == 0 ? int.MaxValue : recordCount);
                 return tryAddingQuery(connectionHandle, query);
             }
-            return 1;
+            return (uint)DBQueryStatus.QueryError;
         }
 
         /// <summary>
@@ -772,7 +772,7 @@ namespace alrera
                 // Every query entry point returns 1 when the query cannot be added, and also when
                 // the connection is not in the DBConnected state, so 1 never identifies a real
                 // query here.
-                return 1;
+                return (uint)DBQueryStatus.QueryError;
             }
         }
         /// <summary>
