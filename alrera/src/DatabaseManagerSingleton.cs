@@ -307,10 +307,9 @@ namespace alrera
         {
             if (Queries.Count > 0)
             {
-                // The object casts force reference comparison, bypassing any == overload. ToList
-                // takes a snapshot, because RemoveQuery changes Queries and enumerating a
+                // ToList takes a snapshot, because RemoveQuery changes Queries and enumerating a
                 // Dictionary while it changes throws InvalidOperationException.
-                var currentQueries = Queries.Where(x => (object)x.Value.MyInstance == (object)instance)
+                var currentQueries = Queries.Where(x => x.Value.MyInstance == instance)
                                             .ToList();
                 foreach (var query in currentQueries)
                 {
