@@ -30,8 +30,8 @@ namespace alrera.Example
             DBStatus error;
             byte[] tables = Fetch(DllClass.GetTables(connection, out error));
             int header = HeaderLength(tables);
-            Console.WriteLine("Tables: " + string.Join(", ", Enumerable.Range(0, (tables.Length - header) / 128)
-                .Select(i => Encoding.UTF8.GetString(tables, header + i * 128, 128).TrimEnd('\0'))));
+            Console.WriteLine("Tables: " + string.Join(", ", Enumerable.Range(0, (tables.Length - header) / DBQuery.Tob1AsciiSize)
+                .Select(i => Encoding.UTF8.GetString(tables, header + i * DBQuery.Tob1AsciiSize, DBQuery.Tob1AsciiSize).TrimEnd('\0'))));
 
             uint query = DllClass.GetDataLast(connection, out error, Utf8(args[1]), Utf8(args.Length > 2 ? args[2] : "*"), args.Length > 3 ? int.Parse(args[3]) : 10);
             if (query <= 1)
