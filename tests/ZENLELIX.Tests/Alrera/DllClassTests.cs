@@ -16,7 +16,7 @@ using ZENLELIX.Tools.LoggerNet;
 namespace ZENLELIX.Tests.Alrera
 {
     /// <summary>
-    /// The jobs A1-A6 through DllClass as the native caller calls it (UTF-8 NUL-terminated strings,
+    /// DllClass as the native caller calls it (UTF-8 NUL-terminated strings,
     /// handles, TOB1 bytes in unmanaged memory), on PostgreSQL and on MariaDB.
     /// </summary>
     [Collection(TestDatabases.Collection)]
@@ -28,7 +28,7 @@ namespace ZENLELIX.Tests.Alrera
         [Theory]
         [InlineData(DatabaseKind.PostgreSQL)]
         [InlineData(DatabaseKind.MySQL)]
-        public void A1_ConnectIsStillConnectedDisconnect(DatabaseKind kind)
+        public void ConnectIsStillConnectedDisconnect(DatabaseKind kind)
         {
             uint handle;
             Assert.Equal(DBStatus.DBSuccess, DllClass.Connect(out handle, Utf8(ConnectionString(kind, TestDatabases.Password))));
@@ -46,7 +46,7 @@ namespace ZENLELIX.Tests.Alrera
         [Theory]
         [InlineData(DatabaseKind.PostgreSQL)]
         [InlineData(DatabaseKind.MySQL)]
-        public void A2_LastErrorMessages_AfterWrongPasswordAndUnknownTable(DatabaseKind kind)
+        public void LastErrorMessages_AfterWrongPasswordAndUnknownTable(DatabaseKind kind)
         {
             uint handle;
             Assert.Equal(DBStatus.DBFailed, DllClass.Connect(out handle, Utf8(ConnectionString(kind, "wrong password"))));
@@ -63,7 +63,7 @@ namespace ZENLELIX.Tests.Alrera
         [Theory]
         [InlineData(DatabaseKind.PostgreSQL)]
         [InlineData(DatabaseKind.MySQL)]
-        public void A3_GetDataQueries_GiveTob1BatchesUntilDone(DatabaseKind kind)
+        public void GetDataQueries_GiveTob1BatchesUntilDone(DatabaseKind kind)
         {
             Table dbTable = CreateTable(kind);
             // Records 7 and 6 share a time stamp; the higher record number is inserted first.
@@ -107,7 +107,7 @@ namespace ZENLELIX.Tests.Alrera
         [Theory]
         [InlineData(DatabaseKind.PostgreSQL)]
         [InlineData(DatabaseKind.MySQL)]
-        public void A4_TablesMetaDataColumnsCatalogsAndRecordCount(DatabaseKind kind)
+        public void TablesMetaDataColumnsCatalogsAndRecordCount(DatabaseKind kind)
         {
             CreateTable(kind);
             uint handle = Connect(kind);
@@ -168,7 +168,7 @@ namespace ZENLELIX.Tests.Alrera
         }
 
         [Fact]
-        public void A5_SystemDataSources_ListPostgreSqlOdbcSourcesAsTob1()
+        public void SystemDataSources_ListPostgreSqlOdbcSourcesAsTob1()
         {
             string[][] lists = IsolatedRegistry.Run((DataSourcesRunner r) => r.List());
             Assert.Equal(new[] { "zenlelix_pg:1" }, lists[0]);
@@ -178,7 +178,7 @@ namespace ZENLELIX.Tests.Alrera
         [Theory]
         [InlineData(DatabaseKind.PostgreSQL)]
         [InlineData(DatabaseKind.MySQL)]
-        public void A6_LogToTob1File_WritesTheReturnedBatch(DatabaseKind kind)
+        public void LogToTob1File_WritesTheReturnedBatch(DatabaseKind kind)
         {
             CreateTable(kind);
             uint handle = Connect(kind);
