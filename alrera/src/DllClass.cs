@@ -226,8 +226,7 @@ namespace alrera
             }
             DBTob1File DSNList = getDataSourcesData(dataSources);
             dataSize = (uint)DSNList.Tob1Stream.Length;
-            IntPtr byteArrayPtr = DSNList.GetUnmanagedTob1Memory();
-            return byteArrayPtr.ToPointer();
+            return DSNList.GetUnmanagedTob1Memory().ToPointer();
         }
 
         /// <summary>
@@ -266,8 +265,7 @@ namespace alrera
             }
             DBTob1File DSNList = getDataSourcesData(dataSources);
             dataSize = (uint)DSNList.Tob1Stream.Length;
-            IntPtr byteArrayPtr = DSNList.GetUnmanagedTob1Memory();
-            return byteArrayPtr.ToPointer();
+            return DSNList.GetUnmanagedTob1Memory().ToPointer();
         }
 
         /// <summary>
@@ -289,13 +287,13 @@ namespace alrera
             {
                 errorCode = DBStatus.DBSuccess;
                 string tableNameString = GetString(tableName);
-                List<string> pList = new List<string>();
-                string query = instance.QueryCreator.GetMetaDataForTable(tableNameString, pList);
+                List<string> columns = new List<string>();
+                string query = instance.QueryCreator.GetMetaDataForTable(tableNameString, columns);
                 return tryAddingQuery(connectionHandle, query);
             }
             // The same value 1 that tryAddingQuery uses for failure is returned here, while
             // errorCode keeps the status reported for the instance.
-            return 1;
+            return (uint)DBQueryStatus.QueryError;
         }
 
         /// <summary>
@@ -314,10 +312,10 @@ namespace alrera
             {
                 errorCode = DBStatus.DBSuccess;
                 string dbtablename = GetString(dbTableName);
-                string tablename = instance.QueryCreator.GetStationTableFromDBTablename(dbtablename);
-                return tryAddingQuery(connectionHandle, tablename);
+                string query = instance.QueryCreator.GetStationTableFromDBTablename(dbtablename);
+                return tryAddingQuery(connectionHandle, query);
             }
-            return 1;
+            return (uint)DBQueryStatus.QueryError;
         }
 
         /// <summary>
@@ -337,7 +335,7 @@ namespace alrera
                 string query = instance.QueryCreator.GetTablesFromMetaTable();
                 return tryAddingQuery(connectionHandle, query);
             }
-            return 1;
+            return (uint)DBQueryStatus.QueryError;
         }
 
         /// <summary>
@@ -360,7 +358,7 @@ namespace alrera
                 // Columns type tells the manager how to read it.
                 return tryAddingQuery(connectionHandle, tableNameString, true, DBListQueryType.Columns);
             }
-            return 1;
+            return (uint)DBQueryStatus.QueryError;
         }
 
         /// <summary>
@@ -381,7 +379,7 @@ namespace alrera
                 // tells the manager to list catalogs instead of running it as SQL.
                 return tryAddingQuery(connectionHandle, "databases", true, DBListQueryType.Databases);
             }
-            return 1;
+            return (uint)DBQueryStatus.QueryError;
         }
 
         /// <summary>
@@ -406,8 +404,7 @@ namespace alrera
                     // Convert.ToUInt32 throws for a negative or oversized count, or for a value
                     // that cannot be converted. That lands in the catch, so the method returns 0
                     // with errorCode DBCouldNotDoIt, as a failed query does.
-                    uint recordCount = Convert.ToUInt32(instance.MyDataBase.GetScalarSQL(query));
-                    return recordCount;
+                    return Convert.ToUInt32(instance.MyDataBase.GetScalarSQL(query));
                 }
                 catch (Exception e)
                 {
@@ -446,7 +443,7 @@ namespace alrera
                 string query = instance.QueryCreator.GetDataBetweenTime(tableNameString, columnListStrings, beginTime, endTime, true, false);
                 return tryAddingQuery(connectionHandle, query);
             }
-            return 1;
+            return (uint)DBQueryStatus.QueryError;
         }
 
         /// <summary>
@@ -473,7 +470,7 @@ namespace alrera
                 string query = instance.QueryCreator.GetDataBeginEnd(tableNameString, columnListStrings, beginTime, endTime, recordCount == 0 ? int.MaxValue : recordCount, true, false);
                 return tryAddingQuery(connectionHandle, query);
             }
-            return 1;
+            return (uint)DBQueryStatus.QueryError;
         }
 
         /// <summary>
@@ -500,7 +497,7 @@ namespace alrera
                 string query = instance.QueryCreator.GetDataFromTime(tableNameString, columnListStrings, beginTime, recordCount == 0 ? int.MaxValue : recordCount, true, true);
                 return tryAddingQuery(connectionHandle, query);
             }
-            return 1;
+            return (uint)DBQueryStatus.QueryError;
         }
 
         /// <summary>
@@ -530,7 +527,7 @@ namespace alrera
                 string query = instance.QueryCreator.GetDataTimeRecordNum(tableNameString, columnListStrings, beginTime, beginRecordNumber, recordCount == 0 ? int.MaxValue : recordCount, includeFirstRecord, false);
                 return tryAddingQuery(connectionHandle, query);
             }
-            return 1;
+            return (uint)DBQueryStatus.QueryError;
         }
 
         /// <summary>
@@ -554,7 +551,7 @@ namespace alrera
                 string query = instance.QueryCreator.GetDataFirst(tableNameString, columnListStrings, recordCount == 0 ? int.MaxValue : recordCount);
                 return tryAddingQuery(connectionHandle, query);
             }
-            return 1;
+            return (uint)DBQueryStatus.QueryError;
         }
 
         /// <summary>
@@ -579,7 +576,7 @@ namespace alrera
                 string query = instance.QueryCreator.GetDataLast(tableNameString, columnListStrings, recordCount == 0 ? int.MaxValue : recordCount);
                 return tryAddingQuery(connectionHandle, query);
             }
-            return 1;
+            return (uint)DBQueryStatus.QueryError;
         }
 
         /// <summary>
@@ -626,7 +623,6 @@ namespace alrera
             // The buffer grows one byte at a time; an empty C string, one whose first byte is
             // zero, yields an empty managed string.
             List<byte> buffer = new List<byte>();
-            var pOriginal = unmanagedString;
 
             // this loop reads a null terminated C string
             for (int i = 0; ;)
@@ -634,7 +630,7 @@ namespace alrera
                 // GetString reads single bytes until the first zero byte, so the char* is treated
                 // as a byte pointer despite its type; a UTF-16 string from the caller would stop
                 // after its first character because its second byte is zero.
-                byte b = Marshal.ReadByte((IntPtr)pOriginal, i++);
+                byte b = Marshal.ReadByte((IntPtr)unmanagedString, i++);
                 if (b == 0)
                     break;
                 buffer.Add(b);
@@ -642,8 +638,7 @@ namespace alrera
             // The collected bytes are decoded as UTF-8 only after the terminator is found, so a
             // multi-byte character is never split across reads. Bytes that are not valid UTF-8
             // become replacement characters rather than an error.
-            string str = Encoding.UTF8.GetString(buffer.ToArray());
-            return str;
+            return Encoding.UTF8.GetString(buffer.ToArray());
         }
 
         /// <summary>
@@ -777,7 +772,7 @@ namespace alrera
                 // Every query entry point returns 1 when the query cannot be added, and also when
                 // the connection is not in the DBConnected state, so 1 never identifies a real
                 // query here.
-                return 1;
+                return (uint)DBQueryStatus.QueryError;
             }
         }
         /// <summary>
