@@ -106,7 +106,7 @@ namespace ZENLELIX.Tools
 
 				Fields=new List<TOB1Field>();
 
-				CSIDFT.dft_format_data_file_header(fileHandle, 3, 3);
+				CSIDFT.dft_format_data_file_header(fileHandle, (int)CSIDFT.dft_output_types.dft_output_tob1, (uint)CSIDFT.dft_format_options.dft_options_include_time | (uint)CSIDFT.dft_format_options.dft_options_include_record_no);
 				CSIDFT.get_buffer(fileHandle, out pb, out cBytes);
 
 				i = 0;
@@ -336,7 +336,7 @@ namespace ZENLELIX.Tools
 			if(fileHandle>0 && CSIDFT.get_next_record(fileHandle)== CSIDFT.dft_read_record_results.dft_read_success)
 			{
 				// Get the record.
-				CSIDFT.dft_format_record(fileHandle, 3, 3);
+				CSIDFT.dft_format_record(fileHandle, (int)CSIDFT.dft_output_types.dft_output_tob1, (uint)CSIDFT.dft_format_options.dft_options_include_time | (uint)CSIDFT.dft_format_options.dft_options_include_record_no);
 				CSIDFT.get_buffer(fileHandle, out pb, out cBytes);
 
 				record = new Record();
