@@ -230,7 +230,7 @@ namespace ZENLELIX.Tools
 		private string ReadCSVString(ref byte[] pb, ref int i, bool allowArrayNotation = true)
 		{
 			List<byte> list = new List<byte>();
-			char c = (char)'\0';
+			char c = '\0';
 			bool inParenthesis = false;
 			bool inQuote = false;
 
@@ -255,7 +255,7 @@ namespace ZENLELIX.Tools
 					case '\"':
 						inQuote = !inQuote;
 						break;
-					case (char)'~':
+					case '~':
 						list.Add((byte)'_');
 						break;
 					case ',':
@@ -331,7 +331,7 @@ namespace ZENLELIX.Tools
 		{
             byte[] pb;
 			UInt32 cBytes;
-			Record record = null; ;
+			Record record = null;
 
 			if(fileHandle>0 && CSIDFT.get_next_record(fileHandle)== CSIDFT.dft_read_record_results.dft_read_success)
 			{
