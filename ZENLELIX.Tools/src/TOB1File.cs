@@ -385,20 +385,20 @@ namespace ZENLELIX.Tools
                 case TOB1DataType.SecNano:
                     if (!(data is DBNull))
                     {
-                        long ticks = Conversion.DateTimeToNanoSecondsSinceJan1990((DateTime)data);
+                        long nanoseconds = Conversion.DateTimeToNanoSecondsSinceJan1990((DateTime)data);
 
                         // Splits nanoseconds since 1990 into two 4-byte values: 1,500,000,000 ns
                         // gives 1 second and 500,000,000 ns. Only the first 4 bytes of each 8-byte
                         // conversion are written.
-                        long seconds = ticks / 1000000000;
+                        long seconds = nanoseconds / Conversion.NANOSECOND_PER_SEC;
 
                         //seconds since 1990
                         Data.Write(BitConverter.GetBytes(seconds), 0, 4);
 
-                        ticks = ticks % 1000000000;
+                        nanoseconds = nanoseconds % Conversion.NANOSECOND_PER_SEC;
 
                         //Nano Seconds
-                        Data.Write(BitConverter.GetBytes(ticks), 0, 4);
+                        Data.Write(BitConverter.GetBytes(nanoseconds), 0, 4);
                     }
                     else
                     {
@@ -486,7 +486,7 @@ namespace ZENLELIX.Tools
                     // from a separate column.
                     if (table.Columns[columnNumber].ColumnName.ToLower() == "tmstamp")
                     {
-                        ulong seconds = (ulong)(Conversion.DateTimeToNanoSecondsSinceJan1990(Convert.ToDateTime(dataReader[columnNumber])) / 1000000000);
+                        ulong seconds = (ulong)(Conversion.DateTimeToNanoSecondsSinceJan1990(Convert.ToDateTime(dataReader[columnNumber])) / Conversion.NANOSECOND_PER_SEC);
                         Data.Write(BitConverter.GetBytes(seconds), 0, 4);  
                     }
                     else
