@@ -290,10 +290,7 @@ namespace ZENLELIX.Tools
         }
         public static string GetDevConfigLibDir()
         {
-            string _DevConfigLibDir;
-            _DevConfigLibDir = GetRegistryValue(@"DevConfigLib");
-
-            return _DevConfigLibDir;
+            return GetRegistryValue(@"DevConfigLib");
         }
         /// <summary>
         /// Retrieve the location of the common directory

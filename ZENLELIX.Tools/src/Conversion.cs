@@ -126,8 +126,7 @@ namespace ZENLELIX.Tools
         public static DateTime SecsSinceJan1990ToDateTime(UInt32 SecondsSinceJan1990)
         {
             var begin = new DateTime(1990, 1, 1);
-            DateTime value = begin.AddSeconds(SecondsSinceJan1990);
-            return value;
+            return begin.AddSeconds(SecondsSinceJan1990);
         }
 
         public static DateTime NanoSecsSinceJan1990ToDateTime(long nanoSeconds)
