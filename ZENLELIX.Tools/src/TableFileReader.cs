@@ -106,7 +106,7 @@ namespace ZENLELIX.Tools
 
 				Fields=new List<TOB1Field>();
 
-				CSIDFT.dft_format_data_file_header(fileHandle, 3, 3);
+				CSIDFT.dft_format_data_file_header(fileHandle, (int)CSIDFT.dft_output_types.dft_output_tob1, (uint)CSIDFT.dft_format_options.dft_options_include_time | (uint)CSIDFT.dft_format_options.dft_options_include_record_no);
 				CSIDFT.get_buffer(fileHandle, out pb, out cBytes);
 
 				i = 0;
@@ -230,7 +230,7 @@ namespace ZENLELIX.Tools
 		private string ReadCSVString(ref byte[] pb, ref int i, bool allowArrayNotation = true)
 		{
 			List<byte> list = new List<byte>();
-			char c = (char)'\0';
+			char c = '\0';
 			bool inParenthesis = false;
 			bool inQuote = false;
 
@@ -255,7 +255,7 @@ namespace ZENLELIX.Tools
 					case '\"':
 						inQuote = !inQuote;
 						break;
-					case (char)'~':
+					case '~':
 						list.Add((byte)'_');
 						break;
 					case ',':
@@ -331,12 +331,12 @@ namespace ZENLELIX.Tools
 		{
             byte[] pb;
 			UInt32 cBytes;
-			Record record = null; ;
+			Record record = null;
 
 			if(fileHandle>0 && CSIDFT.get_next_record(fileHandle)== CSIDFT.dft_read_record_results.dft_read_success)
 			{
 				// Get the record.
-				CSIDFT.dft_format_record(fileHandle, 3, 3);
+				CSIDFT.dft_format_record(fileHandle, (int)CSIDFT.dft_output_types.dft_output_tob1, (uint)CSIDFT.dft_format_options.dft_options_include_time | (uint)CSIDFT.dft_format_options.dft_options_include_record_no);
 				CSIDFT.get_buffer(fileHandle, out pb, out cBytes);
 
 				record = new Record();
