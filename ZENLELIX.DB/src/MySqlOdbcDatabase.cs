@@ -349,18 +349,18 @@ namespace ZENLELIX.DB {
 
         protected override void FromXML(XElement element) {
             base.FromXML(element);
-            XElement initCatEl = element.Element("initial_catalog");
-            if (initCatEl != null) {
-                InitialCatalog = initCatEl.Value;
+            XElement el = element.Element("initial_catalog");
+            if (el != null) {
+                InitialCatalog = el.Value;
             } else {
                 InitialCatalog = "";
             }
 
             // A missing username clears Remember but leaves Password to be set by the password
             // element below.
-            initCatEl = element.Element("username");
-            if (initCatEl != null) {
-                Username = initCatEl.Value;
+            el = element.Element("username");
+            if (el != null) {
+                Username = el.Value;
                 Remember = true;
             } else {
                 Username = "";
@@ -368,9 +368,9 @@ namespace ZENLELIX.DB {
                 //don't clear the password here.  Done in old CR interface but it wipes the password set by the conversion program.
             }
 
-            initCatEl = element.Element("password");
-            if (initCatEl != null) {
-                string passwordString = initCatEl.Value;
+            el = element.Element("password");
+            if (el != null) {
+                string passwordString = el.Value;
                 Password = ZENLELIX.Tools.BlowFish.Instance.DecryptPassword(passwordString);
             } else {
                 Password = "";
@@ -661,14 +661,13 @@ namespace ZENLELIX.DB {
         }
 
         /// <summary>
-        /// Appends one "(v1, v2, ...)" tuple. rec.Values must be a List&lt;object&gt; in the same
-        /// order as table.Columns and at least as long. Otherwise the cast or the index throws.
+        /// Appends one "(v1, v2, ...)" tuple. rec.Values must be in the same
+        /// order as table.Columns and at least as long. Otherwise the index throws.
         /// </summary>
         protected void AppendInsertData(StringBuilder sb, Table table, Record rec) {
             sb.Append("(");
             for (int i = 0; i < table.Columns.Count; i++) {
-                string str = GetDataValueStr(table, table.Columns[i], rec, ((List<object>)rec.Values)[i]);
-                sb.Append(str);
+                sb.Append(GetDataValueStr(table, table.Columns[i], rec, rec.Values[i]));
                 if (i < table.Columns.Count - 1) {
                     sb.Append(", ");
                 }
@@ -762,8 +761,7 @@ namespace ZENLELIX.DB {
                 return "DEFAULT";
             }
 
-        DbType type = column.dbType;
-            switch (type) {
+            switch (column.dbType) {
                 case DbType.String:
                     string valStr = value.ToString();
                     //Replace any \ with \\
