@@ -105,15 +105,15 @@ namespace ZENLELIX.DB {
 			metaTable.Columns.Add(column.DbName, column);
 
 			for ( int i = 0; i < table.Columns.Count; i++ ) {
-				var column2 = table.Columns[i];
+				var tableColumn = table.Columns[i];
 				var record = new Record();
 				record.AddValue(table.ParentStation.DbId);
 				record.AddValue(table.DbId);
-				record.AddValue(column2.LnName);
-				record.AddValue(column2.DbName);
-				record.AddValue(column2.SourceProcess);
-				record.AddValue(column2.SourceUnits);
-				record.AddValue(column2.SourceType);
+				record.AddValue(tableColumn.LnName);
+				record.AddValue(tableColumn.DbName);
+				record.AddValue(tableColumn.SourceProcess);
+				record.AddValue(tableColumn.SourceUnits);
+				record.AddValue(tableColumn.SourceType);
 				record.AddValue(++columnOrder);
 				// 1 marks the new column records as active; the active column is NUMBER(1,0).
 				record.AddValue(1);
@@ -310,19 +310,19 @@ namespace ZENLELIX.DB {
 			var ds = GetDataSetSQL("Select " + QuoteDouble("tableID") + ", " + QuoteDouble(StationID) + ", " + QuoteDouble("lnTableName") + " from " +
 														 QuoteDouble(TableMeta) + " where " + QuoteDouble("dbTableName") + " likec " + QuoteSingle(currentName));
 			if ( ds.Tables.Count > 0 ) {
-				var dt = ds.Tables[0].CreateDataReader();
-				if ( dt.Read() ) {
-					oldTableID = Convert.ToInt32(dt.GetValue(0));
-					stationID = Convert.ToInt32(dt.GetValue(1));
+				var reader = ds.Tables[0].CreateDataReader();
+				if ( reader.Read() ) {
+					oldTableID = Convert.ToInt32(reader.GetValue(0));
+					stationID = Convert.ToInt32(reader.GetValue(1));
 					// The archived meta row keeps the station and logical name with ARCHIVE_EXT
 					// appended, and points at the archive table name.
-					lnTableName = dt.GetString(2);
-					dt.Close();
+					lnTableName = reader.GetString(2);
+					reader.Close();
 					ExecuteNonQuery("Insert into " + QuoteDouble(TableMeta) + " (" + QuoteDouble(StationID) + ", " + QuoteDouble("lnTableName") + ", " +
 													QuoteDouble("dbTableName") + ") Values (" + stationID + ", " + QuoteSingle(lnTableName + ARCHIVE_EXT) + ", " + QuoteSingle(archiveName) + ")");
 					GetTableIDFromDBTableName(archiveName, out newTableID);
 				}
-				dt.Dispose();
+				reader.Dispose();
 			}
 		}
 		protected override void CreateColumnMeta() {
@@ -726,17 +726,17 @@ namespace ZENLELIX.DB {
 		}
 		public override DataSet GetDataSetSQL(string SQLText) {
 			lastSQL = SQLText;
-			var dt = new OracleDataAdapter(SQLText, DBConnection);
+			var da = new OracleDataAdapter(SQLText, DBConnection);
 			try {
-				dt.SelectCommand.Transaction = this.currentTransaction;
+				da.SelectCommand.Transaction = this.currentTransaction;
 				DataSet ds = new DataSet();
-				dt.Fill(ds);
-				dt.Dispose();
+				da.Fill(ds);
+				da.Dispose();
 				return ds;
 			}
 			catch ( Exception e ) {
 				HandleDBException(e);
-				dt.Dispose();
+				da.Dispose();
 				throw;
 			}
 		}
@@ -1276,7 +1276,7 @@ namespace ZENLELIX.DB {
 			base.ToXML(element);
 			element.Add(new XElement("oracle_authentication_model", (int)authenticationModel),
 									new XElement("initial_catalog", InitialCatalog)
-			); ;
+			);
 			if ( Remember && authenticationModel == OracleAuthenticationModel.OracleAuthentication ) {
 				string encPassword = BlowFish.Instance.EncryptPassword(Password);
 				element.Add(new XElement("username", Username),
