@@ -909,7 +909,6 @@ namespace ZENLELIX.DB {
 				// Errors leave the list empty and the method returns false.
 				using ( DataTable columns = DBConnection.GetSchema("Columns", new string[3] { null, tableName, null }) ) {
 					int nameIndex = columns.Columns.IndexOf("column_name");
-					columns.Columns.IndexOf("datatype");
 					foreach ( DataRow row in columns.Rows ) {
 						Column dbColumn = new Column();
 						dbColumn.DbName = row[nameIndex].ToString();
