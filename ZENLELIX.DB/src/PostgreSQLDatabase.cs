@@ -283,8 +283,7 @@ namespace ZENLELIX.DB
 			sb.Append("(");
 			for (int i = 0; i < table.Columns.Count; i++)
 			{
-				string str = GetDataValueStr(table, table.Columns[i], rec, rec.Values[i]);
-				sb.Append(str);
+				sb.Append(GetDataValueStr(table, table.Columns[i], rec, rec.Values[i]));
 				if (i < table.Columns.Count - 1) sb.Append(", ");
 			}
 			sb.Append(")");
@@ -551,10 +550,10 @@ namespace ZENLELIX.DB
 			sb.Append(")");
 			ExecuteNonQuery(sb.ToString());
 
-			string rest = quoteCaseSensitive(StationID) + ", " + quoteCaseSensitive(TableID) + ", " + quoteCaseSensitive("lnColumnName") + ", " + quoteCaseSensitive("dbColumnName") + ", " + quoteCaseSensitive("process") + ", " + quoteCaseSensitive("units") + ", " + quoteCaseSensitive("dataType") + ", " + quoteCaseSensitive("columnOrder") + ", " + quoteCaseSensitive("active");
+			string columnList = quoteCaseSensitive(StationID) + ", " + quoteCaseSensitive(TableID) + ", " + quoteCaseSensitive("lnColumnName") + ", " + quoteCaseSensitive("dbColumnName") + ", " + quoteCaseSensitive("process") + ", " + quoteCaseSensitive("units") + ", " + quoteCaseSensitive("dataType") + ", " + quoteCaseSensitive("columnOrder") + ", " + quoteCaseSensitive("active");
 			// Copies the current column meta rows of the given table ID into the temporary table,
 			// leaving out columnID.
-			ExecuteNonQuery("insert into " + quoteCaseSensitive(TempTable) + " Select " + rest + " from " + quoteCaseSensitive(ColumnMeta) + " where " + quoteCaseSensitive(TableID) + " = " + newTableID);
+			ExecuteNonQuery("insert into " + quoteCaseSensitive(TempTable) + " Select " + columnList + " from " + quoteCaseSensitive(ColumnMeta) + " where " + quoteCaseSensitive(TableID) + " = " + newTableID);
 		}
 
 		/// <summary>
@@ -999,8 +998,7 @@ namespace ZENLELIX.DB
 			// A null value becomes SQL NULL, and so do infinite or NaN floating values.
 			if (value == null)
 				return DBNull.Value;
-			DbType type = column.dbType;
-			switch (type)
+			switch (column.dbType)
 			{
 				case DbType.Single:
 					float sng = (float)value;
@@ -1042,8 +1040,7 @@ namespace ZENLELIX.DB
 			if (value == DBNull.Value)
 				return "NULL";
 
-			DbType type = column.dbType;
-			switch (type)
+			switch (column.dbType)
 			{
 				case DbType.String:
 					return "'" + ((string)value).Replace("'", "''") + "'";
@@ -1824,9 +1821,7 @@ namespace ZENLELIX.DB
 			{
 				//storing username/password
 				string hashedPassword = BlowFish.Instance.EncryptPassword(Password);
-				XElement xelement = new XElement("username", Username);
-				XElement xelement2 = new XElement("password", hashedPassword);
-				element.Add(xelement, xelement2);
+				element.Add(new XElement("username", Username), new XElement("password", hashedPassword));
 			}
 		}
 
