@@ -271,8 +271,7 @@ namespace ZENLELIX.DB
             // EndInsert before the next one.
             if (InsertCommand != null)
             {
-                string e = "insertCommand != null.  Call to BeginInsert() without call to endInsert()";
-                throw new Exception(e);
+                throw new Exception("insertCommand != null.  Call to BeginInsert() without call to endInsert()");
             }
             
             StringBuilder insertStatement = new StringBuilder();
@@ -357,8 +356,7 @@ namespace ZENLELIX.DB
         {
             if (InsertCommand == null)
             {
-                string s = "InsertCommand == null.  Call to EndInsert() without call to BeginInsert().";
-                throw new Exception(s);
+                throw new Exception("InsertCommand == null.  Call to EndInsert() without call to BeginInsert().");
             }
             InsertCommand.Dispose();
             InsertCommand = null;
@@ -431,12 +429,12 @@ namespace ZENLELIX.DB
             }            
         }
         
-        protected int ExecuteInsertCmd(SqlCeCommand InsertCommand)
+        protected int ExecuteInsertCmd(SqlCeCommand command)
         {
-            lastSQL = InsertCommand.CommandText;
+            lastSQL = command.CommandText;
             try
             {
-                return InsertCommand.ExecuteNonQuery();
+                return command.ExecuteNonQuery();
             }
             catch(SqlCeException e)
             {
@@ -452,13 +450,13 @@ namespace ZENLELIX.DB
                     HandleDBException(e);
                     // The SQL text is appended to the message so the failing statement shows up in
                     // the error.
-                    throw new Exception(e.Message + System.Environment.NewLine + InsertCommand.CommandText, e);
+                    throw new Exception(e.Message + System.Environment.NewLine + command.CommandText, e);
                 }
             }
             catch (Exception f)
             {
                 HandleDBException(f);
-                throw new Exception(f.Message + System.Environment.NewLine + InsertCommand.CommandText, f);
+                throw new Exception(f.Message + System.Environment.NewLine + command.CommandText, f);
             }
         }
 
@@ -496,21 +494,21 @@ namespace ZENLELIX.DB
             var ds = GetDataSetSQL(sql);
             if (ds.Tables.Count > 0)
             {
-                using (var dt = ds.Tables[0].CreateDataReader())
+                using (var reader = ds.Tables[0].CreateDataReader())
                 {
-                    if (dt.Read())
+                    if (reader.Read())
                     {
                         try
                         {
                             // On an empty match Max returns DBNull, GetInt64 throws, and the catch
                             // below leaves StartAdviseRecNum at -1.
-                            table.StartAdviseRecNum = dt.GetInt64(0);
+                            table.StartAdviseRecNum = reader.GetInt64(0);
                             foundRecNum = true;
                         }
                         catch (Exception) { }
                         finally
                         {
-                            dt.Close();
+                            reader.Close();
                         }
                     }
                 }
@@ -529,21 +527,21 @@ namespace ZENLELIX.DB
             var ds = GetDataSetSQL(sql);
             if (ds.Tables.Count > 0)
             {
-                using (var dt = ds.Tables[0].CreateDataReader())
+                using (var reader = ds.Tables[0].CreateDataReader())
                 {
-                    if (dt.Read())
+                    if (reader.Read())
                     {
                         try
                         {
                             // Max over an empty table yields DBNull. GetDateTime then throws, and
                             // the catch leaves the default so the method returns false.
-                            table.StartAdviseTimeStamp = dt.GetDateTime(0);
+                            table.StartAdviseTimeStamp = reader.GetDateTime(0);
                             foundTimeStamp = true;
                         }
                         catch (Exception) { }
                         finally
                         {
-                            dt.Close();
+                            reader.Close();
                         }
                     }
                 }
@@ -1071,10 +1069,10 @@ namespace ZENLELIX.DB
             switch (column.dbType)
             {
                 case DbType.Double:
-                    double decValue = (double)value;
+                    double doubleValue = (double)value;
                     // Infinity and NaN are stored as NULL, because the REAL and FLOAT columns
                     // cannot hold them.
-                    if (double.IsInfinity(decValue) || double.IsNaN(decValue))
+                    if (double.IsInfinity(doubleValue) || double.IsNaN(doubleValue))
                     {
                         return DBNull.Value;
                     }
@@ -1143,8 +1141,6 @@ namespace ZENLELIX.DB
                 return "NULL";
             }
 
-            string floatStr;
-
             switch (column.dbType)
             {
                 case DbType.String:
@@ -1161,8 +1157,7 @@ namespace ZENLELIX.DB
                     {
                         // The invariant culture keeps the decimal point whatever the machine's
                         // settings.
-                        floatStr = ((float)value).ToString(System.Globalization.CultureInfo.InvariantCulture);
-                        return floatStr;
+                        return valueSingle.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     }
                 case DbType.Double:
                     double valueDouble = (double)value;
@@ -1172,8 +1167,7 @@ namespace ZENLELIX.DB
                     }
                     else
                     {
-                        floatStr = ((double)value).ToString(System.Globalization.CultureInfo.InvariantCulture);
-                        return floatStr;
+                        return valueDouble.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     }
                 case DbType.Boolean:
                     if ((bool)value)
