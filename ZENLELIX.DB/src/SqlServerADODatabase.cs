@@ -271,17 +271,17 @@ namespace ZENLELIX.DB
         /// <returns># rows affected</returns>
         public override int ExecuteNonQuery(string commandText)
         {
-            SqlCommand insertCommand = new SqlCommand();
-            insertCommand.Connection = DBConnection;
-            insertCommand.CommandText = commandText;
-            insertCommand.Transaction = currentTransaction;
+            SqlCommand command = new SqlCommand();
+            command.Connection = DBConnection;
+            command.CommandText = commandText;
+            command.Transaction = currentTransaction;
 
             try
             {
                 lastSQL = commandText;
                 // Any exception is logged and checked against the connection state, then rethrown
                 // unchanged to the caller.
-                return insertCommand.ExecuteNonQuery();
+                return command.ExecuteNonQuery();
             }
             catch (System.Exception error)
             {
@@ -290,7 +290,7 @@ namespace ZENLELIX.DB
             }
             finally
             {
-                insertCommand.Dispose();
+                command.Dispose();
             }
         }
 
@@ -300,16 +300,16 @@ namespace ZENLELIX.DB
         /// </summary>
         public int ExecuteSilentNonQuery(string commandText)
         {
-            SqlCommand insertCommand = new SqlCommand();
-            insertCommand.Connection = DBConnection;
-            insertCommand.CommandText = commandText;
-            insertCommand.Transaction = currentTransaction;
+            SqlCommand command = new SqlCommand();
+            command.Connection = DBConnection;
+            command.CommandText = commandText;
+            command.Transaction = currentTransaction;
 
-            using (insertCommand)
+            using (command)
             {
                 try
                 {
-                    return insertCommand.ExecuteNonQuery();
+                    return command.ExecuteNonQuery();
                 }
                 catch (System.Exception) { }
             }
@@ -624,28 +624,27 @@ namespace ZENLELIX.DB
             lastSQL = command.CommandText;
             try
             {
-                int numRowsAffected = command.ExecuteNonQuery();
-                return numRowsAffected;
+                return command.ExecuteNonQuery();
             }
-            catch (SqlException respecificException)
+            catch (SqlException sqlException)
             {
                 // Server error 2627 is a primary key violation, meaning a record with the same
                 // TmStamp and RecNum already exists. It is turned into DuplicateRecordException
                 // without going through HandleDBException, so duplicates are not logged as SQL
                 // errors.
-                if (respecificException.Number == 2627)
+                if (sqlException.Number == 2627)
                 {
-                    throw new DuplicateRecordException(respecificException.Message, respecificException);
+                    throw new DuplicateRecordException(sqlException.Message, sqlException);
                 }
-                else if (respecificException.Number == 229)
+                else if (sqlException.Number == 229)
                 {
-                    HandleDBException(respecificException);
-                    throw new DatabaseSecurityException(respecificException.Message + Environment.NewLine + command.ToString(), respecificException);
+                    HandleDBException(sqlException);
+                    throw new DatabaseSecurityException(sqlException.Message + Environment.NewLine + command.ToString(), sqlException);
                 }
                 else
                 {
-                    HandleDBException(respecificException);
-                    throw new Exception(respecificException.Message + Environment.NewLine + command.ToString(), respecificException);
+                    HandleDBException(sqlException);
+                    throw new Exception(sqlException.Message + Environment.NewLine + command.ToString(), sqlException);
                 }
             }
             catch (Exception error)
@@ -1087,24 +1086,24 @@ namespace ZENLELIX.DB
             {
                 copy.WriteToServer(dataTable);
             }
-            catch (SqlException respecificException)
+            catch (SqlException sqlException)
             {
                 // Bulk copy reports the same server error numbers as single inserts: 2627 becomes
                 // a duplicate-record error and 229 becomes a security error, matching
                 // ExecuteInsertCmd(SqlCommand).
-                if (respecificException.Number == 2627)
+                if (sqlException.Number == 2627)
                 {
-                    throw new DuplicateRecordException(respecificException.Message, respecificException);
+                    throw new DuplicateRecordException(sqlException.Message, sqlException);
                 }
-                else if (respecificException.Number == 229)
+                else if (sqlException.Number == 229)
                 {
-                    HandleDBException(respecificException);
-                    throw new DatabaseSecurityException(respecificException.Message + Environment.NewLine + copy.ToString(), respecificException);
+                    HandleDBException(sqlException);
+                    throw new DatabaseSecurityException(sqlException.Message + Environment.NewLine + copy.ToString(), sqlException);
                 }
                 else
                 {
-                    HandleDBException(respecificException);
-                    throw new Exception(respecificException.Message + Environment.NewLine + copy.ToString(), respecificException);
+                    HandleDBException(sqlException);
+                    throw new Exception(sqlException.Message + Environment.NewLine + copy.ToString(), sqlException);
                 }
             }
             catch (Exception error)
