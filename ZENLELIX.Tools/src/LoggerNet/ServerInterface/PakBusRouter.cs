@@ -173,7 +173,7 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
         /// </summary>
         public void GetSettingsCmd(uint transNum, ushort pakBusAddress, uint SettingNameCount, List<string> settingsNames)
         {
-            var msg = new ZenlelixMsg(503);
+            var msg = new ZenlelixMsg((uint)LoggerNetPakbusRouterMessages.PakbusRouterGetSettingsCmd);
             msg.AppendUInt31(transNum);
             msg.AppendUInt2(pakBusAddress);
             msg.AppendUInt31(SettingNameCount);
@@ -189,28 +189,28 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
 
         public void ListNodesCmd(uint transNum)
         {
-            var msg = new ZenlelixMsg(501);
+            var msg = new ZenlelixMsg((uint)LoggerNetPakbusRouterMessages.PakBusRouterListNodesCmd);
             msg.AppendUInt31(transNum);
             SendMsg(msg);
         }
 
         public void PakBusLinksEnumerateStartCmd(uint transNum)
         {
-            var msg = new ZenlelixMsg(507);
+            var msg = new ZenlelixMsg((uint)LoggerNetPakbusRouterMessages.PakbusRouterPakBusLinksEnumerateStartCmd);
             msg.AppendUInt31(transNum);
             SendMsg(msg);
         }
 
         public void PakBusLinksEnumerateStopCmd(uint transNum)
         {
-            var msg = new ZenlelixMsg(510);
+            var msg = new ZenlelixMsg((uint)LoggerNetPakbusRouterMessages.PakbusRouterPakBusLinksEnumerateStopCmd);
             msg.AppendUInt31(transNum);
             SendMsg(msg);
         }
 
         public void ResetRouterCmd(uint transNum, ushort pakBusAddress)
         {
-            var msg = new ZenlelixMsg(512);
+            var msg = new ZenlelixMsg((uint)LoggerNetPakbusRouterMessages.PakbusRouterResetRouterCmd);
             msg.AppendUInt31(transNum);
             msg.AppendUInt2(pakBusAddress);
             SendMsg(msg);
@@ -223,7 +223,7 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
         public void SetSettingsCmd(uint transNum, ushort pakBusAddress, uint settingsCount, List<string> settingsNames,
             List<string> settingsValues)
         {
-            var msg = new ZenlelixMsg(505);
+            var msg = new ZenlelixMsg((uint)LoggerNetPakbusRouterMessages.PakbusRouterSetSettingsCmd);
             msg.AppendUInt31(transNum);
             msg.AppendUInt2(pakBusAddress);
             msg.AppendUInt31(settingsCount);
@@ -242,7 +242,7 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
         /// </summary>
         public void PingCmd(uint transNum, ushort pakBusAddress, ushort packetSize)
         {
-            var msg = new ZenlelixMsg(514);
+            var msg = new ZenlelixMsg((uint)LoggerNetPakbusRouterMessages.PakbusRouterPingCmd);
             msg.AppendUInt31(transNum);
             msg.AppendUInt2(pakBusAddress);
             msg.AppendUInt2(packetSize);

@@ -173,7 +173,7 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
         public void AddAccountCmd(uint transNum, string accountName, string accountPassword, uint accessLevel,
             List<string> deviceExceptions)
         {
-            var msg = new ZenlelixMsg(710);
+            var msg = new ZenlelixMsg((uint)LoggerNetSecurity2Messages.AddAccountCmd);
             msg.AppendUInt31(transNum);
             msg.AppendUnicodeString(accountName);
             msg.AppendUnicodeString(accountPassword);
@@ -193,7 +193,7 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
         public void ChangeAccountCmd(uint transNum, string accountName, string accountPassword, uint accessLevel,
             List<string> deviceExceptions)
         {
-            var msg = new ZenlelixMsg(714);
+            var msg = new ZenlelixMsg((uint)LoggerNetSecurity2Messages.ChangeAccountCmd);
             msg.AppendUInt31(transNum);
             msg.AppendUnicodeString(accountName);
             msg.AppendUnicodeString(accountPassword);
@@ -208,7 +208,7 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
 
         public void DeleteAccountCmd(uint transNum, string accountName)
         {
-            var msg = new ZenlelixMsg(712);
+            var msg = new ZenlelixMsg((uint)LoggerNetSecurity2Messages.DeleteAccountCmd);
             msg.AppendUInt31(transNum);
             msg.AppendUnicodeString(accountName);
             SendMsg(msg);
@@ -216,7 +216,7 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
 
         public void EnableSecurityCmd(uint transNum, bool enabled)
         {
-            var msg = new ZenlelixMsg(721);
+            var msg = new ZenlelixMsg((uint)LoggerNetSecurity2Messages.EnableCmd);
             msg.AppendUInt31(transNum);
             msg.AppendBool(enabled);
             SendMsg(msg);
@@ -224,42 +224,42 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
 
         public void EnumerateAccountsStartCmd(uint transNum)
         {
-            var msg = new ZenlelixMsg(701);
+            var msg = new ZenlelixMsg((uint)LoggerNetSecurity2Messages.EnumerateAccountsStartCmd);
             msg.AppendUInt31(transNum);
             SendMsg(msg);
         }
 
         public void EnumerateAccountsStopCmd(uint transNum)
         {
-            var msg = new ZenlelixMsg(704);
+            var msg = new ZenlelixMsg((uint)LoggerNetSecurity2Messages.EnumerateAccountsStopCmd);
             msg.AppendUInt31(transNum);
             SendMsg(msg);
         }
 
         public void LockSecurityStartCmd(uint transNum)
         {
-            var msg = new ZenlelixMsg(706);
+            var msg = new ZenlelixMsg((uint)LoggerNetSecurity2Messages.LockStartCmd);
             msg.AppendUInt31(transNum);
             SendMsg(msg);
         }
 
         public void LockSecurityStopCmd(uint transNum)
         {
-            var msg = new ZenlelixMsg(708);
+            var msg = new ZenlelixMsg((uint)LoggerNetSecurity2Messages.LockStopCmd);
             msg.AppendUInt31(transNum);
             SendMsg(msg);
         }
 
         public void MonitorStatusStartCmd(uint transNum)
         {
-            var msg = new ZenlelixMsg(716);
+            var msg = new ZenlelixMsg((uint)LoggerNetSecurity2Messages.MonitorStatusStartCmd);
             msg.AppendUInt31(transNum);
             SendMsg(msg);
         }
 
         public void MonitorStatusStopCmd(uint transNum)
         {
-            var msg = new ZenlelixMsg(719);
+            var msg = new ZenlelixMsg((uint)LoggerNetSecurity2Messages.MonitorStatusStopCmd);
             msg.AppendUInt31(transNum);
             SendMsg(msg);
         }
