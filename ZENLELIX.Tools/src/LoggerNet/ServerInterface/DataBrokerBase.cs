@@ -37,11 +37,10 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
                 // The session must be open first, because opening it assigns the session number
                 // that the open command below carries.
                 OpenSession(serverBase.MessageRouter);
-                uint sessNum = this.SessionNumber;
 
                 // This open is addressed by station name. The server links the new broker session
                 // to this client through the session number.
-                serverBase.OpenActiveDataBrokerSessionCmd(GetTransNum(), deviceName, sessNum);
+                serverBase.OpenActiveDataBrokerSessionCmd(GetTransNum(), deviceName, SessionNumber);
             }
             else
             {
@@ -414,7 +413,7 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
         /// </summary>
         protected void MetaDataSetSendCmd(uint transNum, bool isLast, ZenlelixStream fragment)
         {
-            ZenlelixMsg msg = new ZenlelixMsg(428u);
+            ZenlelixMsg msg = new ZenlelixMsg((uint)LoggerNetDataBrokerMessages.MetaDataSendCmd);
             msg.AppendUInt31(transNum);
             msg.AppendBool(isLast);
             fragment.Position = 0;
@@ -436,7 +435,7 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
 
         protected void StatisticsResetCmd(uint transNum, string tableName)
         {
-            ZenlelixMsg msg = new ZenlelixMsg(428u);
+            ZenlelixMsg msg = new ZenlelixMsg((uint)LoggerNetDataBrokerMessages.StatisticsResetCmd);
             msg.AppendUInt31(transNum);
             msg.AppendUnicodeString(tableName);
             SendMsg(msg);
