@@ -670,7 +670,7 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
         /// <param name="transNum">Transaction number</param>
         public void EnumeratePakbusRouterNamesStopCommand(uint transNum)
         {
-            ZenlelixMsg msg = new ZenlelixMsg(195);
+            ZenlelixMsg msg = new ZenlelixMsg((uint)LoggerNetServerMessages.EnumeratePakbusRouterNamesStopCommand);
             msg.AppendUInt31(transNum);
 
             SendMsg(msg);
