@@ -89,8 +89,8 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
             // passes the defaults for the rest.
             uint transId = 0;
             uint respCode = 0;
-            bool flag = false;
-            bool secondFlag = false;
+            bool status = false;
+            bool isAdmin = false;
 
             // Each case reads the header fields that its message type carries before calling the
             // handler. The message position then sits just past those fields when the handler
@@ -138,8 +138,8 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
                 case LoggerNetServerMessages.LogAdviseNotification:
                     // Here the second header field is read as a flag, not a response code, and is
                     // passed to the handler separately from the event args.
-                    msg.GetMessageInfo(out transId, out flag);
-                    logAdviseNotification(this, new MsgTransEventArgs(msg, transId), flag);
+                    msg.GetMessageInfo(out transId, out status);
+                    logAdviseNotification(this, new MsgTransEventArgs(msg, transId), status);
                     break;
 
                 case LoggerNetServerMessages.LogOnAck:
@@ -148,8 +148,8 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
                 case LoggerNetServerMessages.LogonExAck:
                     // This overload reads two flags after the transaction number, and both go into
                     // the status args.
-                    msg.GetMessageInfo(out transId, out flag, out secondFlag);
-                    logOnAck(new TransStatusServerArgs(transId, flag, secondFlag));
+                    msg.GetMessageInfo(out transId, out status, out isAdmin);
+                    logOnAck(new TransStatusServerArgs(transId, status, isAdmin));
                     break;
 
                 case LoggerNetServerMessages.LogonExChallenge:
@@ -174,22 +174,22 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
                     break;
 
                 case LoggerNetServerMessages.ModemChangedAck:
-                    msg.GetMessageInfo(out transId, out flag);
+                    msg.GetMessageInfo(out transId, out status);
                     modemChangeAck(this, new TransRespEventArgs(transId, respCode));
                     break;
 
                 case LoggerNetServerMessages.ModemAddAck:
-                    msg.GetMessageInfo(out transId, out flag);
+                    msg.GetMessageInfo(out transId, out status);
                     modemAddAck(this, new TransRespEventArgs(transId, respCode));
                     break;
 
                 case LoggerNetServerMessages.ModemDeleteAck:
-                    msg.GetMessageInfo(out transId, out flag);
+                    msg.GetMessageInfo(out transId, out status);
                     modemDeleteAck(this, new TransRespEventArgs(transId, respCode));
                     break;
 
                 case LoggerNetServerMessages.AddLogMessageAck:
-                    msg.GetMessageInfo(out transId, out flag);
+                    msg.GetMessageInfo(out transId, out status);
                     addLogMessageAck(this, new TransRespEventArgs(transId, respCode));
                     break;
 
@@ -199,7 +199,7 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
                     break;
 
                 case LoggerNetServerMessages.DataBrokersEnumerateNotification:
-                    msg.GetMessageInfo(out transId, out flag);
+                    msg.GetMessageInfo(out transId, out status);
                     dataBrokersEnumerateNotification(this, new MsgTransRespEventArgs(msg, transId, respCode));
                     break;
 
@@ -382,40 +382,40 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
                     openDeviceSessionByIdAck(this, new MsgTransRespEventArgs(msg, transId, respCode));
                     break;
                 case LoggerNetServerMessages.EnumerateSubnetViewsNotification:
-                    msg.GetMessageInfo(out transId, out flag);
-                    enumerateSubnetViewsNotification(this, new MsgTransEventArgs(msg, transId), flag);
+                    msg.GetMessageInfo(out transId, out status);
+                    enumerateSubnetViewsNotification(this, new MsgTransEventArgs(msg, transId), status);
                     break;
                 case LoggerNetServerMessages.EnumerateSubnetViewsStoppedNotification:
-                    msg.GetMessageInfo(out transId, out flag);
-                    enumerateSubnetViewsStoppedNotification(this, new MsgTransEventArgs(msg, transId), flag);
+                    msg.GetMessageInfo(out transId, out status);
+                    enumerateSubnetViewsStoppedNotification(this, new MsgTransEventArgs(msg, transId), status);
                     break;
                 case LoggerNetServerMessages.MonitorSubnetViewNotification:
-                    msg.GetMessageInfo(out transId, out flag);
-                    monitorSubnetViewNotification(this, new MsgTransEventArgs(msg, transId), flag);
+                    msg.GetMessageInfo(out transId, out status);
+                    monitorSubnetViewNotification(this, new MsgTransEventArgs(msg, transId), status);
                     break;
                 case LoggerNetServerMessages.MonitorSubnetViewStoppedNotification:
-                    msg.GetMessageInfo(out transId, out flag);
-                    monitorSubnetViewStoppedNotification(this, new MsgTransEventArgs(msg, transId), flag);
+                    msg.GetMessageInfo(out transId, out status);
+                    monitorSubnetViewStoppedNotification(this, new MsgTransEventArgs(msg, transId), status);
                     break;
                 case LoggerNetServerMessages.AddSubnetViewAck:
-                    msg.GetMessageInfo(out transId, out flag);
-                    addSubnetViewAck(this, new MsgTransEventArgs(msg, transId), flag);
+                    msg.GetMessageInfo(out transId, out status);
+                    addSubnetViewAck(this, new MsgTransEventArgs(msg, transId), status);
                     break;
                 case LoggerNetServerMessages.ChangeSubnetViewAck:
-                    msg.GetMessageInfo(out transId, out flag);
-                    changeSubnetViewAck(this, new MsgTransEventArgs(msg, transId), flag);
+                    msg.GetMessageInfo(out transId, out status);
+                    changeSubnetViewAck(this, new MsgTransEventArgs(msg, transId), status);
                     break;
                 case LoggerNetServerMessages.RemoveSubnetViewAck:
-                    msg.GetMessageInfo(out transId, out flag);
-                    removeSubnetViewAck(this, new MsgTransEventArgs(msg, transId), flag);
+                    msg.GetMessageInfo(out transId, out status);
+                    removeSubnetViewAck(this, new MsgTransEventArgs(msg, transId), status);
                     break;
                 case LoggerNetServerMessages.EnumerateSubnetViewMapNotification:
-                    msg.GetMessageInfo(out transId, out flag);
-                    enumerateSubnetViewMapNotification(this, new MsgTransEventArgs(msg, transId), flag);
+                    msg.GetMessageInfo(out transId, out status);
+                    enumerateSubnetViewMapNotification(this, new MsgTransEventArgs(msg, transId), status);
                     break;
                 case LoggerNetServerMessages.EnumerateSubnetViewMapStoppedNotification:
-                    msg.GetMessageInfo(out transId, out flag);
-                    enumerateSubnetViewMapStoppedNotification(this, new MsgTransEventArgs(msg, transId), flag);
+                    msg.GetMessageInfo(out transId, out status);
+                    enumerateSubnetViewMapStoppedNotification(this, new MsgTransEventArgs(msg, transId), status);
                     break;
                 default:
                     // Message types not listed here are passed to the base class. Its result tells
@@ -890,16 +890,16 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
         /// Request to logon to the server starting this instance of LoggerNetClient
         /// </summary>
         /// <param name="transNum">Transaction number</param>
-        /// <param name="modemTypeName">Name of modem</param>
-        /// <param name="reset">Modem reset string</param>
+        /// <param name="accountName">Account name to log on as</param>
+        /// <param name="password">Password of the account</param>
         /// <param name="init">Modem initiation string</param>
-        public void LogOnCmd(uint transNum, string modemTypeName, string reset, string init)
+        public void LogOnCmd(uint transNum, string accountName, string password, string init)
         {
             ZenlelixMsg msg = new ZenlelixMsg((int)LoggerNetClientMessages.LogOn);
-            // The modem type name is Unicode, while the reset and init strings are ASCII.
+            // The account name is Unicode, while the password and init strings are ASCII.
             msg.AppendUInt31(transNum);
-            msg.AppendUnicodeString(modemTypeName);
-            msg.AppendAsciiString(reset);
+            msg.AppendUnicodeString(accountName);
+            msg.AppendAsciiString(password);
             msg.AppendAsciiString(init);
 
             SendMsg(msg);
