@@ -55,7 +55,7 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
             MySettings = new Clients.Device.Settings<LoggerNetDeviceSettings>(this);
 
             DeviceType = devType;
-            ID = (uint)devObjID;
+            ID = devObjID;
 
             // The device cannot be created while the server proxy is disconnected. In that case
             // construction fails with LoggerNetDeviceException.
