@@ -1416,7 +1416,7 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
             SendMsg(msg);
         }
 
-        public void ResetLineTimeRemainingCmd(uint transNum)
+        public void ResetLinkTimeRemainingCmd(uint transNum)
         {
             // The reply is handled as ResetLinkTimeRemainingAck.
             ZenlelixMsg msg = new ZenlelixMsg((uint)LoggerNetDeviceMessages.ResetLinkTimeRemainingCmd);
