@@ -163,12 +163,11 @@ namespace ZENLELIX.Tools.LoggerNet
             get
             {
                 // Each read allocates a 256-byte native buffer with AllocHGlobal that is not freed
-                // here; the byte array is only used for its length.
-                uint MAX_STATION_SIZE = 256;
-                byte[] StationCharArray = new byte[MAX_STATION_SIZE];
+                // here.
+                uint bufferSize = 256;
 
-                IntPtr buffer = Marshal.AllocHGlobal(StationCharArray.Length);
-                return cora_get_app_directory(buffer, MAX_STATION_SIZE);
+                IntPtr buffer = Marshal.AllocHGlobal((int)bufferSize);
+                return cora_get_app_directory(buffer, bufferSize);
             }
             set { cora_set_app_directory(value); }
         }
@@ -190,11 +189,10 @@ namespace ZENLELIX.Tools.LoggerNet
         {
             get
             {
-                uint SIZE = 256;
-                byte[] charArray = new byte[SIZE];
+                uint bufferSize = 256;
 
-                IntPtr buffer = Marshal.AllocHGlobal(charArray.Length);
-                return cora_get_ip_bind_address(buffer, SIZE);
+                IntPtr buffer = Marshal.AllocHGlobal((int)bufferSize);
+                return cora_get_ip_bind_address(buffer, bufferSize);
             }
             set { cora_set_ip_bind_address(value); }
         }
@@ -209,11 +207,10 @@ namespace ZENLELIX.Tools.LoggerNet
         {
             get
             {
-                uint MAX_STATION_SIZE = 256;
-                byte[] StationCharArray = new byte[MAX_STATION_SIZE];
+                uint bufferSize = 256;
 
-                IntPtr buffer = Marshal.AllocHGlobal(StationCharArray.Length);
-                return cora_get_log_file_directory(buffer, MAX_STATION_SIZE);
+                IntPtr buffer = Marshal.AllocHGlobal((int)bufferSize);
+                return cora_get_log_file_directory(buffer, bufferSize);
             }
             set { cora_set_log_file_directory(value); }
         }
@@ -242,11 +239,10 @@ namespace ZENLELIX.Tools.LoggerNet
         {
             get
             {
-                uint MAX_STATION_SIZE = 256;
-                byte[] StationCharArray = new byte[MAX_STATION_SIZE];
+                uint bufferSize = 256;
 
-                IntPtr buffer = Marshal.AllocHGlobal(StationCharArray.Length);
-                return cora_get_working_directory(buffer, MAX_STATION_SIZE);
+                IntPtr buffer = Marshal.AllocHGlobal((int)bufferSize);
+                return cora_get_working_directory(buffer, bufferSize);
             }
             set { cora_set_working_directory(value); }
         }
@@ -264,11 +260,8 @@ namespace ZENLELIX.Tools.LoggerNet
                 // with code 0.
                 if (cora_start_server_without_automation() == 0)
                 {
-                    uint MAX_STATION_SIZE = 256;
-                    string error = string.Empty;
-                    byte[] StationCharArray = new byte[MAX_STATION_SIZE];
-
-                    error = cora_get_start_server_error(Marshal.AllocHGlobal(StationCharArray.Length), MAX_STATION_SIZE);
+                    uint bufferSize = 256;
+                    string error = cora_get_start_server_error(Marshal.AllocHGlobal((int)bufferSize), bufferSize);
 
                     doOnError(0, error);
                 }
@@ -287,11 +280,8 @@ namespace ZENLELIX.Tools.LoggerNet
                 cora_register_stop_hook(stoppedDelegate);
                 if (cora_start_server() == 0)
                 {
-                    uint MAX_STATION_SIZE = 256;
-                    string error = string.Empty;
-                    byte[] StationCharArray = new byte[MAX_STATION_SIZE];
-
-                    error = cora_get_start_server_error(Marshal.AllocHGlobal(StationCharArray.Length), MAX_STATION_SIZE);
+                    uint bufferSize = 256;
+                    string error = cora_get_start_server_error(Marshal.AllocHGlobal((int)bufferSize), bufferSize);
 
                     doOnError(0, error);
                 }
@@ -321,7 +311,7 @@ namespace ZENLELIX.Tools.LoggerNet
         {
             get
             {
-                return cora_server_is_started() == 0 ? false : true;
+                return cora_server_is_started() != 0;
             }
         }
 
@@ -372,7 +362,7 @@ namespace ZENLELIX.Tools.LoggerNet
                     Marshal.Copy(sendableMessage, 0, uArray, sendableMessage.Length);
                     // Every outgoing message is sent with event ID 1.
                     uint eventId = 1;
-                    cora_messaging_call_forward(this._connectionID, eventId, (uint)sendableMessage.Length, (void*)(IntPtr)uArray);
+                    cora_messaging_call_forward(this._connectionID, eventId, (uint)sendableMessage.Length, (void*)uArray);
                     Marshal.FreeHGlobal(uArray);
                 }
             }
