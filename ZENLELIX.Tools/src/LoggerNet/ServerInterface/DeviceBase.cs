@@ -55,7 +55,7 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
             MySettings = new Clients.Device.Settings<LoggerNetDeviceSettings>(this);
 
             DeviceType = devType;
-            ID = (uint)devObjID;
+            ID = devObjID;
 
             // The device cannot be created while the server proxy is disconnected. In that case
             // construction fails with LoggerNetDeviceException.
@@ -1416,7 +1416,7 @@ namespace ZENLELIX.Tools.LoggerNet.ServerInterface
             SendMsg(msg);
         }
 
-        public void ResetLineTimeRemainingCmd(uint transNum)
+        public void ResetLinkTimeRemainingCmd(uint transNum)
         {
             // The reply is handled as ResetLinkTimeRemainingAck.
             ZenlelixMsg msg = new ZenlelixMsg((uint)LoggerNetDeviceMessages.ResetLinkTimeRemainingCmd);
