@@ -8,6 +8,6 @@ namespace ZENLELIX.Tools.Clients.LogMonitor
     {
         public const LogType TransactionLogType = LogType.TransactionLog;
         public const LogType ComLogType = LogType.CommunicationsLog;
-        public const uint PollInterval = 100;
+        public const uint MaxRecords = 100;
     }
 }

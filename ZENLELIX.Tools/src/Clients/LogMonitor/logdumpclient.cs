@@ -58,13 +58,13 @@ namespace ZENLELIX.Tools.Clients.LogMonitor
         public void StartTransLogMonitor(uint RecordsBack)
         {
             TranLogTranID = myLNBase.GetTransNum();
-            myLNBase.LogAdviseStartCmd(TranLogTranID, (uint)LogConstants.TransactionLogType, (uint)LogConstants.PollInterval, RecordsBack, true);
+            myLNBase.LogAdviseStartCmd(TranLogTranID, (uint)LogConstants.TransactionLogType, (uint)LogConstants.MaxRecords, RecordsBack, true);
         }
 
         public void StartCommLogMonitor(uint RecordsBack)
         {
             CommTranID = myLNBase.GetTransNum();
-            myLNBase.LogAdviseStartCmd(CommTranID, (uint)LogConstants.ComLogType, (uint)LogConstants.PollInterval, RecordsBack, true);
+            myLNBase.LogAdviseStartCmd(CommTranID, (uint)LogConstants.ComLogType, (uint)LogConstants.MaxRecords, RecordsBack, true);
         }
 
         public void StopTransLogMonitor()

@@ -33,7 +33,7 @@ namespace ZENLELIX.Tools.Clients.LogMonitor
             // A new transaction number is taken on each start and replaces the old one, so stop
             // and continue apply only to the latest monitor.
             myTranID = myDevice.GetTransNum();
-            myDevice.LowLevelLogAdviseStartCmd(myTranID, (uint)LogConstants.PollInterval, RecordsBack, true);
+            myDevice.LowLevelLogAdviseStartCmd(myTranID, (uint)LogConstants.MaxRecords, RecordsBack, true);
         }
 
         
