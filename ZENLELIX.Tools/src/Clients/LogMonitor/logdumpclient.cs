@@ -58,13 +58,13 @@ namespace ZENLELIX.Tools.Clients.LogMonitor
         public void StartTransLogMonitor(uint RecordsBack)
         {
             TranLogTranID = myLNBase.GetTransNum();
-            myLNBase.LogAdviseStartCmd(TranLogTranID, (uint)LogConstants.TransactionLogType, (uint)LogConstants.MaxRecords, RecordsBack, true);
+            myLNBase.LogAdviseStartCmd(TranLogTranID, (uint)LogConstants.TransactionLogType, LogConstants.MaxRecords, RecordsBack, true);
         }
 
         public void StartCommLogMonitor(uint RecordsBack)
         {
             CommTranID = myLNBase.GetTransNum();
-            myLNBase.LogAdviseStartCmd(CommTranID, (uint)LogConstants.ComLogType, (uint)LogConstants.MaxRecords, RecordsBack, true);
+            myLNBase.LogAdviseStartCmd(CommTranID, (uint)LogConstants.ComLogType, LogConstants.MaxRecords, RecordsBack, true);
         }
 
         public void StopTransLogMonitor()
@@ -88,20 +88,20 @@ namespace ZENLELIX.Tools.Clients.LogMonitor
             // requests the next batch.
             uint TranID = args.transactionNumber;
             UInt32 nextReqRec = args.msg.ReadUInt31();    //next requested record (for cycling thru a device file)
-            bool flag = args.msg.ReadBool();     //flag to signal if the current file is done (for cycling thru a device file)
-            uint num = args.msg.ReadUInt31();     //number of records in this message from the server
+            bool fileDone = args.msg.ReadBool();     //flag to signal if the current file is done (for cycling thru a device file)
+            uint numRecords = args.msg.ReadUInt31();     //number of records in this message from the server
 
             List<DateTime> logStamps = new List<DateTime>();
             List<string> logRecords = new List<string>();
 
-            for (int i = 0; i < (int)num; i++)
+            for (int i = 0; i < (int)numRecords; i++)
             {
                 logStamps.Add(args.msg.ReadZenlelixTime());
                 logRecords.Add(args.msg.ReadAsciiString());
             }
 
             LogRecordsEventArgs logRecordEvent = new LogRecordsEventArgs();
-            logRecordEvent.NumRecords = num;
+            logRecordEvent.NumRecords = numRecords;
             logRecordEvent.LogStamps = logStamps.ToArray();
             logRecordEvent.LogRecords = logRecords.ToArray();
             logRecordEvent.LogType = TranID == CommTranID ? LogConstants.ComLogType : LogConstants.TransactionLogType;

@@ -33,7 +33,7 @@ namespace ZENLELIX.Tools.Clients.LogMonitor
             // A new transaction number is taken on each start and replaces the old one, so stop
             // and continue apply only to the latest monitor.
             myTranID = myDevice.GetTransNum();
-            myDevice.LowLevelLogAdviseStartCmd(myTranID, (uint)LogConstants.MaxRecords, RecordsBack, true);
+            myDevice.LowLevelLogAdviseStartCmd(myTranID, LogConstants.MaxRecords, RecordsBack, true);
         }
 
         
@@ -44,15 +44,15 @@ namespace ZENLELIX.Tools.Clients.LogMonitor
             args.msg.SetPositionToBody();
 
             UInt32 nextReqRec = args.msg.ReadUInt31();    //next requested record (for cycling thru a device file)
-            Boolean flag = args.msg.ReadBool();     //flag to signal if the current file is done (for cycling thru a device file)
-            UInt32 num = args.msg.ReadUInt31();     //number of records in this message from the server
+            Boolean fileDone = args.msg.ReadBool();     //flag to signal if the current file is done (for cycling thru a device file)
+            UInt32 numRecords = args.msg.ReadUInt31();     //number of records in this message from the server
 
             List<DateTime> logStamps = new List<DateTime>();
             List<bool> serverIncoming = new List<bool>();
             int logRecLen = 0;
             List<byte[]> logRecords = new List<byte[]>();
 
-            for (int i = 0; i < (int)num; i++)
+            for (int i = 0; i < (int)numRecords; i++)
             {
                 logStamps.Add(args.msg.ReadZenlelixTime());
                 serverIncoming.Add(args.msg.ReadBool());
@@ -63,7 +63,7 @@ namespace ZENLELIX.Tools.Clients.LogMonitor
             }
 
             LowLevelRecordsEventArgs logRecordEvent = new LowLevelRecordsEventArgs();
-            logRecordEvent.NumRecords = num;
+            logRecordEvent.NumRecords = numRecords;
             logRecordEvent.LogStamps = logStamps.ToArray();
             logRecordEvent.ServerIncoming = serverIncoming.ToArray();
             logRecordEvent.LogBytes = logRecords.ToArray();
