@@ -846,7 +846,7 @@ namespace ZENLELIX.Tools.Clients.Station
                 DeviceGetProgramStatisticsAckArgs evtArg = new DeviceGetProgramStatisticsAckArgs(msgTransRespEventArgs.responseCode);
                 // Response code 1 carries the statistics. The fields must be read in exactly this
                 // order.
-                if (msgTransRespEventArgs.responseCode == 1)
+                if (msgTransRespEventArgs.responseCode == (uint)ProgramStatisticsResponse.Success)
                 {
                     evtArg.osVersion = msgTransRespEventArgs.msg.ReadAsciiString();
                     evtArg.osSig = msgTransRespEventArgs.msg.ReadUInt2();
@@ -913,7 +913,7 @@ namespace ZENLELIX.Tools.Clients.Station
             // names for whatever acknowledgement arrives.
             setVariableTableName = tableName;
             setVariableColumnName = columnName;
-            SetVariableCmd(GetTransNum(), tableName, columnName, 9u, paramSet);
+            SetVariableCmd(GetTransNum(), tableName, columnName, (uint)ZenlelixType.Ieee4, paramSet);
         }
 
         public void SetVariableCmd(String tableName, String columnName, Boolean value)
@@ -923,7 +923,7 @@ namespace ZENLELIX.Tools.Clients.Station
             paramSet.AppendBool(value);
             setVariableTableName = tableName;
             setVariableColumnName = columnName;
-            SetVariableCmd(GetTransNum(), tableName, columnName, 10u, paramSet);
+            SetVariableCmd(GetTransNum(), tableName, columnName, (uint)ZenlelixType.Bool, paramSet);
         }
 
         public void SetVariableCmd(String tableName, String columnName, Int32 value)
@@ -933,7 +933,7 @@ namespace ZENLELIX.Tools.Clients.Station
             paramSet.AppendInt4(value);
             setVariableTableName = tableName;
             setVariableColumnName = columnName;
-            SetVariableCmd(GetTransNum(), tableName, columnName, 6u, paramSet);
+            SetVariableCmd(GetTransNum(), tableName, columnName, (uint)ZenlelixType.Int4, paramSet);
         }
 
         /// <summary>Occurs when the device has responded to a variable query</summary>
