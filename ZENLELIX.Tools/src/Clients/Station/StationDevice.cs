@@ -703,10 +703,9 @@ namespace ZENLELIX.Tools.Clients.Station
             {
                 // The two counts are read only when a handler is attached; otherwise the message
                 // is left unread.
-                UInt32 count1 = args.msg.ReadUInt31();
-                UInt32 count2 = args.msg.ReadUInt31();
-                DeviceManualPollStatusArgs newArgs = new DeviceManualPollStatusArgs(count1, count2);
-                OnManualPollStatus(this, newArgs);
+                UInt32 valuesExpected = args.msg.ReadUInt31();
+                UInt32 valuesStored = args.msg.ReadUInt31();
+                OnManualPollStatus(this, new DeviceManualPollStatusArgs(valuesExpected, valuesStored));
             }
         }
         public event EventHandler<DeviceManualPollAckArgs> OnManualPollComplete;
@@ -716,10 +715,9 @@ namespace ZENLELIX.Tools.Clients.Station
             {
                 // Same as the status notification: the counts are parsed only when a handler is
                 // attached.
-                UInt32 count1 = args.msg.ReadUInt31();
-                UInt32 count2 = args.msg.ReadUInt31();
-                DeviceManualPollAckArgs newArgs = new DeviceManualPollAckArgs(args.responseCode, count1, count2);
-                OnManualPollComplete(this, newArgs);
+                UInt32 valuesExpected = args.msg.ReadUInt31();
+                UInt32 valuesStored = args.msg.ReadUInt31();
+                OnManualPollComplete(this, new DeviceManualPollAckArgs(args.responseCode, valuesExpected, valuesStored));
             }
         }
 
