@@ -238,7 +238,7 @@ namespace ZENLELIX.Tools.Clients.Station
         }
         #endregion
 
-        #region Connect Deviceuest
+        #region Connect Device
         /// <summary>
         /// Occurs when the device has been connected to and is responding to
         /// request. OnDeviceConnected is called whether the device was
