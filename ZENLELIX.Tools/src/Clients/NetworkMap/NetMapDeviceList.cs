@@ -295,8 +295,7 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
 
         private bool deviceExistsWithName(NetMapDevice device)
         {
-            bool isSameName = device.Name.Equals(_tempTestName, StringComparison.CurrentCultureIgnoreCase);
-            return isSameName;
+            return device.Name.Equals(_tempTestName, StringComparison.CurrentCultureIgnoreCase);
         }
 
         public LoggerNetResponse CanRenameDevice(uint deviceID, string newName)
@@ -800,9 +799,7 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
         {
             for (int i = 0; i < branch.Count; i++)
             {
-                var device = branch[i];
-
-                Insert(deviceIndex + 1 + i, device);
+                Insert(deviceIndex + 1 + i, branch[i]);
             }
         }
 
