@@ -136,22 +136,22 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
                 }
             }
 
-            NetMapDevice rootNetworkMapDevice = null;
+            NetMapDevice newDevice = null;
             // Create a new device.
             if(devObjID == 0)
             {
-                rootNetworkMapDevice = new NetMapDevice(_owner.MyLoggerNetBase, getNextDeviceID(), deviceType);
+                newDevice = new NetMapDevice(_owner.MyLoggerNetBase, getNextDeviceID(), deviceType);
             }
             else
             {
-                rootNetworkMapDevice = new NetMapDevice(_owner.MyLoggerNetBase, devObjID, deviceType);
+                newDevice = new NetMapDevice(_owner.MyLoggerNetBase, devObjID, deviceType);
             }
 
             // Assign name, device type, and other state variables.
-            rootNetworkMapDevice.Name = name;
-            rootNetworkMapDevice.DeviceType = deviceType;
-            rootNetworkMapDevice.InServer = false;
-            rootNetworkMapDevice.Expanded = true;
+            newDevice.Name = name;
+            newDevice.DeviceType = deviceType;
+            newDevice.InServer = false;
+            newDevice.Expanded = true;
             
             // With AsSiblingBefore or AsSiblingAfter and an unknown anchor, the device is created
             // but never inserted. The observer is still notified.
@@ -160,39 +160,39 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
                 case LoggerNetAnchorCode.AsSiblingBefore:
                     if (anchorDevice != null)
                     {
-                        rootNetworkMapDevice.Level = anchorDevice.Level;
-                        rootNetworkMapDevice.ParentName = anchorDevice.ParentName;
-                        rootNetworkMapDevice.ParentID = anchorDevice.ParentID;
-                        GetChildList(anchorDevice.ParentID)?.Add(rootNetworkMapDevice);
-                        Insert(deviceIndex, rootNetworkMapDevice);
+                        newDevice.Level = anchorDevice.Level;
+                        newDevice.ParentName = anchorDevice.ParentName;
+                        newDevice.ParentID = anchorDevice.ParentID;
+                        GetChildList(anchorDevice.ParentID)?.Add(newDevice);
+                        Insert(deviceIndex, newDevice);
                     }
                     break;
                 case LoggerNetAnchorCode.AsLastChild:
                     if (anchorDevice != null)
                     {
-                        rootNetworkMapDevice.Level = anchorDevice.Level + 1;
-                        rootNetworkMapDevice.ParentName = anchorDevice.Name;
-                        rootNetworkMapDevice.ParentID = anchorDevice.ID;
-                        anchorDevice.ChildList.Add(rootNetworkMapDevice);
+                        newDevice.Level = anchorDevice.Level + 1;
+                        newDevice.ParentName = anchorDevice.Name;
+                        newDevice.ParentID = anchorDevice.ID;
+                        anchorDevice.ChildList.Add(newDevice);
                     }
                     else
                     {
-                        rootNetworkMapDevice.Level = 0;
-                        rootNetworkMapDevice.ParentName = "";
-                        rootNetworkMapDevice.ParentID = 0;
+                        newDevice.Level = 0;
+                        newDevice.ParentName = "";
+                        newDevice.ParentID = 0;
                     }
                     // An empty or unknown anchor name makes IndexOfLastChild return Count - 1, so
                     // a top-level device is appended at the end. With a known anchor it goes after
                     // the anchor's last descendant.
-                    Insert(IndexOfLastChild(anchorName) + 1, rootNetworkMapDevice);
+                    Insert(IndexOfLastChild(anchorName) + 1, newDevice);
                     break;
                 case LoggerNetAnchorCode.AsSiblingAfter:
                     if (anchorDevice != null)
                     {
-                        rootNetworkMapDevice.Level = anchorDevice.Level;
-                        rootNetworkMapDevice.ParentName = anchorDevice.ParentName;
-                        rootNetworkMapDevice.ParentID = anchorDevice.ParentID;
-                        GetChildList(anchorDevice.ParentID)?.Add(rootNetworkMapDevice);
+                        newDevice.Level = anchorDevice.Level;
+                        newDevice.ParentName = anchorDevice.ParentName;
+                        newDevice.ParentID = anchorDevice.ParentID;
+                        GetChildList(anchorDevice.ParentID)?.Add(newDevice);
 
                         int insertIndex = deviceIndex;
                         if (deviceIndex == this.Count - 1)
@@ -215,7 +215,7 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
                                 insertIndex++;
                             }
                         }
-                        Insert(insertIndex, rootNetworkMapDevice);
+                        Insert(insertIndex, newDevice);
                     }
                     break;
             }
@@ -305,12 +305,12 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
             // The name lookup ignores case. If the same device is found under a name that differs
             // only in case, the rename is a real change. Only an exact match counts as
             // NothingToChange.
-            NetMapDevice testName = GetDevice(newName);
-            if (testName != null)
+            NetMapDevice namedDevice = GetDevice(newName);
+            if (namedDevice != null)
             {
-                if (testName.ID == deviceID)
+                if (namedDevice.ID == deviceID)
                 {
-                    if (testName.Name == newName)
+                    if (namedDevice.Name == newName)
                     {
                         rsp = LoggerNetResponse.NothingToChange;
                     }
