@@ -404,8 +404,7 @@ namespace ZENLELIX.Tools.Clients.Device
                         uint size = msg.ReadUInt31();
                         for (int lp2 = 0; lp2 < size; lp2++)
                         {
-                            string temp = msg.ReadUnicodeString();
-                            ((List<string>)objSetting).Add(temp);
+                            ((List<string>)objSetting).Add(msg.ReadUnicodeString());
                         }
                         break;
                     case LoggerNetCollectAreaSettings.ScheduleEnabled:
