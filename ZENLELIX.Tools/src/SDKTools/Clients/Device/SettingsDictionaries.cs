@@ -13,14 +13,12 @@ namespace SDKTools.Clients.Device
         public static Dictionary<LoggerNetDeviceSettings, object> ComportSettings()
         {
 
-            var rtn = new Dictionary<LoggerNetDeviceSettings, object>()
+            return new Dictionary<LoggerNetDeviceSettings, object>()
             {
 
                 {LoggerNetDeviceSettings.ComPortID,1 }
 
             };
-
-            return rtn;
 
         }
 
