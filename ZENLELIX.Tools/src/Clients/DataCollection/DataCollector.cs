@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using ZENLELIX.Tools.LoggerNet.ServerInterface;
 using ZENLELIX.Tools.TableData;
 using ZENLELIX.Tools.Messaging;
@@ -125,9 +124,6 @@ namespace ZENLELIX.Tools.Clients.DataCollection
                         throw new NotImplementedException("to do: need to implement specific fields request");
                     }
                 }
-
-                StackTrace trace = new StackTrace();
-
 
                 this.DataAdviseStartCmd(table.DataAdviseTransNum, tableName, zenlelixStream, this.MaxRecords,
                                         (UInt32)this.OrderOption, true, (UInt32)this.StartOption,
