@@ -528,11 +528,9 @@ namespace ZENLELIX.Tools.Clients.NetworkMap
                 netIndex = this.IndexOf(currDevice);
             }
 
-            NetMapDeviceList netList = null;
             NetMapDeviceList copyNetList = new NetMapDeviceList(null);
-            netList = CopyBranch(netIndex);
             // The branch is copied into a fresh list without an owner, so no observer is notified.
-            copyNetList.RestoreBranch(-1, netList);
+            copyNetList.RestoreBranch(-1, CopyBranch(netIndex));
 
             return copyNetList;
         }
