@@ -238,7 +238,7 @@ namespace ZENLELIX.Tools.Clients.Station
         }
         #endregion
 
-        #region Connect Deviceuest
+        #region Connect Device
         /// <summary>
         /// Occurs when the device has been connected to and is responding to
         /// request. OnDeviceConnected is called whether the device was
@@ -703,10 +703,9 @@ namespace ZENLELIX.Tools.Clients.Station
             {
                 // The two counts are read only when a handler is attached; otherwise the message
                 // is left unread.
-                UInt32 count1 = args.msg.ReadUInt31();
-                UInt32 count2 = args.msg.ReadUInt31();
-                DeviceManualPollStatusArgs newArgs = new DeviceManualPollStatusArgs(count1, count2);
-                OnManualPollStatus(this, newArgs);
+                UInt32 valuesExpected = args.msg.ReadUInt31();
+                UInt32 valuesStored = args.msg.ReadUInt31();
+                OnManualPollStatus(this, new DeviceManualPollStatusArgs(valuesExpected, valuesStored));
             }
         }
         public event EventHandler<DeviceManualPollAckArgs> OnManualPollComplete;
@@ -716,10 +715,9 @@ namespace ZENLELIX.Tools.Clients.Station
             {
                 // Same as the status notification: the counts are parsed only when a handler is
                 // attached.
-                UInt32 count1 = args.msg.ReadUInt31();
-                UInt32 count2 = args.msg.ReadUInt31();
-                DeviceManualPollAckArgs newArgs = new DeviceManualPollAckArgs(args.responseCode, count1, count2);
-                OnManualPollComplete(this, newArgs);
+                UInt32 valuesExpected = args.msg.ReadUInt31();
+                UInt32 valuesStored = args.msg.ReadUInt31();
+                OnManualPollComplete(this, new DeviceManualPollAckArgs(args.responseCode, valuesExpected, valuesStored));
             }
         }
 
@@ -846,7 +844,7 @@ namespace ZENLELIX.Tools.Clients.Station
                 DeviceGetProgramStatisticsAckArgs evtArg = new DeviceGetProgramStatisticsAckArgs(msgTransRespEventArgs.responseCode);
                 // Response code 1 carries the statistics. The fields must be read in exactly this
                 // order.
-                if (msgTransRespEventArgs.responseCode == 1)
+                if (msgTransRespEventArgs.responseCode == (uint)ProgramStatisticsResponse.Success)
                 {
                     evtArg.osVersion = msgTransRespEventArgs.msg.ReadAsciiString();
                     evtArg.osSig = msgTransRespEventArgs.msg.ReadUInt2();
@@ -913,7 +911,7 @@ namespace ZENLELIX.Tools.Clients.Station
             // names for whatever acknowledgement arrives.
             setVariableTableName = tableName;
             setVariableColumnName = columnName;
-            SetVariableCmd(GetTransNum(), tableName, columnName, 9u, paramSet);
+            SetVariableCmd(GetTransNum(), tableName, columnName, (uint)ZenlelixType.Ieee4, paramSet);
         }
 
         public void SetVariableCmd(String tableName, String columnName, Boolean value)
@@ -923,7 +921,7 @@ namespace ZENLELIX.Tools.Clients.Station
             paramSet.AppendBool(value);
             setVariableTableName = tableName;
             setVariableColumnName = columnName;
-            SetVariableCmd(GetTransNum(), tableName, columnName, 10u, paramSet);
+            SetVariableCmd(GetTransNum(), tableName, columnName, (uint)ZenlelixType.Bool, paramSet);
         }
 
         public void SetVariableCmd(String tableName, String columnName, Int32 value)
@@ -933,7 +931,7 @@ namespace ZENLELIX.Tools.Clients.Station
             paramSet.AppendInt4(value);
             setVariableTableName = tableName;
             setVariableColumnName = columnName;
-            SetVariableCmd(GetTransNum(), tableName, columnName, 6u, paramSet);
+            SetVariableCmd(GetTransNum(), tableName, columnName, (uint)ZenlelixType.Int4, paramSet);
         }
 
         /// <summary>Occurs when the device has responded to a variable query</summary>
