@@ -69,7 +69,7 @@ namespace ZENLELIX.Tests.DB
         {
             using (Database db = Connect(kind))
             {
-                Table table = MakeTable("D2", "Tbl");
+                Table table = MakeTable("Transactions", "Tbl");
                 Drop(db, table.DbName);
                 db.CreateTable(table);
 
@@ -96,15 +96,15 @@ namespace ZENLELIX.Tests.DB
             {
                 Drop(db, Database.ColumnMeta, Database.TableMeta, Database.StationMeta);
                 db.CreateMetaTables();
-                Table table = MakeTable("D3", "Tbl", ("AirTemp", ZenlelixType.Ieee4));
+                Table table = MakeTable("Meta", "Tbl", ("AirTemp", ZenlelixType.Ieee4));
 
                 db.WriteMetaTable(table, true);
                 Assert.Equal(3, db.GetMetaTableActiveDataSet(table).Tables[0].Rows.Count);
                 string station, lnTable;
                 db.GetLNStationAndTableName(table.DbName, out station, out lnTable);
-                Assert.Equal("D3.Tbl", station + "." + lnTable);
+                Assert.Equal("Meta.Tbl", station + "." + lnTable);
                 DataRow names = db.GetDataSetSQL(new SQLCreator(db).GetStationTableFromDBTablename(table.DbName)).Tables[0].Rows[0];
-                Assert.Equal(new object[] { "D3", "Tbl" }, names.ItemArray);
+                Assert.Equal(new object[] { "Meta", "Tbl" }, names.ItemArray);
 
                 table.Collect = false;
                 db.WriteMetaTable(table, false);
@@ -131,7 +131,7 @@ namespace ZENLELIX.Tests.DB
             using (Database db = Connect(kind))
             {
                 db.CreateMetaTables();
-                Table table = MakeTable("D4", "Tbl", ("AirTemp", ZenlelixType.Ieee4), ("Count", ZenlelixType.UInt2), ("Old", ZenlelixType.Int4), ("Old2", ZenlelixType.Int4));
+                Table table = MakeTable("Schema", "Tbl", ("AirTemp", ZenlelixType.Ieee4), ("Count", ZenlelixType.UInt2), ("Old", ZenlelixType.Int4), ("Old2", ZenlelixType.Int4));
                 Drop(db, table.DbName, table.DbName + "_arch1", table.DbName + "_arch2");
                 db.CreateTable(table);
                 db.WriteMetaTable(table, true);
@@ -173,7 +173,7 @@ namespace ZENLELIX.Tests.DB
         {
             using (Database db = Connect(kind))
             {
-                Table table = MakeTable("D5", "Tbl", ("AirTemp", ZenlelixType.Ieee4), ("Count", ZenlelixType.UInt2), ("Note", ZenlelixType.Ascii));
+                Table table = MakeTable("Records", "Tbl", ("AirTemp", ZenlelixType.Ieee4), ("Count", ZenlelixType.UInt2), ("Note", ZenlelixType.Ascii));
                 Drop(db, table.DbName);
                 db.CreateTable(table);
 
@@ -209,7 +209,7 @@ namespace ZENLELIX.Tests.DB
         {
             using (Database db = Connect(kind))
             {
-                Table table = MakeTable("D6", "Tbl");
+                Table table = MakeTable("Start", "Tbl");
                 Drop(db, table.DbName, "test_table_creation");
                 db.CreateTable(table);
                 db.GetStartConditions(table);
@@ -237,7 +237,7 @@ namespace ZENLELIX.Tests.DB
         {
             using (Database db = Connect(kind))
             {
-                Table table = MakeTable("D7", "Tbl", ("AirTemp", ZenlelixType.Ieee4));
+                Table table = MakeTable("Query", "Tbl", ("AirTemp", ZenlelixType.Ieee4));
                 Drop(db, table.DbName);
                 db.CreateTable(table);
                 db.InsertRecordList(table, Enumerable.Range(1, 5).Select(i => MakeRecord(T0.AddSeconds(i), (uint)i, 1.5f * i)).ToList());
