@@ -685,7 +685,7 @@ namespace ZENLELIX.DB
         #region Abstract Methods 
         protected abstract void AddStationMetaRecord(Station station);
         protected abstract void AddTableMetaRecord(Table table);
-        protected abstract void CreateTempColumnMeta(int newTableID);
+        protected abstract void CreateTempColumnMeta(int tableId);
 
         protected abstract DbType getCompatibleDbType(DbType dbType); 
         protected abstract void CreateStationMeta();

@@ -401,7 +401,7 @@ namespace ZENLELIX.DB {
 				ExecuteNonQuery(SQL.ToString());
 			}
 		}
-		protected override void CreateTempColumnMeta(int newTableID) {
+		protected override void CreateTempColumnMeta(int tableId) {
 			var sb = new StringBuilder();
 			sb.Append("CREATE GLOBAL TEMPORARY TABLE " + QuoteDouble(TempTable) + " ( ");
 			sb.Append(QuoteDouble(StationID) + " " + DbTypeToSQLString(DbType.Int32));
@@ -424,7 +424,7 @@ namespace ZENLELIX.DB {
 											 QuoteDouble("active");
 			// The temporary copy starts with the column records of the given table id;
 			// SetTempColumnMetaValues then rewrites the id and marks them inactive.
-			ExecuteNonQuery("insert into " + QuoteDouble(TempTable) + " Select " + Columns + " from " + QuoteDouble(ColumnMeta) + " where " + QuoteDouble(TableID) + " = " + newTableID);
+			ExecuteNonQuery("insert into " + QuoteDouble(TempTable) + " Select " + Columns + " from " + QuoteDouble(ColumnMeta) + " where " + QuoteDouble(TableID) + " = " + tableId);
 		}
 		public override string DbTypeToSQLString(DbType dbType) {
 			string theString = "";

@@ -532,8 +532,8 @@ namespace ZENLELIX.DB
 		/// <summary>
 		/// Create the temporary column meta data table
 		/// </summary>
-		/// <param name="newTableID"></param>
-		protected override void CreateTempColumnMeta(int newTableID)
+		/// <param name="tableId"></param>
+		protected override void CreateTempColumnMeta(int tableId)
 		{
 			StringBuilder sb = new StringBuilder();
 			// A TEMP table exists only for this session and is dropped when the connection closes.
@@ -553,7 +553,7 @@ namespace ZENLELIX.DB
 			string columnList = quoteCaseSensitive(StationID) + ", " + quoteCaseSensitive(TableID) + ", " + quoteCaseSensitive("lnColumnName") + ", " + quoteCaseSensitive("dbColumnName") + ", " + quoteCaseSensitive("process") + ", " + quoteCaseSensitive("units") + ", " + quoteCaseSensitive("dataType") + ", " + quoteCaseSensitive("columnOrder") + ", " + quoteCaseSensitive("active");
 			// Copies the current column meta rows of the given table ID into the temporary table,
 			// leaving out columnID.
-			ExecuteNonQuery("insert into " + quoteCaseSensitive(TempTable) + " Select " + columnList + " from " + quoteCaseSensitive(ColumnMeta) + " where " + quoteCaseSensitive(TableID) + " = " + newTableID);
+			ExecuteNonQuery("insert into " + quoteCaseSensitive(TempTable) + " Select " + columnList + " from " + quoteCaseSensitive(ColumnMeta) + " where " + quoteCaseSensitive(TableID) + " = " + tableId);
 		}
 
 		/// <summary>
