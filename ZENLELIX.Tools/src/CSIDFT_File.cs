@@ -755,7 +755,7 @@ namespace ZENLELIX.Tools
             for (int i = 0; i < Fields.Count; i++)
             {
                 field = Fields[i];
-                writeCSVString(ref sb, field.Name, (i < Fields.Count - 1 ? true : false));
+                writeCSVString(ref sb, field.Name, i < Fields.Count - 1);
             }
 
             writeEOLChars(ref sb);
@@ -764,7 +764,7 @@ namespace ZENLELIX.Tools
             for (int i = 0; i < Fields.Count; i++)
             {
                 field = Fields[i];
-                writeCSVString(ref sb, field.Units, (i < Fields.Count - 1 ? true : false));
+                writeCSVString(ref sb, field.Units, i < Fields.Count - 1);
             }
             writeEOLChars(ref sb);
 
@@ -772,7 +772,7 @@ namespace ZENLELIX.Tools
             for (int i = 0; i < Fields.Count; i++)
             {
                 field = Fields[i];
-                writeCSVString(ref sb, field.Process, (i < Fields.Count - 1 ? true : false));
+                writeCSVString(ref sb, field.Process, i < Fields.Count - 1);
             }
 
             // write end line
@@ -781,7 +781,7 @@ namespace ZENLELIX.Tools
             for (int i = 0; i < Fields.Count; i++)
             {
                 field = Fields[i];
-                writeCSVString(ref sb, tOB1DataTypeToString(field.DataType, field.DataLength), (i < Fields.Count - 1 ? true : false));
+                writeCSVString(ref sb, tOB1DataTypeToString(field.DataType, field.DataLength), i < Fields.Count - 1);
             }
             writeEOLChars(ref sb);
 
