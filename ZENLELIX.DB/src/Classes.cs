@@ -78,8 +78,7 @@ namespace ZENLELIX.DB
         public Table GetTable(string tableName, bool createIfNotExist)
         {
             Table table = GetTable(tableName);
-            // Non-short-circuit & is harmless here because both operands are plain values.
-            if (table == null & createIfNotExist)
+            if (table == null && createIfNotExist)
             {
                 table = AddTable(tableName);
             }
@@ -540,7 +539,7 @@ namespace ZENLELIX.DB
             }
             // The table counts as in the meta table and active only when every column was set to
             // Active.
-            InMetaTableAndActive = (state == MetaTableState.Active) ? true : false;
+            InMetaTableAndActive = state == MetaTableState.Active;
         }
         public void SetSavedPropsFromSourceProps()
         {

@@ -42,7 +42,7 @@ namespace ZENLELIX.DB
 			{
 				// Frees the block held so far before taking the new pointer, so only one copy is
 				// live at a time.
-				Tob1File.FreeUnmanagedMemory(this.unmanagedMemory); ;
+				Tob1File.FreeUnmanagedMemory(this.unmanagedMemory);
 				this.unmanagedMemory = value;
 			}
 		}

@@ -365,11 +365,11 @@ namespace ZENLELIX.DB
 
             if (includeEndTime)
             {
-                endOperand = " <= "; ;
+                endOperand = " <= ";
             }
             else
             {
-                endOperand = " < "; ;
+                endOperand = " < ";
             }
 
             switch (MyDatabase.DbKind)
@@ -467,11 +467,11 @@ namespace ZENLELIX.DB
 
             if (includeEndTime)
             {
-                endOperand = " <= "; ;
+                endOperand = " <= ";
             }
             else
             {
-                endOperand = " < "; ;
+                endOperand = " < ";
             }
 
             switch (MyDatabase.DbKind)
@@ -728,7 +728,7 @@ namespace ZENLELIX.DB
                 // When not record-specific, the filter becomes (RecNum op N and TmStamp = t) OR
                 // TmStamp > t. This resumes inside a timestamp that holds several records. For
                 // example, t=10:00 and N=5 returns RecNum 6, 7 at 10:00 and then everything later.
-                additionalTimestampOrString = " OR (" + quote(TIMESTAMP) + " > " + ZENLELIXTimeToString(beginTime) + ")"; ;
+                additionalTimestampOrString = " OR (" + quote(TIMESTAMP) + " > " + ZENLELIXTimeToString(beginTime) + ")";
                 timeString = " = ";
             }
 
